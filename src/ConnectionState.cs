@@ -1,0 +1,10 @@
+using UnityEngine;
+
+/// <summary>
+/// Connection lifecycle states.
+/// </summary>
+public enum ConnectionState
+{
+    Disconnected, Connecting, Connected, Disconnecting,
+    InitializingApplication,
+};

@@ -1,0 +1,13 @@
+using System;
+using UnityEngine;
+using Facebook.Unity;
+
+/// <summary>
+/// Minimal Facebook user identity.
+/// </summary>
+[Serializable]
+public struct FacebookProfile
+{
+    public string                           id;
+    public string                           name;
+}

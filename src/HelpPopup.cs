@@ -1,0 +1,19 @@
+using UnityEngine;
+
+/// <summary>
+/// Help screen that only closes on continue.
+/// </summary>
+public class HelpPopup : PopupTemplate
+{
+
+    public override void Show()
+    {
+        base.Show();
+    }
+
+    public void ExecuteContinue()
+    {
+        Singleton<AudioManager>.Instance.PlayEffect(Singleton<AudioMenu>.Instance.buttonTap, false, 1f);
+        Hide();
+    }
+}

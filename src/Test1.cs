@@ -1,0 +1,17 @@
+using UnityEngine;
+
+/// <summary>
+/// Empty placeholder behaviour used by test scenes.
+/// </summary>
+public class Test1 : MonoBehaviour {
+
+	// Use this for initialization
+	void Start () {
+		
+	}
+	
+	// Update is called once per frame
+	void Update () {
+		
+	}
+}
