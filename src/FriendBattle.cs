@@ -2,11 +2,6 @@ using UnityEngine;
 using System.Collections;
 using UnityEngine.UI;
 
-public enum enumFriendBattleInitState
-{
-    Play,Replay
-}
-
 /// <summary>
 /// Popup for friend matches: create or join a numbered room, poll the server until an opponent is
 /// ready, meet in a Photon room, then start the level once both players are prepared.

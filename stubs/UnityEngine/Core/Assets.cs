@@ -1,0 +1,131 @@
+// Stand-in for Unity's asset classes and Resources. Resources.Load reads the game's src/Resources/
+// (copied beside the program): text files become TextAssets, a ScriptableObject is read from its JSON
+// fields; a Sprite, Texture, AudioClip, Material or Shader that isn't there is a blank placeholder
+// (art is not shipped); a prefab that isn't there is null, as in Unity.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Text;
+
+namespace UnityEngine
+{
+    public class TextAsset : Object
+    {
+        private readonly byte[] m_Bytes;
+
+        public TextAsset() : this(string.Empty) { }
+        public TextAsset(string text) { m_Bytes = Encoding.UTF8.GetBytes(text); }
+        internal TextAsset(byte[] bytes) { m_Bytes = bytes; }
+
+        public string text { get { return Encoding.UTF8.GetString(m_Bytes); } }
+        public byte[] bytes { get { return m_Bytes; } }
+
+        public override string ToString() { return text; }
+    }
+
+    public class ScriptableObject : Object
+    {
+        public static ScriptableObject CreateInstance(Type type) { return (ScriptableObject)Activator.CreateInstance(type, true); }
+        public static T CreateInstance<T>() where T : ScriptableObject { return (T)CreateInstance(typeof(T)); }
+    }
+
+    public class Texture : Object
+    {
+        public virtual int width { get; set; }
+        public virtual int height { get; set; }
+    }
+
+    public class Texture2D : Texture
+    {
+        public Texture2D(int width, int height) { this.width = width; this.height = height; }
+    }
+
+    public class Sprite : Object
+    {
+        public Texture2D texture { get; internal set; } = new Texture2D(1, 1);
+    }
+
+    public class AudioClip : Object
+    {
+        public float length { get; internal set; }
+    }
+
+    public class Shader : Object
+    {
+        public static Shader Find(string name) { return new Shader { name = name }; }
+    }
+
+    public class Material : Object
+    {
+        public Material(Shader shader) { this.shader = shader; }
+        public Material(Material source) { shader = source.shader; name = source.name; }
+        public Shader shader { get; set; }
+    }
+
+    public static class Resources
+    {
+        private static readonly Dictionary<string, Object> cache = new Dictionary<string, Object>();
+
+        private static string Folder { get { return Path.Combine(AppContext.BaseDirectory, "Resources"); } }
+
+        private static string FindFile(string path)
+        {
+            string full = Path.Combine(Folder, path);
+            string dir = Path.GetDirectoryName(full);
+            if (!Directory.Exists(dir)) return null;
+            foreach (string file in Directory.GetFiles(dir, Path.GetFileName(full) + ".*"))
+            {
+                if (Path.GetFileNameWithoutExtension(file) == Path.GetFileName(full)) return file;
+            }
+            return null;
+        }
+
+        public static Object Load(string path) { return Load(path, typeof(Object)); }
+
+        public static T Load<T>(string path) where T : Object { return (T)Load(path, typeof(T)); }
+
+        public static Object Load(string path, Type systemTypeInstance)
+        {
+            string key = systemTypeInstance.FullName + ":" + path;
+            Object found;
+            if (cache.TryGetValue(key, out found) && found != null) return found;
+            found = Create(path, systemTypeInstance);
+            if (found != null)
+            {
+                found.name = Path.GetFileName(path);
+                cache[key] = found;
+            }
+            return found;
+        }
+
+        private static Object Create(string path, Type type)
+        {
+            string file = FindFile(path);
+            if (file != null && (type == typeof(Object) || type == typeof(TextAsset))) return new TextAsset(File.ReadAllBytes(file));
+            if (file != null && typeof(ScriptableObject).IsAssignableFrom(type))
+            {
+                ScriptableObject asset = ScriptableObject.CreateInstance(type);
+                JsonUtility.FromJsonOverwrite(File.ReadAllText(file), asset);
+                return asset;
+            }
+            if (type == typeof(Sprite)) return new Sprite();
+            if (type == typeof(Texture) || type == typeof(Texture2D)) return new Texture2D(1, 1);
+            if (type == typeof(AudioClip)) return new AudioClip();
+            if (type == typeof(Material)) return new Material(Shader.Find("Default"));
+            if (type == typeof(Shader)) return Shader.Find(path);
+            return null;
+        }
+
+        public static T[] LoadAll<T>(string path) where T : Object { return new T[0]; }
+
+        public static void UnloadAsset(Object assetToUnload)
+        {
+            foreach (KeyValuePair<string, Object> entry in new List<KeyValuePair<string, Object>>(cache))
+            {
+                if (ReferenceEquals(entry.Value, assetToUnload)) cache.Remove(entry.Key);
+            }
+        }
+
+        public static AsyncOperation UnloadUnusedAssets() { return new AsyncOperation(() => true); }
+    }
+}
