@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using LitJson;
-using CodeStage.AntiCheat.ObscuredTypes;
 using System.Text;
 using I2.Loc;
 

@@ -58,7 +58,7 @@ public class AfterScreenIknow : MonoBehaviour {
             goTitleOpponentWin.SetActive (false);
             // Logs the online PK unique ID even when the match was offline, so in an offline game
             // this value is not the fighter that was shown.
-            PELRIMEXEventLogManager.instance.Multiplayer ("1", "battle_success", Singleton<GameSettings>.Instance.SelectedPKUniqueID.ToString());
+            IDSEventLogManager.instance.Multiplayer ("1", "battle_success", Singleton<GameSettings>.Instance.SelectedPKUniqueID.ToString());
 
         }
         else {
@@ -66,7 +66,7 @@ public class AfterScreenIknow : MonoBehaviour {
             goIconOpponentWin.SetActive (true);
             goTitlePlayer.SetActive (false);
             goTitleOpponentWin.SetActive (true);
-            PELRIMEXEventLogManager.instance.Multiplayer ("1", "battle_over", Singleton<GameSettings>.Instance.SelectedPKUniqueID.ToString());
+            IDSEventLogManager.instance.Multiplayer ("1", "battle_over", Singleton<GameSettings>.Instance.SelectedPKUniqueID.ToString());
 
         }
 
@@ -113,9 +113,9 @@ public class AfterScreenIknow : MonoBehaviour {
         else if (Singleton<GameSettings>.Instance.isChallengeGame) {
             ChallengePlayerData opp = Singleton<GameSettings>.Instance.challengeGameData.GetOpponentPlayerData ();
             opponentName = opp.playerName;
-            // Shows only the opponent's first character, so charPelriMex must not be empty in a
+            // Shows only the opponent's first character, so charIDs must not be empty in a
             // challenge game.
-            charIndex = opp.charPelriMex [0];
+            charIndex = opp.charIDs [0];
             skinIndex = opp.skin;
         }
         else {
@@ -181,10 +181,10 @@ public class AfterScreenIknow : MonoBehaviour {
 
     public void btnIknowClick () {
         if (isFirstPKGuide) {
-            PELRIMEXEventLogManager.instance.Tutorial ("MugameS_information_1", string.Empty, string.Empty);
+            IDSEventLogManager.instance.Tutorial ("MugameS_information_1", string.Empty, string.Empty);
         }
         else if (isSecondPKGuide) {
-            PELRIMEXEventLogManager.instance.Tutorial ("MugameS_information_2", string.Empty, string.Empty);
+            IDSEventLogManager.instance.Tutorial ("MugameS_information_2", string.Empty, string.Empty);
         }
         Singleton<GameScreenController>.Instance.SwitchToScreen (GameScreenController.ScreenType.AfterscreenPVP);
 

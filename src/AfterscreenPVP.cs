@@ -234,7 +234,7 @@ public class AfterscreenPVP : MonoBehaviour {
             if (playerWin) {
                 WinGO.SetActive (true);
                 FailGO.SetActive (false);
-				PELRIMEXEventLog.OutGame("battle_Success");
+				IDSEventLog.OutGame("battle_Success");
             }
             else {
                 WinGO.SetActive (false);
@@ -242,7 +242,7 @@ public class AfterscreenPVP : MonoBehaviour {
                 pvpCollectButtonGo.SetActive (false);
 
                 this.pvpFailBackgroundGo.SetActive (true);
-				PELRIMEXEventLog.OutGame("battle_Over");
+				IDSEventLog.OutGame("battle_Over");
             }
 
             if (playerWin) {
@@ -493,12 +493,12 @@ public class AfterscreenPVP : MonoBehaviour {
     public void OnCollect () {
         if (isFirstPKGuide) {
 
-            PELRIMEXEventLogManager.instance.Tutorial ("MugameS_reward_1", string.Empty, string.Empty);
+            IDSEventLogManager.instance.Tutorial ("MugameS_reward_1", string.Empty, string.Empty);
 
         }
         else if (isSecondPKGuide) {
 
-            PELRIMEXEventLogManager.instance.Tutorial ("MugameS_reward_2", string.Empty, string.Empty);
+            IDSEventLogManager.instance.Tutorial ("MugameS_reward_2", string.Empty, string.Empty);
 			
         }
         // The callback is cleared before leaving, so a late result cannot update this screen after
@@ -510,12 +510,12 @@ public class AfterscreenPVP : MonoBehaviour {
     public void OnCollect10Coins () {
         if (isFirstPKGuide) {
 
-            PELRIMEXEventLogManager.instance.Tutorial ("MugameS_reward_1_10Coins", string.Empty, string.Empty);
+            IDSEventLogManager.instance.Tutorial ("MugameS_reward_1_10Coins", string.Empty, string.Empty);
 
         }
         else if (isSecondPKGuide) {
 
-            PELRIMEXEventLogManager.instance.Tutorial ("MugameS_reward_2_10Coins", string.Empty, string.Empty);
+            IDSEventLogManager.instance.Tutorial ("MugameS_reward_2_10Coins", string.Empty, string.Empty);
 			
         }
         Singleton<DatabaseHandler>.Instance.actionBattleResult = null;
@@ -530,20 +530,20 @@ public class AfterscreenPVP : MonoBehaviour {
         GameStateManager.GamePaused.Value = false;
         // The bonus adds the received amounts once more, which doubles them; each zero reward is
         // skipped.
-        PELRIMEXBonusManager.Instance.BeginGetbonusTrans(PELRIMEXBonusID.BalltleResult10Coin);
+        IDSBonusManager.Instance.BeginGetbonusTrans(IDSBonusID.BalltleResult10Coin);
         if (receiveCoinCount > 0)
         {
-            PELRIMEXBonusManager.Instance.PrepareBonus_Coin(receiveCoinCount);
+            IDSBonusManager.Instance.PrepareBonus_Coin(receiveCoinCount);
         }
         if (receivegemsCount > 0)
         {
-            PELRIMEXBonusManager.Instance.PrepareBonus_Gems(receivegemsCount);
+            IDSBonusManager.Instance.PrepareBonus_Gems(receivegemsCount);
         }
         if (receiveExpCount > 0)
         {
-            PELRIMEXBonusManager.Instance.PrepareBonus_Exp(receiveExpCount);
+            IDSBonusManager.Instance.PrepareBonus_Exp(receiveExpCount);
         }
-        PELRIMEXBonusManager.Instance.CommitGetBonusTrans(this.get10CoinsSucess);
+        IDSBonusManager.Instance.CommitGetBonusTrans(this.get10CoinsSucess);
     }
 
     public void get10CoinsSucess(bool sucess)

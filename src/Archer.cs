@@ -36,7 +36,7 @@ public class Archer : BaseUnit
             jumpTimeout += Time.deltaTime;
 
         //Check if the controller is not the tap and change the value of the lean angle on the weapon.
-        if (controllerType == ControllerType.Virtual || controllerType == ControllerType.ArrWalk || controllerType == ControllerType.JoyWalk || controllerType == ControllerType.JoyWalkSwing)
+        if (controllerType == ControllerType.ArrWalk || controllerType == ControllerType.JoyWalk || controllerType == ControllerType.JoyWalkSwing)
             myWeapon.leanAngle = myAnimatorManager.GetIdleLean();
         else
             myWeapon.leanAngle = Singleton<TapControllerManager>.Instance.GetActualTapController().moveX;
@@ -52,13 +52,13 @@ public class Archer : BaseUnit
 
         myAnimatorManager.SetWalkSpeed(0);
 
-        Singleton<AudioManager>.Instance.PlayEffect(Singleton<AudioGame>.Instance.comboActivate, loop: false, volume: 1);
+        Singleton<AudioManager>.Instance.PlayEffect(Singleton<AudioGame>.Instance.comboActivate, loop: false, pitch: 1);
         Haptics.FireSelectionFeedback();
 
         ResetComboTimeout(activeComboIndex);
         combos.StartCombo(activeComboIndex);
 
-        if (team == Team.TeamOne)
+        if (team == Team.Player)
         {
             Singleton<GameSettings>.Instance.gameAnalyticsData.round_data.combos_used++;
             Singleton<GameSettings>.Instance.gameAnalyticsData.match_data.combos_used++;
@@ -208,15 +208,15 @@ public class Archer : BaseUnit
 
             myAnimatorManager.SetWalkSpeed(0);
 
-            Singleton<AudioManager>.Instance.PlayEffect(Singleton<AudioGame>.Instance.comboActivate, loop: false, volume: 1);
+            Singleton<AudioManager>.Instance.PlayEffect(Singleton<AudioGame>.Instance.comboActivate, loop: false, pitch: 1);
             Haptics.FireSelectionFeedback();
 
             ResetComboTimeout(activeComboIndex);
             combos.StartCombo(activeComboIndex);
 
-            // Team one counts as combos used, the other team as combos against, at round and match
+            // The player team counts as combos used, the other team as combos against, at round and match
             // level.
-            if (team == Team.TeamOne)
+            if (team == Team.Player)
             {
                 Singleton<GameSettings>.Instance.gameAnalyticsData.round_data.combos_used++;
                 Singleton<GameSettings>.Instance.gameAnalyticsData.match_data.combos_used++;
@@ -238,7 +238,7 @@ public class Archer : BaseUnit
     public Projectile FireWeapon(float lean = 0.0f)
     {
         // Otro mando se lo pasa fijo
-        if (controllerType == ControllerType.Virtual || controllerType == ControllerType.ArrWalk || controllerType == ControllerType.JoyWalk || controllerType == ControllerType.JoyWalkSwing)
+        if (controllerType == ControllerType.ArrWalk || controllerType == ControllerType.JoyWalk || controllerType == ControllerType.JoyWalkSwing)
         {
             if(Singleton<GameSettings>.Instance.isOnlineMultiplayerGame && !photonView.isMine)
                 return myWeapon.FireProjectile(lean);

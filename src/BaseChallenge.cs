@@ -76,7 +76,7 @@ public struct ChallengeData
         }
         else //not yet started
         {
-            if(type == ChallengeType.Card)//exchange cards
+            if(type == ChallengeType.Main)//exchange cards
             {
                 result = ChallengeStateEnum.WaitingForStart;
             }
@@ -87,11 +87,11 @@ public struct ChallengeData
         }
 
         ChallengePlayerData myData = GetMyPlayerData();
-        // A player still queued for start overrides the time-based state: Card goes back to Join
+        // A player still queued for start overrides the time-based state: Main goes back to Join
         // and other types to invite.
         if(myData.playerID == GameSettings.Instance.playerData.id && myData.claimState == (int)ChallengeClaimSate.IN_QUEUE_FOR_START)
         {
-            if (type == ChallengeType.Card) //exchange cards
+            if (type == ChallengeType.Main) //exchange cards
             {
                 result = ChallengeStateEnum.Join;
             }

@@ -770,7 +770,7 @@ public abstract class BaseUnit : MonoBehaviour, IPunObservable
 
 		// Drops come only from enemies, outside local multiplayer, and only after the tutorial
 		// start stage.
-		bool shouldGenerateDrop = !(GameSettings.Instance.isLocalMultiplayerGame) && team == Team.Enemy && NewTutorialManager.Instance.MainTutorialState > NewTutorialManager.TutorialState.StartTutorial;
+		bool shouldGenerateDrop = !(GameSettings.Instance.isLocalMultiplayerGame) && team == Team.Enemy && NewTutorialManager.Instance.MainTutorialState > NewTutorialState.FirstGame;
 		if (shouldGenerateDrop)
 		{
 			DropManager.Instance.GenerateDrop(this.myTransform);

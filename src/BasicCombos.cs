@@ -103,12 +103,12 @@ public abstract class BasicCombos: MonoBehaviour
     }
 
     /// <summary>
-    /// Human team hits go on the PlayerWeapon layer and every other team on EnemyWeapon.
+    /// Player team hits go on the PlayerWeapon layer and every other team on EnemyWeapon.
     /// </summary>
     public void SetTeam(Team t)
     {
         team = t;
-        if (t == Team.Human)
+        if (t == Team.Player)
         {
             layer = LayerMask.NameToLayer("PlayerWeapon");
         }

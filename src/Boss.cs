@@ -307,7 +307,7 @@ public class Boss : BaseUnit {
     }
 
     public void FireProjectile() {
-        myWeapon.FireProjectile();
+        myWeapon.FireProjectile(0f);
     }
 
     public void ExecuteInjureLoopEvent() {

@@ -71,8 +71,8 @@ public class CageTrap : BaseObstacle
 		capturedUnit.MyAnimatorManager.SetWalkSpeed(0f);
 		capturedUnit.MyAnimatorManager.SetUpperLayerWeight(0f);
 		capturedUnit.MyAnimatorManager.PlayCageAnimation(capturedUnit.IsLookingLeft);
-		// The mini game only opens for team A, and not in local multiplayer.
-		if (!Singleton<GameSettings>.Instance.isLocalMultiplayerGame && capturedUnit.team == Team.A)
+		// The mini game only opens for the player team, and not in local multiplayer.
+		if (!Singleton<GameSettings>.Instance.isLocalMultiplayerGame && capturedUnit.team == Team.Player)
 		{
 			Singleton<MiniGamesManager>.Instance.ActivateMiniGame(MiniGame.cage, duration, this);
 		}
@@ -82,7 +82,7 @@ public class CageTrap : BaseObstacle
 		}
 		Singleton<AudioManager>.Instance.PlayEffect(cageCloseSound);
 		animation.Play();
-		capturedUnit.SetBlockTouches(blockTouch: true, duration);
+		capturedUnit.SetBlockTouches(state: true, duration);
 		positionCoroutine = StartCoroutine(IE_PositionUpdate(t));
 		float elapsed = 0f;
 		while (elapsed < duration)
@@ -133,7 +133,7 @@ public class CageTrap : BaseObstacle
 	{
 		if ((bool)capturedUnit && !capturedUnit.IsDead)
 		{
-			capturedUnit.SetBlockTouches(blockTouch: false);
+			capturedUnit.SetBlockTouches(state: false);
 			capturedUnit.MyAnimatorManager.PlayIdleAnimation();
 			capturedUnit.MyAnimatorManager.RestoreWeight();
 			capturedUnit = null;

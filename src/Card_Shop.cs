@@ -295,7 +295,7 @@ public class Card_Shop : MonoBehaviour
             
         });
         // This is logged when the popup opens, not when the purchase completes.
-        PELRIMEXEventLogManager.instance.Shop("Skin_buy", "2", unitData.uniqueID.ToString());
+        IDSEventLogManager.instance.Shop("Skin_buy", "2", unitData.uniqueID.ToString());
     }
 
     void ShowUnlockFromChestText(int price , int currencyType)
@@ -357,7 +357,7 @@ public class Card_Shop : MonoBehaviour
 
 
         });
-        PELRIMEXEventLogManager.instance.Shop("Role_buy", "2", unitData.uniqueID.ToString());
+        IDSEventLogManager.instance.Shop("Role_buy", "2", unitData.uniqueID.ToString());
         
     }
 
@@ -369,7 +369,7 @@ public class Card_Shop : MonoBehaviour
         {
             // On success the shop jumps to nav tab 4. A failure does nothing.
             Singleton<UIScreenController>.Instance.GetScreen<UIShop>(UIScreenType.Shop).OnNavBarClicked(4);
-            PELRIMEXEventLogManager.instance.Shop("Role_buy", "3", unitData.uniqueID.ToString());
+            IDSEventLogManager.instance.Shop("Role_buy", "3", unitData.uniqueID.ToString());
         }
         else
         {

@@ -35,7 +35,7 @@ public class ChallengePopup : PopupTemplate
 		Singleton<PopupManager>.Instance.CanHide = true;
 		Init();
 
-	    PELRIMEXEventLog.OutGame("Battle_5_person_Page");
+	    IDSEventLog.OutGame("Battle_5_person_Page");
     }
 
 	public void RequestChallengesData() 

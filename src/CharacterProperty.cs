@@ -1,14 +1,10 @@
 using UnityEngine;
 using UnityEngine.UI;
 using System.Collections;
-using Spine.Unity.Modules;
 using System.Collections.Generic;
-using DG.Tweening;
 using System;
 using UnityEngine.Serialization;
 
-using Spine.Unity;
-using Spine;
 using UnityEngine.Events;
 using UnityStandardAssets.ImageEffects;
 using I2.Loc;

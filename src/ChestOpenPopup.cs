@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using I2.Loc;
 using UnityEngine.UI;
-using Afterscreen;
+using static Afterscreen;
 
 public class ChestOpenPopup :  PopupTemplate
 {
@@ -183,9 +183,9 @@ public class ChestOpenPopup :  PopupTemplate
 		//请求consumables;
 		StartCoroutine(Singleton<DatabaseHandler>.Instance.IE_RequestConsumables(0));
 
-			PELRIMEXBonusManager.Instance.RequestBonusSetting(PELRIMEXBonusID.ChestExtraBonus, OnExtraBonusSettingCallback);
+			IDSBonusManager.Instance.RequestBonusSetting(IDSBonusID.ChestExtraBonus, OnExtraBonusSettingCallback);
 
-		PELRIMEXEventLog.OutGame("Box_Page");
+		IDSEventLog.OutGame("Box_Page");
 	}
 
 	private void checkAdsState()
@@ -195,7 +195,7 @@ public class ChestOpenPopup :  PopupTemplate
 			extraCollectBtnUIScale.enabled                  = true;
 			extrabuttonCmp.interactable = true;
 			extrabuttonImage.color      = extrabuttonImageColor;
-			PELRIMEXEventLog.AdEvent("Ad_Additionalrewards", 1, 0, 0);
+			IDSEventLog.AdEvent("Ad_Additionalrewards", 1, 0, 0);
 		}
 		else
 		{
@@ -366,7 +366,7 @@ public class ChestOpenPopup :  PopupTemplate
 
 	void ParseCustomData()
 	{
-		cardsList = GetCardsData(popupData.customData);
+		cardsList = GetCardsData((Dictionary<string, string>)popupData.customData);
 	}
 
 	/// <summary>
@@ -688,7 +688,7 @@ public class ChestOpenPopup :  PopupTemplate
 		else
 		{
 			tipDialog.SetActive(true);
-			PELRIMEXEventLog.AdEvent("Ad_Additionalrewards_second", 1, 0, 0);
+			IDSEventLog.AdEvent("Ad_Additionalrewards_second", 1, 0, 0);
 		}
 	}
 
@@ -707,7 +707,7 @@ public class ChestOpenPopup :  PopupTemplate
 
         if ((int)Singleton<GameSettings>.Instance.saveData.tutorialState <= 2)
         {
-            PELRIMEXEventLogManager.instance.Tutorial("Click_to_collect", "0", string.Empty);
+            IDSEventLogManager.instance.Tutorial("Click_to_collect", "0", string.Empty);
         }
 
         Singleton<CurrencyBar>.Instance.SetActive(true);
@@ -716,7 +716,7 @@ public class ChestOpenPopup :  PopupTemplate
 
         hideTipdialog();
 
-        PELRIMEXEventLog.AdEvent("Ad_Additionalrewards_click", 1, 0, 0);
+        IDSEventLog.AdEvent("Ad_Additionalrewards_click", 1, 0, 0);
 
     }
 
@@ -729,7 +729,7 @@ public class ChestOpenPopup :  PopupTemplate
         doNewCollect();
         if ((int)Singleton<GameSettings>.Instance.saveData.tutorialState <= 2)
         {
-            PELRIMEXEventLogManager.instance.Tutorial("Click_to_collect", "0", string.Empty);
+            IDSEventLogManager.instance.Tutorial("Click_to_collect", "0", string.Empty);
         }
 
         Singleton<CurrencyBar>.Instance.SetActive(true);
@@ -753,7 +753,7 @@ public class ChestOpenPopup :  PopupTemplate
 
             if (type == 1)
             {
-                PELRIMEXEventLog.AdEvent("Ad_Additionalrewards_click", 2, 0, 0);
+                IDSEventLog.AdEvent("Ad_Additionalrewards_click", 2, 0, 0);
             }
         }
         else
@@ -772,9 +772,9 @@ public class ChestOpenPopup :  PopupTemplate
 	{
 		effectCheckCloseIsFromExtraBonus = true;
 		// 额外的bonus
-		PELRIMEXBonusManager.Instance.BeginGetbonusTrans(PELRIMEXBonusID.ChestExtraBonus);
-		PELRIMEXBonusManager.Instance.PrepareBonus_ListCardData(extraCardDatas);
-		PELRIMEXBonusManager.Instance.CommitGetBonusTrans(extraBonusCollectCallBack);
+		IDSBonusManager.Instance.BeginGetbonusTrans(IDSBonusID.ChestExtraBonus);
+		IDSBonusManager.Instance.PrepareBonus_ListCardData(extraCardDatas);
+		IDSBonusManager.Instance.CommitGetBonusTrans(extraBonusCollectCallBack);
 
 		int coinScore = 0;
 		int gemScore  = 0;
@@ -795,7 +795,7 @@ public class ChestOpenPopup :  PopupTemplate
 			}
 		}
         
-        PELRIMEXEventLog.AdEvent("Ad_Additionalrewards", 2, coinScore, gemScore);
+        IDSEventLog.AdEvent("Ad_Additionalrewards", 2, coinScore, gemScore);
     }
 
     private void extraBonusCollectCallBack(bool sucess)

@@ -2,7 +2,7 @@ using UnityEngine;
 using LitJson;
 
 /// <summary>
-/// none is last, with value 4.
+/// none has value 4; euro (real money) comes after it so the stored values keep their meaning.
 /// </summary>
 public enum Currency
 {
@@ -10,5 +10,6 @@ public enum Currency
     gems,
     keys,
     free,
-    none
+    none,
+    euro
 }

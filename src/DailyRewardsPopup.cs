@@ -1,10 +1,7 @@
 using UnityEngine;
 using System.Collections;
 using UnityEngine.UI;
-using Sfs2X.Entities.Data;
-using Sfs2X.Core;
 using System.Collections.Generic;
-using DG.Tweening;
 using System;
 
 public class DailyRewardsPopup : PopupTemplate
@@ -244,7 +241,7 @@ public class DailyRewardsPopup : PopupTemplate
             // reward is GemsConfig[2], which is 30; the count must stay below the array length of
             // 5.
             IDSBonusManager.Instance.PrepareBonus_Gems(GemsConfig[currentDiamondCount]);
-            IDSBonusManager.Instance.CommitGetBonusTrans();
+            IDSBonusManager.Instance.CommitGetBonusTrans(null);
 
             // The server's "val" becomes the new count and the list is rebuilt from it; the local
             // increment below only covers the time until that reply arrives.
@@ -272,7 +269,7 @@ public class DailyRewardsPopup : PopupTemplate
 
             IDSBonusManager.Instance.BeginGetbonusTrans(IDSBonusID.DailyRwards);
             IDSBonusManager.Instance.PrepareBonus_Coin(CoinsConfig[currentCoinCount]);
-            IDSBonusManager.Instance.CommitGetBonusTrans();
+            IDSBonusManager.Instance.CommitGetBonusTrans(null);
             StartCoroutine(Singleton<DatabaseHandler>.Instance.IE_RequestUpdateFlag(2, 1, (Dictionary<string, string> data) =>
             {
                 if (data.ContainsKey("val"))

@@ -9,7 +9,7 @@ public class DeathPlane : MonoBehaviour {
 			BaseUnit unit = c.rigidbody.GetComponent<BaseUnit>();
 			// In the tutorial, hostile units are not killed. They are moved 15 units back toward
 			// the centre.
-			if(Singleton<GameController>.Instance.tutorial && unit.team == BaseUnit.TEAM.HOSTILE) {
+			if(Singleton<GameController>.Instance.tutorial && unit.team == Team.Enemy) {
 				unit.MyTransform.position = new Vector3(c.contacts[0].point.x > 0 ? c.contacts[0].point.x - 15f : c.contacts[0].point.x + 15f, 0.5f, 0);
 				return;
 			}

@@ -1,7 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using Sfs2X;
-using Sfs2X.Core;
 
 public class DebugPopup : PopupTemplate
 {

@@ -65,8 +65,8 @@ public class EndedChallengeState : AbstractChallengeState
 
 		if (activeReward == false)
 		{
-			// A LastPlayer challenge with no reward reuses the claim button as a retry.
-			if (myChallenge.data.type == ChallengeType.LastPlayer)
+			// A main challenge with no reward reuses the claim button as a retry.
+			if (myChallenge.data.type == ChallengeType.Main)
 			{
 				claim.gameObject.SetActive(true);
 				claimText.text = ScriptLocalization.Get("buttonTryAgain");

@@ -112,7 +112,7 @@ public class ExplodingBarrel : BaseObstacle
 			myProps.SetFloat("_Multiplier", 80f);
 			myRenderers[i].SetPropertyBlock(myProps);
 		}
-		yield return new WaitForSeconds(0.1f, realtime: true);
+		yield return new WaitForSeconds(0.1f, shouldPause: true);
 		for (int j = 0; j < myRenderers.Length; j++)
 		{
 			myRenderers[j].SetPropertyBlock(null);
@@ -152,7 +152,7 @@ public class ExplodingBarrel : BaseObstacle
 				}
 				Object.Instantiate(destroyParticles, myTransform.position + Vector3.one * 0.2f, Quaternion.identity);
 			}
-			Singleton<GameController>.Instance.ExplodeInArea(myTransform.position, damage, damageArea, _ignoreKillstreak: false, hitOnlyPlayer, _ignoreGlassHit: false);
+			Singleton<GameController>.Instance.ExplodeInArea(myTransform.position, damage, damageArea, ignoreHeight: false, hitOnlyPlayer, hitOnlyEnemy: false);
 			audioSource.Stop();
 			if (!preload)
 			{
@@ -169,7 +169,7 @@ public class ExplodingBarrel : BaseObstacle
 
 	private IEnumerator IE_ExplodeDelayed(float delay)
 	{
-		yield return new WaitForSeconds(delay, realtime: true);
+		yield return new WaitForSeconds(delay, shouldPause: true);
 		Explode();
 	}
 

@@ -143,7 +143,7 @@ public class FacebookChallenge : BaseChallenge
 		if (actualState == ChallengeStateEnum.InProgress && Singleton<SocialManager>.Instance.IsFBInitializedAndLogged ()) {
 
 			ChallengePlayerData playerData = GetPlayerData ();
-			consumables.Init (Singleton<GameSettings>.Instance.playerData.consumables, playerData.consumables, (int)ChallengeType.FB);
+			consumables.Init (Singleton<GameSettings>.Instance.playerData.consumables, playerData.consumables, (int)ChallengeType.Facebook);
 
 		} else {
 			consumables.Hide ();

@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using Facebook.Unity;
 
 [Serializable]
 public struct FacebookRequest

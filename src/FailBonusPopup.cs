@@ -1,6 +1,4 @@
 using UnityEngine;
-using Sfs2X.Entities.Data;
-using Sfs2X.Core;
 using UnityEngine.UI;
 
 public class FailBonusPopup : PopupTemplate

@@ -497,7 +497,7 @@ public class FriendBattle : PopupTemplate {
         // Every client that reaches this point raises the event to all receivers, so each client
         // may get LoginPhoton more than once. The master's level choice is not forced on the other
         // client.
-        PhotonNetwork.RaiseEvent((byte)PhotonEvent.LoginPhoton, Singleton<GameSettings>.Instance.GetRandomLevel(), true, new RaiseEventOptions
+        PhotonNetwork.RaiseEvent((byte)PhotonEvent.LoadLevel, Singleton<GameSettings>.Instance.GetRandomLevel(), true, new RaiseEventOptions
         {
             Receivers = ReceiverGroup.All
         });
@@ -637,7 +637,7 @@ public class FriendBattle : PopupTemplate {
         PhotonEvent eventType = (PhotonEvent)eventCode;
         switch (eventType)
         {
-            case PhotonEvent.LoginPhoton:
+            case PhotonEvent.LoadLevel:
                 Singleton<PopupManager>.Instance.CanHide = true;
                 Hide();
                 Singleton<GameSettings>.Instance.LoadLevel((string)content);

@@ -168,7 +168,7 @@ public class GameController : Singleton<GameController>
 
 		// Offline games start their fade here. Online games wait for the PVPTimeMatch event, which
 		// calls RealStartGameInPVP.
-		if (NewTutorialManager.Instance.MainTutorialState > NewTutorialState.None || GameSettings.Instance.isLocalGameOnly)
+		if (NewTutorialManager.Instance.MainTutorialState > NewTutorialState.FirstGame || GameSettings.Instance.isLocalGameOnly)
 		{
 			if (!GameSettings.Instance.isOnlineMultiplayerGame)
 			{
@@ -683,7 +683,7 @@ public class GameController : Singleton<GameController>
 
 				enemyBot = enemy.gameObject.AddComponent<Bot>();
 
-				if (challengeData.challengeType == ChallengeType.Basic)
+				if (challengeData.challengeType == ChallengeType.Main)
 				{
 					int opponentLevel = challengeData.opponentIndex + 1;
 					int round = challengeData.roundIndex;
@@ -919,7 +919,7 @@ public class GameController : Singleton<GameController>
 				roundResult = "win";
 				// A round won without taking damage gives a 5 xp bonus and the flawless outro.
 				// This bonus is not given in challenges or in the first tutorial fight.
-				if (!CameraControl.Instance.Player.IsDamaged && !GameSettings.Instance.isChallengeGame && NewTutorialManager.Instance.MainTutorialState != NewTutorialState.None)
+				if (!CameraControl.Instance.Player.IsDamaged && !GameSettings.Instance.isChallengeGame && NewTutorialManager.Instance.MainTutorialState != NewTutorialState.FirstGame)
 				{
 					GameSettings.Instance.dropCollectedData.expBonus += 5;
 					yield return endOutro.PlayFlawless();
@@ -1184,7 +1184,7 @@ public class GameController : Singleton<GameController>
 				string gameMode = "tournament";
 				if (GameSettings.Instance.isChallengeGame)
 				{
-					if (GameSettings.Instance.challengeGameData.challengeType == ChallengeType.Basic)
+					if (GameSettings.Instance.challengeGameData.challengeType == ChallengeType.Main)
 					{
 						gameMode = "main_challenge";
 					} else
@@ -1384,7 +1384,7 @@ public class GameController : Singleton<GameController>
 				if (GameSettings.Instance.selectedTournament > -1)
 				{
 					GameSettings.Instance.lastBattleResults = br;
-					if (NewTutorialManager.Instance.MainTutorialState != NewTutorialState.None)
+					if (NewTutorialManager.Instance.MainTutorialState != NewTutorialState.FirstGame)
 					{
 						GameSettings.Instance.showLastBattleResults = true;
 					}
@@ -1399,14 +1399,14 @@ public class GameController : Singleton<GameController>
 
 				// The first fight finishes the main tutorial step and returns straight to the menu
 				// without the result screen.
-				if (NewTutorialManager.Instance.MainTutorialState == NewTutorialState.None)
+				if (NewTutorialManager.Instance.MainTutorialState == NewTutorialState.FirstGame)
 				{
 					NewTutorialManager.Instance.MainGuideStateFinish(NewTutorialState.FirstGame);
 					skipAfterscreen = true;
 					IDSEventLogManager.instance.Tutorial("Novicecheckpoint_victory", string.Empty, string.Empty);
 				}
 
-				if (myWins > enemyWins && !CameraControl.Instance.Player.IsDamaged && !GameSettings.Instance.isChallengeGame && NewTutorialManager.Instance.MainTutorialState != NewTutorialState.None)
+				if (myWins > enemyWins && !CameraControl.Instance.Player.IsDamaged && !GameSettings.Instance.isChallengeGame && NewTutorialManager.Instance.MainTutorialState != NewTutorialState.FirstGame)
 				{
 					GameSettings.Instance.dropCollectedData.expBonus += 5;
 				}
@@ -1499,7 +1499,7 @@ public class GameController : Singleton<GameController>
 						() => DatabaseHandler.Instance.IE_SendChallengeScore(myCharID, myCharLevel, chType, chRoundResult)
 					);
 
-					string eventCategory = (chType == ChallengeType.Basic) ? "main_score" : "fb_Score";
+					string eventCategory = (chType == ChallengeType.Main) ? "main_score" : "fb_Score";
 					Analytics.Instance.logChallengeEvent (eventCategory, "round" + (roundNum + 1), chRoundResult);
 				}
 			} else

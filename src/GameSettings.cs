@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine.SceneManagement;
 using System;
-using sw.soft.tzys;
 
 public class GameSettings : Singleton<GameSettings>
 {
@@ -122,7 +121,7 @@ public class GameSettings : Singleton<GameSettings>
 	public bool isInRole = false;
 	public bool isInPVP_RoleSelect = false;
 	public bool isFromMainUI = false;
-	public enumFailGuideState failGuideState = enumFailGuideState.none;
+	public enumFailGuideState failGuideState = enumFailGuideState.None;
 
 	public int BattleResultAddedCoinCount;
 	public int BattleResultAddedDiamodeCount;
@@ -621,7 +620,7 @@ public class GameSettings : Singleton<GameSettings>
 		}
 		else
 		{
-            if (Singleton<NewTutorialManager>.Instance.MainTutorialState == NewTutorialState.Start)
+            if (Singleton<NewTutorialManager>.Instance.MainTutorialState == NewTutorialState.FirstGame)
                 return 1;
             if (selectedTournament < 0)
             {
@@ -678,7 +677,7 @@ public class GameSettings : Singleton<GameSettings>
 	{
 		for (int i = 0; i < challengesData.Count; i++)
 		{
-			if (challengesData[i].type == ChallengeType.Area)
+			if (challengesData[i].type == ChallengeType.Main)
 			{
 				if (challengesData[i].challengeState == ChallengeStateEnum.InProgress || challengesData[i].challengeState == ChallengeStateEnum.Ended)
 				{
@@ -1126,7 +1125,7 @@ public class GameSettings : Singleton<GameSettings>
 	{
 		saveData.skinOfferCount ++;
 
-        if (Singleton<NewTutorialManager>.Instance.MainTutorialState > NewTutorialState.Start)
+        if (Singleton<NewTutorialManager>.Instance.MainTutorialState > NewTutorialState.FirstGame)
 		{
 			Singleton<AudioManager>.Instance.StopMusic (false);
 		}

@@ -62,7 +62,7 @@ public class GameTutorialManager : MonoBehaviour {
 	// Use this for initialization
 	void Start () {
 		this.sd = GameSettings.Instance.saveData;
-		if (NewTutorialManager.Instance.MainTutorialState == TutorialState.Showing) {
+		if (NewTutorialManager.Instance.MainTutorialState == NewTutorialState.FirstGame) {
 			if (GameSettings.Instance.isLocalGameOnly) {
 				return;
 			}
@@ -170,7 +170,7 @@ public class GameTutorialManager : MonoBehaviour {
 	
 	// Update is called once per frame
 	void Update () {
-		if (NewTutorialManager.Instance.MainTutorialState == TutorialState.Showing) {
+		if (NewTutorialManager.Instance.MainTutorialState == NewTutorialState.FirstGame) {
 			waitTimer += Time.deltaTime;
 
             // No step logic runs until the timer passes waitTarget, which stays at 1, so each step

@@ -342,7 +342,7 @@ public class HealthBarController : Singleton<HealthBarController> {
 			
 			// During the CPU fight tutorial the names from the opponent data are replaced with
 			// localized labels.
-			if(Singleton<NewTutorialManager>.Instance.MainTutorialState == NewTutorialManager.MainTutorialStates.fightTutorialCPUAction)
+			if(Singleton<NewTutorialManager>.Instance.MainTutorialState == NewTutorialState.FirstGame)
 			{
 				playerInfo.name.text = I2.Loc.ScriptLocalization.Get("youTitle");
 				enemyInfo.name.text = I2.Loc.ScriptLocalization.Get("trainingTitle");

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System;
-using SA.Common.Models;
 
 public class IDSEventLog
 {

@@ -227,7 +227,7 @@ public class LeaderboardChallenge : MonoBehaviour
 		// The popup can't be closed while the claim is pending. OnFailedClaim re-enables it.
 		Singleton<PopupManager>.Instance.CanHide = false;
 		// Sends the same 3 - rewardIndex value used for the chest sprite.
-		Singleton<DatabaseHandler>.Instance.SendChestRewardRequest (0, -1, (int)ChestType.ChallengeLeaderboard, 3 - rewardIndex);
+		Singleton<DatabaseHandler>.Instance.SendChestRewardRequest (0, -1, (int)ChestType.challenge, 3 - rewardIndex);
 	}
 
 	public void OnFailedClaim () {

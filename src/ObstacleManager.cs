@@ -152,7 +152,7 @@ public class ObstacleManager : Singleton<ObstacleManager> {
 		}
 		// Consumable counts are only set once the tutorial is past gameplay; otherwise the
 		// inspector value stays.
-		if (Singleton<GameSettings>.Instance.saveData.tutorialState > TutorialStates.Gameplay) {
+		if (Singleton<GameSettings>.Instance.saveData.tutorialState > TutorialState.FirstGame) {
 			if (Singleton<GameSettings>.instance.isOnlineMultiplayerGameSimulate) {
 				availableConsumables = 0;
 			} else if (!Singleton<GameSettings>.Instance.isChallengeGame) {

@@ -163,7 +163,7 @@ public class PVPSeasonRewardPopup : PopupTemplate
         // new-season popup, which clears the summary when it closes.
         if (!Singleton<GameSettings>.Instance.seasonStartPVPSummary.seasonAwardInfo.isSeason)
         {
-            IDSBonusManager.Instance.RequestChestBonus(ChestType.seasonChest);
+            IDSBonusManager.Instance.RequestChestBonus(ChestType.seasonChest, mAwardInfo.AwardChestID);
             Singleton<GameSettings>.Instance.seasonStartPVPSummary = null;
 
         }

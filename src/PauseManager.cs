@@ -109,9 +109,9 @@ public class PauseManager : MonoBehaviour
 
     public void OnButtonShow()
     {
-        // Pause is blocked before the tutorial passes BATTLE_START unless the game is local only,
+        // Pause is blocked before the tutorial passes the first game unless the game is local only,
         // and also while the game is already paused, so a second call can't stack.
-        if (NewTutorialManager.Instance.MainTutorialState <= MainTutorialState.BATTLE_START
+        if (NewTutorialManager.Instance.MainTutorialState <= NewTutorialState.FirstGame
             && !GameSettings.Instance.isLocalGameOnly 
             || GameStateManager.GamePaused.Value)
         {

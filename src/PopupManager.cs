@@ -248,7 +248,7 @@ public class PopupManager : Singleton<PopupManager>
 		if (Singleton<CurrencyBar>.Instance != null)
 		{
 			// The currency bar stays hidden until HidePopupCallback turns it back on.
-			Singleton<CurrencyBar>.Instance.SetActive(active: false);
+			Singleton<CurrencyBar>.Instance.SetActive(state: false);
 		}
 		switch (data.popupType)
 		{
@@ -689,43 +689,43 @@ public class PopupManager : Singleton<PopupManager>
 
 	public void ShowBattleResultsPopup()
 	{
-		PopupData item = new PopupData(PopupType.BattleResults, showPromo: true, null, null, null);
+		PopupData item = new PopupData(PopupType.BattleResults, canHideOnShow: true, null, null, null);
 		popupPool.Add(item);
 	}
 
 	public void ShowNameChangePopup()
 	{
-		PopupData item = new PopupData(PopupType.NameChange, showPromo: false, null, null, null);
+		PopupData item = new PopupData(PopupType.NameChange, canHideOnShow: false, null, null, null);
 		popupPool.Add(item);
 	}
 
 	public void ShowOptionsPopup()
 	{
-		PopupData item = new PopupData(PopupType.Options, showPromo: true, null, null, null);
+		PopupData item = new PopupData(PopupType.Options, canHideOnShow: true, null, null, null);
 		popupPool.Add(item);
 	}
 
 	public void ShowDebugPopup()
 	{
-		PopupData item = new PopupData(PopupType.Debug, showPromo: true, null, null, null);
+		PopupData item = new PopupData(PopupType.Debug, canHideOnShow: true, null, null, null);
 		popupPool.Add(item);
 	}
 
 	public void ShowKeysPopup()
 	{
-		PopupData item = new PopupData(PopupType.Keys, showPromo: true, null, null, null);
+		PopupData item = new PopupData(PopupType.Keys, canHideOnShow: true, null, null, null);
 		popupPool.Add(item);
 	}
 
 	public void ShowDailyBonusPopup()
 	{
-		PopupData item = new PopupData(PopupType.DailyBonus, showPromo: true, null, null, null);
+		PopupData item = new PopupData(PopupType.DailyBonus, canHideOnShow: true, null, null, null);
 		popupPool.Add(item);
 	}
 
 	public void ShowOneTimeOfferPopup()
 	{
-		PopupData item = new PopupData(PopupType.OneTimeOffer, showPromo: true, null, null, null);
+		PopupData item = new PopupData(PopupType.OneTimeOffer, canHideOnShow: true, null, null, null);
 		popupPool.Add(item);
 	}
 
@@ -742,7 +742,7 @@ public class PopupManager : Singleton<PopupManager>
 	/// </summary>
 	public void ShowHelpPopup(PopupType type)
 	{
-		PopupData item = new PopupData(type, showPromo: true, null, null, null);
+		PopupData item = new PopupData(type, canHideOnShow: true, null, null, null);
 		popupPool.Add(item);
 	}
 
@@ -760,7 +760,7 @@ public class PopupManager : Singleton<PopupManager>
 
 	public void ShowQuitPopup()
 	{
-		PopupData item = new PopupData(PopupType.Quit, showPromo: false, null, null, null);
+		PopupData item = new PopupData(PopupType.Quit, canHideOnShow: false, null, null, null);
 		popupPool.Add(item);
 	}
 
@@ -770,13 +770,13 @@ public class PopupManager : Singleton<PopupManager>
 
 	public void ShowNotificationsPopup()
 	{
-		PopupData item = new PopupData(PopupType.Notifications, showPromo: true, null, null, null);
+		PopupData item = new PopupData(PopupType.Notifications, canHideOnShow: true, null, null, null);
 		popupPool.Add(item);
 	}
 
 	public void ShowStarterpackOffer()
 	{
-		PopupData item = new PopupData(PopupType.StartpackOffer, showPromo: true, null, null, null);
+		PopupData item = new PopupData(PopupType.StartpackOffer, canHideOnShow: true, null, null, null);
 		popupPool.Add(item);
 	}
 
@@ -784,7 +784,7 @@ public class PopupManager : Singleton<PopupManager>
 	{
 		// The doubled amount is carried in the diamonds field. For example, with normalCoins 100
 		// and doubleCoins 200, the pop-up reads coins = 100 and diamonds = 200.
-		PopupData item = new PopupData(PopupType.DoubleCoin, showPromo: true, afterOk, afterCancel, null)
+		PopupData item = new PopupData(PopupType.DoubleCoin, canHideOnShow: true, afterOk, afterCancel, null)
 		{
 			coins = normalCoins,
 			diamonds = doubleCoins
@@ -795,55 +795,55 @@ public class PopupManager : Singleton<PopupManager>
 	public void ShowChallengePopup(ChallengeType type = ChallengeType.Main)
 	{
 		Debug.Log("Showing challenge popup");
-		PopupData item = new PopupData(PopupType.ChallengePopup, showPromo: true, null, null, type);
+		PopupData item = new PopupData(PopupType.ChallengePopup, canHideOnShow: true, null, null, type);
 		popupPool.Add(item);
 	}
 
 	public void ShowInviteChallengePopup(FacebookRequest request)
 	{
-		PopupData item = new PopupData(PopupType.InviteChallenge, showPromo: true, null, null, request);
+		PopupData item = new PopupData(PopupType.InviteChallenge, canHideOnShow: true, null, null, request);
 		popupPool.Add(item);
 	}
 
 	public void ShowMaintenanceWarningPopup()
 	{
-		PopupData item = new PopupData(PopupType.MaintenanceWarning, showPromo: true, null, null, null);
+		PopupData item = new PopupData(PopupType.MaintenanceWarning, canHideOnShow: true, null, null, null);
 		popupPool.Add(item);
 	}
 
 	public void ShowNewsPopup()
 	{
-		PopupData item = new PopupData(PopupType.News, showPromo: true, null, null, null);
+		PopupData item = new PopupData(PopupType.News, canHideOnShow: true, null, null, null);
 		popupPool.Add(item);
 	}
 
 	public void ShowScoreLeaderboardPopup()
 	{
-		PopupData item = new PopupData(PopupType.ScoreLeaderboard, showPromo: true, null, null, null);
+		PopupData item = new PopupData(PopupType.ScoreLeaderboard, canHideOnShow: true, null, null, null);
 		popupPool.Add(item);
 	}
 
 	public void ShowPVPRewardsInfoPopup()
 	{
-		PopupData item = new PopupData(PopupType.PVPRewardsInfoPopup, showPromo: true, null, null, null);
+		PopupData item = new PopupData(PopupType.PVPRewardsInfoPopup, canHideOnShow: true, null, null, null);
 		popupPool.Add(item);
 	}
 
 	public void ShowPVPLeaderboardPopup()
 	{
-		PopupData item = new PopupData(PopupType.PVPLeaderboardPopup, showPromo: true, null, null, null);
+		PopupData item = new PopupData(PopupType.PVPLeaderboardPopup, canHideOnShow: true, null, null, null);
 		popupPool.Add(item);
 	}
 
 	public void ShowPVPSeasonRewardPopup()
 	{
-		PopupData item = new PopupData(PopupType.PVPSeasonRewardPopup, showPromo: true, null, null, null);
+		PopupData item = new PopupData(PopupType.PVPSeasonRewardPopup, canHideOnShow: true, null, null, null);
 		popupPool.Add(item);
 	}
 
 	public void ShowPVPSeasonStartPopup(string seasonCurrentLevel)
 	{
-		PopupData item = new PopupData(PopupType.PVPSeasonStartPopup, seasonCurrentLevel, string.Empty);
+		PopupData item = new PopupData(PopupType.PVPSeasonStartPopup, _title: seasonCurrentLevel, _text: string.Empty);
 		popupPool.Add(item);
 	}
 
@@ -878,13 +878,13 @@ public class PopupManager : Singleton<PopupManager>
 	public void ShowFriendBattlePopup()
 	{
 		Debug.Log("Showing challenge popup");
-		PopupData item = new PopupData(PopupType.FriendBattle, showPromo: true, null, null, null);
+		PopupData item = new PopupData(PopupType.FriendBattle, canHideOnShow: true, null, null, null);
 		popupPool.Add(item);
 	}
 
 	public void ShowDailyRewardsPopup()
 	{
-		PopupData item = new PopupData(PopupType.DailyRewardPopup, showPromo: true, null, null, null);
+		PopupData item = new PopupData(PopupType.DailyRewardPopup, canHideOnShow: true, null, null, null);
 		popupPool.Add(item);
 	}
 
@@ -915,7 +915,7 @@ public class PopupManager : Singleton<PopupManager>
 		// is only removed where it was added.
 		if (Singleton<UIScreenController>.Instance != null && !UIScreenController.IsCurrentScreen(UIScreenType.UpgradeScreen))
 		{
-			Singleton<UIScreenController>.Instance.SetBlur(blurState: true);
+			Singleton<UIScreenController>.Instance.SetBlur(state: true);
 		}
 	}
 
@@ -926,7 +926,7 @@ public class PopupManager : Singleton<PopupManager>
 		faderState.PlayForwardFromStart();
 		if (Singleton<UIScreenController>.Instance != null && !UIScreenController.IsCurrentScreen(UIScreenType.UpgradeScreen))
 		{
-			Singleton<UIScreenController>.Instance.SetBlur(blurState: false);
+			Singleton<UIScreenController>.Instance.SetBlur(state: false);
 		}
 		// Undoes the 1000x scale that ShowEffects applies for ChestOpen.
 		faderAlpha.transform.localScale = Vector3.one;
@@ -940,7 +940,7 @@ public class PopupManager : Singleton<PopupManager>
 	{
 		if ((bool)Singleton<CurrencyBar>.Instance)
 		{
-			Singleton<CurrencyBar>.Instance.SetActive(active: true);
+			Singleton<CurrencyBar>.Instance.SetActive(state: true);
 		}
 		HideEffects();
 		lastPopup = actualPopup;
@@ -956,7 +956,7 @@ public class PopupManager : Singleton<PopupManager>
 		CanHide = true;
 		if (Singleton<UIScreenController>.Instance != null)
 		{
-			Singleton<UIScreenController>.Instance.SetBlur(blurState: false);
+			Singleton<UIScreenController>.Instance.SetBlur(state: false);
 		}
 		faderAlpha.transform.localScale = Vector3.one;
 		// The current pop-up is deactivated, but actualPopup keeps its reference.

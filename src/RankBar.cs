@@ -1,5 +1,5 @@
 using System.Collections;
-using Afterscreen;
+using static Afterscreen;
 using I2.Loc;
 using UnityEngine;
 using UnityEngine.UI;

@@ -40,9 +40,9 @@ public class StarterPackPopup : PopupTemplate
 		chestImage.sprite = chestSprites[(int)dealSaleData.chestRarity];
 		for(int i = 0; i < Singleton<Purchaser>.Instance.iapList.Count; ++i){
 			Purchaser.IAPProduct info = Singleton<Purchaser>.Instance.iapList[i];
-			// The chest name comes from the first DailyChest product whose id matches the chest
+			// The chest name comes from the first chest product whose id matches the chest
 			// rarity; with no match the text keeps its previous value.
-			if (info.type == Purchaser.IAPType.DailyChest && info.id == (int)dealSaleData.chestRarity) {
+			if (info.type == ShopItemType.chest && info.id == (int)dealSaleData.chestRarity) {
 				chestNameText.text = info.productName;
 				chestNameText.text = chestNameText.text.Replace ("(FLING FIGHTERS)", string.Empty);
 				break;

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System;
 using UnityEngine.UI;
 using System.Linq;
-using Telrimex;
 using UnityEngine.SocialPlatforms;
 /// <summary>
 /// Popup listing a tournament's opponents with play, save and close actions. The static Instance is
@@ -644,7 +643,7 @@ public class TourneyListPopup : PopupTemplate
                 Singleton<GameSettings>.Instance.saveData.tutorialStateMenuTourney2Showed = true;
                 Singleton<GameSettings>.Instance.SaveAll();
 
-                PELRIMEXEventLogManager.instance.Tutorial("Island_1_Second_Pass_01start", "", "");
+                IDSEventLogManager.instance.Tutorial("Island_1_Second_Pass_01start", "", "");
             }
             // 上一个Area的Tournament完成后，转到下一个Area
             else if (Singleton<GameSettings>.Instance.saveData.tutorialState == TutorialState.MenuTourneyWon && !Singleton<GameSettings>.Instance.saveData.tutorialStateMenuTourneyWonShowed)

@@ -246,11 +246,11 @@ public class TutorialManager : MonoBehaviour
                 // not stuck forever.
                 if ( moveDistance > 2.2f || (moveDistance > 1f && waitTimer > 3f)) {
                     textScaleAnimPlayed = true;
-                    walkScale.PlayReverse(ignoreTimeScale: true);
+                    walkScale.PlayReverse(reset: true);
 
                     StartCoroutine(SetTutorialGameState(TutorialManager.GameTutorialState.jumpStep));
                     
-                    PELRIMEXEventLogManager.instance.Tutorial("STATSMove_back_and_forth", string.Empty, string.Empty);
+                    IDSEventLogManager.instance.Tutorial("STATSMove_back_and_forth", string.Empty, string.Empty);
                 }
             }
         }
@@ -263,10 +263,10 @@ public class TutorialManager : MonoBehaviour
         if (this.currentGameState == TutorialManager.GameTutorialState.jumpStep && textScaleAnimPlayed == false && waitingForInput == false && waitTimer > 3f)
         {
             textScaleAnimPlayed = true;
-            jumpScale.PlayReverse(ignoreTimeScale: true);
+            jumpScale.PlayReverse(reset: true);
             StartCoroutine(SetTutorialGameState(TutorialManager.GameTutorialState.attackStep));
 
-            PELRIMEXEventLogManager.instance.Tutorial("ClickJump", string.Empty, string.Empty);
+            IDSEventLogManager.instance.Tutorial("ClickJump", string.Empty, string.Empty);
 
         }
     }
@@ -288,10 +288,10 @@ public class TutorialManager : MonoBehaviour
             if (textScaleAnimPlayed == false && waitingForInput == false && waitTimer > 3f)
             {
                 textScaleAnimPlayed = true;
-                attackScale.PlayReverse(ignoreTimeScale: true);
+                attackScale.PlayReverse(reset: true);
                 StartCoroutine(SetTutorialGameState(TutorialManager.GameTutorialState.fightStep));
                 
-                PELRIMEXEventLogManager.instance.Tutorial("Attacktarget", string.Empty, string.Empty);
+                IDSEventLogManager.instance.Tutorial("Attacktarget", string.Empty, string.Empty);
             }
         }
     }
@@ -325,7 +325,7 @@ public class TutorialManager : MonoBehaviour
                 textScaleAnimPlayed = true;
                 ComboClicked();
 
-                PELRIMEXEventLogManager.instance.Tutorial("CastingSkills", string.Empty, string.Empty);
+                IDSEventLogManager.instance.Tutorial("CastingSkills", string.Empty, string.Empty);
             }
         }
     }
@@ -363,7 +363,7 @@ public class TutorialManager : MonoBehaviour
                 waitingForInput = false;
                 waitTimer = 0f;
                 freeChestStepGO.SetActive(false);
-                freeChestScale.PlayReverse(ignoreTimeScale: true);
+                freeChestScale.PlayReverse(reset: true);
                 ResetRenderQueues();
                 isActive = false;
             }
@@ -392,13 +392,13 @@ public class TutorialManager : MonoBehaviour
                 waitTimer = 0f;
                 mapScroll.enabled = true;
                 tourney1StepGO.SetActive(false);
-                tourney1Scale.PlayReverse(ignoreTimeScale: true);
+                tourney1Scale.PlayReverse(reset: true);
                 Singleton<CurrencyBar>.Instance.SetVisibility(true, false);
                 Singleton<UIMenuBar>.Instance.SetButtonsInteractable(true);
                 Singleton<UIMenuBar>.Instance.Show();
                 RestoreParent(canvasMenu);
                 ResetRenderQueues();
-                faderAlpha.PlayReverse(ignoreTimeScale: true);
+                faderAlpha.PlayReverse(reset: true);
                 isActive = false;
             }
         }
@@ -461,7 +461,7 @@ public class TutorialManager : MonoBehaviour
                 textScaleAnimPlayed = true;
                 fader.SetActive(true);
                 faderImage.raycastTarget = true;
-                faderAlpha.PlayForward(ignoreTimeScale: true);
+                faderAlpha.PlayForward(reset: true);
 
                 // The hand is briefly parented to the target cell and zeroed so it lands on the
                 // cell's centre. It is then returned to its old parent with world position kept,
@@ -508,9 +508,9 @@ public class TutorialManager : MonoBehaviour
                 waitTimer = 0f;
                 mapScroll.enabled = true;
                 tourney2StepGO.SetActive(false);
-                tourney2Scale.PlayReverse(ignoreTimeScale: true);
+                tourney2Scale.PlayReverse(reset: true);
                 ResetRenderQueues();
-                faderAlpha.PlayReverse(ignoreTimeScale: true);
+                faderAlpha.PlayReverse(reset: true);
                 faderImage.raycastTarget = false;
                 Singleton<CurrencyBar>.Instance.SetVisibility(true, false);
                 Singleton<UIMenuBar>.Instance.SetButtonsInteractable(true);
@@ -524,7 +524,7 @@ public class TutorialManager : MonoBehaviour
                     rankBar.canUpdate = true;
                 }
 
-                PELRIMEXEventLogManager.instance.Tutorial("Island_1_Second_Pass", string.Empty, string.Empty);
+                IDSEventLogManager.instance.Tutorial("Island_1_Second_Pass", string.Empty, string.Empty);
             }
         }
         else if(!sd.tutorialWorldmapHandSecondTimeInSecondArea && sd.tutorialState == TutorialState.MenuTourneyWon && UIScreenController.IsCurrentScreen(UIScreenType.WorldMap) && !tourney2StepGO.activeSelf && !textScaleAnimPlayed && !Singleton<PopupManager>.Instance.IsShowingPopUp)
@@ -659,7 +659,7 @@ public class TutorialManager : MonoBehaviour
                     this.isActive = false;
                     StartCoroutine(Singleton<DatabaseHandler>.Instance.IE_RequestCompleteTutorialState(TutorialState.MenuConsumables));
 
-                    PELRIMEXEventLogManager.instance.TutorialIsland1("Defense_button", string.Empty, string.Empty);
+                    IDSEventLogManager.instance.TutorialIsland1("Defense_button", string.Empty, string.Empty);
                 }
             }
         }
@@ -735,7 +735,7 @@ public class TutorialManager : MonoBehaviour
                     temp.z = -290;
                     fader.transform.localPosition = temp;
                     fader.SetActive(true);
-                    faderAlpha.PlayForward(ignoreTimeScale: true);
+                    faderAlpha.PlayForward(reset: true);
                     faderImage.raycastTarget = true;
                     SetRenderQueueState(screen.AAFirstUnit.queueMaterial, true);
                     screen.AAFirstUnit.SetQueueMaterial_CharPlay();
@@ -743,7 +743,7 @@ public class TutorialManager : MonoBehaviour
                     Singleton<CurrencyBar>.Instance.SetVisibility(false, false);
                     Singleton<CurrencyBar>.Instance.SetBackButtonVisibility(false);
                     if (types)
-                        PELRIMEXEventLogManager.instance.Tutorial("Island_1_First_Pass_Choosingroles", "", "");
+                        IDSEventLogManager.instance.Tutorial("Island_1_First_Pass_Choosingroles", "", "");
                 }
             }
         }
@@ -787,7 +787,7 @@ public class TutorialManager : MonoBehaviour
                     temp.z = -290;
                     fader.transform.localPosition = temp;
                     fader.SetActive(true);
-                    faderAlpha.PlayForward(ignoreTimeScale: true);
+                    faderAlpha.PlayForward(reset: true);
                     faderImage.raycastTarget = true;
                     SetRenderQueueState(unitScreen.upgradeableUnit.queueMaterial, true);
                     unitScreen.upgradeableUnit.SetQueueMaterial();
@@ -795,7 +795,7 @@ public class TutorialManager : MonoBehaviour
                     upgradeStepTextGO.SetActive(true);
                     Singleton<CurrencyBar>.Instance.SetVisibility(false, false);
                     Singleton<CurrencyBar>.Instance.SetBackButtonVisibility(false);
-                    PELRIMEXEventLogManager.instance.Tutorial("Click_Upgrade_button", string.Empty, string.Empty);
+                    IDSEventLogManager.instance.Tutorial("Click_Upgrade_button", string.Empty, string.Empty);
                 }
             }
         }
@@ -936,7 +936,7 @@ public class TutorialManager : MonoBehaviour
                 Singleton<GameSettings>.Instance.SaveAll();
                 ResetRenderQueues();
                 fader.SetActive(true);
-                faderAlpha.PlayForward(ignoreTimeScale: true);
+                faderAlpha.PlayForward(reset: true);
                 faderImage.raycastTarget = true;
                 waitingForPopupShow = false;
                 isActive = true;
@@ -980,7 +980,7 @@ public class TutorialManager : MonoBehaviour
                 Singleton<GameSettings>.Instance.SaveAll();
                 ResetRenderQueues();
                 fader.SetActive(true);
-                faderAlpha.PlayForward(ignoreTimeScale: true);
+                faderAlpha.PlayForward(reset: true);
                 faderImage.raycastTarget = true;
                 waitingForPopupShow = false;
                 isActive = true;
@@ -1088,7 +1088,7 @@ public class TutorialManager : MonoBehaviour
 
             yield return new WaitForSeconds(1.5f, true);
 
-            successScale.PlayReverse(ignoreTimeScale: true);
+            successScale.PlayReverse(reset: true);
 
             yield return new WaitForSeconds(0.5f, true);
 
@@ -1102,7 +1102,7 @@ public class TutorialManager : MonoBehaviour
 
             yield return new WaitForSeconds(1.5f, true);
 
-            fightScale.PlayReverse(ignoreTimeScale: true);
+            fightScale.PlayReverse(reset: true);
             Singleton<GameController>.Instance.redTapController.comboButton.button.onClick.AddListener(new UnityEngine.Events.UnityAction(ComboClicked));
             // Input waiting is re-armed only after the last delay, so the combo check in the fight
             // step can't fire during the intro texts.
@@ -1173,7 +1173,7 @@ public class TutorialManager : MonoBehaviour
             SetRenderQueueState(freeChestMaterial, false);
             freeChestStepGO.SetActive(false);
             freeChestClaimGO.SetActive(true);
-            faderAlpha.PlayReverse(ignoreTimeScale: true);
+            faderAlpha.PlayReverse(reset: true);
             // Waits one real second so the fader can fade before the map overlay is built.
             yield return new WaitForSeconds(1f, true);
             RestoreParent(canvasScreens);
@@ -1194,7 +1194,7 @@ public class TutorialManager : MonoBehaviour
             Singleton<UIMenuBar>.Instance.SetButtonsInteractable(false);
             Singleton<CurrencyBar>.Instance.SetVisibility(false, false);
             fader.SetActive(true);
-            faderAlpha.PlayForward(ignoreTimeScale: true);
+            faderAlpha.PlayForward(reset: true);
             ResetRenderQueues();
             tourney1StepGO.SetActive(true);
             tourney1StepTextGO.SetActive(true);
@@ -1292,7 +1292,7 @@ public class TutorialManager : MonoBehaviour
             waitTimer = 0.1f;
             this.ResetRenderQueues();
             fader.SetActive(true);
-            faderAlpha.PlayForward(ignoreTimeScale: true);
+            faderAlpha.PlayForward(reset: true);
             faderImage.raycastTarget = true;
             // waitingForPopupShow is set true above and cleared again here, so it ends false for
             // this step.
@@ -1363,7 +1363,7 @@ public class TutorialManager : MonoBehaviour
     /// </summary>
     public void ComboTutorialClicked()
     {
-        faderAlpha.PlayReverse(ignoreTimeScale: true);
+        faderAlpha.PlayReverse(reset: true);
         faderImage.raycastTarget = false;
         Singleton<CurrencyBar>.Instance.SetVisibility(true, false);
         Singleton<CurrencyBar>.Instance.SetBackButtonVisibility(true);
@@ -1379,7 +1379,7 @@ public class TutorialManager : MonoBehaviour
         }
         SetRenderQueueState(comboUpgradeParticles, false);
         comboUpgradeStepGO.SetActive(false);
-        comboUpgradeScale.PlayReverse(ignoreTimeScale: true);
+        comboUpgradeScale.PlayReverse(reset: true);
         if ((UnityEngine.Object)Singleton<UIScreenController>.Instance != (UnityEngine.Object)null && UIScreenController.IsCurrentScreen(UIScreenType.UpgradeScreen))
         {
             (Singleton<UIScreenController>.Instance.currentScreen as UpgradeScreen).ButtonSelectUltimate(comboUpgradeIndex);
@@ -1400,13 +1400,13 @@ public class TutorialManager : MonoBehaviour
         // The combo button's visibility is stored so it can be restored exactly when the mini-game
         // hint closes.
         comboButtonState = Singleton<GameController>.Instance.redTapController.comboButton.buttonTransform.gameObject.activeInHierarchy;
-        // The fireball hint pauses the game and waits for a jump press. The tesla hint leaves jump
+        // The cage hint pauses the game and waits for a jump press. The tesla hint leaves jump
         // off and waits for the mini-game to end. The freeze hint pauses and waits for the
         // mini-game input flag.
-        if (type == MiniGame.fireball)
+        if (type == MiniGame.cage)
         {
             cageStepGO.SetActive(true);
-            cageScale.PlayForward(ignoreTimeScale: true);
+            cageScale.PlayForward(reset: true);
             Singleton<GameController>.Instance.PauseGame(true);
             Singleton<GameController>.Instance.redTapController.SetAttackButtonState(false);
             Singleton<GameController>.Instance.redTapController.SetComboButtonState(false);
@@ -1416,7 +1416,7 @@ public class TutorialManager : MonoBehaviour
         else if (type == MiniGame.tesla)
         {
             teslaStepGO.SetActive(true);
-            teslaScale.PlayForward(ignoreTimeScale: true);
+            teslaScale.PlayForward(reset: true);
             Singleton<GameController>.Instance.redTapController.SetJumpButtonState(false);
             Singleton<GameController>.Instance.redTapController.SetComboButtonState(false);
             StartCoroutine(IE_TeslaMiniGame());
@@ -1426,7 +1426,7 @@ public class TutorialManager : MonoBehaviour
         else if (type == MiniGame.freeze)
         {
             freezeStepGO.SetActive(true);
-            freezeScale.PlayForward(ignoreTimeScale: true);
+            freezeScale.PlayForward(reset: true);
             Singleton<GameController>.Instance.PauseGame(true);
             Singleton<GameController>.Instance.redTapController.SetJumpButtonState(false);
             Singleton<GameController>.Instance.redTapController.SetComboButtonState(false);
@@ -1458,7 +1458,7 @@ public class TutorialManager : MonoBehaviour
 
         yield return new WaitForSeconds(1.5f, true);
 
-        freezeScale.PlayReverse(ignoreTimeScale: true);
+        freezeScale.PlayReverse(reset: true);
     }
 
     private void CageMiniGameClicked()
@@ -1471,7 +1471,7 @@ public class TutorialManager : MonoBehaviour
         // The cage text scales out 1.5 seconds after play resumes. The saved flag keeps it from
         // showing again.
         cageScale.delay = 1.5f;
-        cageScale.PlayReverse(ignoreTimeScale: true);
+        cageScale.PlayReverse(reset: true);
         Singleton<GameController>.Instance.PauseGame(false);
         sd.cageTutorialShowed = true;
         Singleton<GameSettings>.Instance.shouldUpdateSavedStates = true;
@@ -1496,7 +1496,7 @@ public class TutorialManager : MonoBehaviour
         Singleton<GameController>.Instance.redTapController.SetComboButtonState(comboButtonState);
         Singleton<GameController>.Instance.pauseManager.SetInteractable(true);
         teslaScale.delay = 1.5f;
-        teslaScale.PlayReverse(ignoreTimeScale: true);
+        teslaScale.PlayReverse(reset: true);
         sd.teslaTutorialShowed = true;
         Singleton<GameSettings>.Instance.shouldUpdateSavedStates = true;
         Singleton<GameSettings>.Instance.SaveAll();
@@ -1508,7 +1508,7 @@ public class TutorialManager : MonoBehaviour
         StartCoroutine(Singleton<DatabaseHandler>.Instance.IE_RequestCompleteTutorialState(TutorialState.MenuChest));
         isChestOpened = true;
 
-        PELRIMEXEventLogManager.instance.Tutorial("Open_box", "", "");
+        IDSEventLogManager.instance.Tutorial("Open_box", "", "");
     }
 
     private void Area1CellClicked()
@@ -1518,13 +1518,13 @@ public class TutorialManager : MonoBehaviour
         a1Cell1.onClick.RemoveListener(new UnityEngine.Events.UnityAction(Area1CellClicked));
         StartCoroutine(Singleton<DatabaseHandler>.Instance.IE_RequestCompleteTutorialState(TutorialState.MenuTourney1));
 
-        PELRIMEXEventLogManager.instance.Tutorial("Island_1_First_Pass", "", "");
+        IDSEventLogManager.instance.Tutorial("Island_1_First_Pass", "", "");
     }
 
     public void AreaWonClicked()
     {
         
-        tourneyWinScale.PlayReverse(ignoreTimeScale: true);
+        tourneyWinScale.PlayReverse(reset: true);
         Singleton<UIMenuBar>.Instance.SetButtonsInteractable(true);
         Singleton<CurrencyBar>.Instance.SetVisibility(true, false);
         Singleton<UIMenuBar>.Instance.SetButtonsInteractable(true);
@@ -1544,9 +1544,9 @@ public class TutorialManager : MonoBehaviour
     {
         
         mapScroll.enabled = true;
-        faderAlpha.PlayReverse(ignoreTimeScale: true);
+        faderAlpha.PlayReverse(reset: true);
         faderImage.raycastTarget = false;
-        nextAreaScale.PlayReverse(ignoreTimeScale: true);
+        nextAreaScale.PlayReverse(reset: true);
         Singleton<UIMenuBar>.Instance.SetButtonsInteractable(true);
         Singleton<CurrencyBar>.Instance.SetVisibility(true, false);
         Singleton<UIMenuBar>.Instance.SetButtonsInteractable(true);
@@ -1561,7 +1561,7 @@ public class TutorialManager : MonoBehaviour
     public void UpgradeClicked()
     {
         upgradeStepGO.SetActive(false);
-        upgradeScale.PlayReverse(ignoreTimeScale: true);
+        upgradeScale.PlayReverse(reset: true);
         // The upgrade screen material is lifted before the button is invoked.
         // activeUpgradeScreenTutorial is set first, so the upgrade screen opens in tutorial mode.
         SetRenderQueueState(upgradeScreenMaterial, true);
@@ -1573,7 +1573,7 @@ public class TutorialManager : MonoBehaviour
         upgradeScreenStepGO.SetActive(true);
         upgradeScreenStepTextGO.SetActive(true);
         upgradeScreenClickAnimation.Play();
-        PELRIMEXEventLogManager.instance.Tutorial("Gold_upgrade", "", "");
+        IDSEventLogManager.instance.Tutorial("Gold_upgrade", "", "");
     }
 
     public void UpgradeScreenBuyClicked()
@@ -1582,12 +1582,12 @@ public class TutorialManager : MonoBehaviour
         Vector3 temp = fader.transform.localPosition;
         temp.z = 0;
         fader.transform.localPosition = temp;
-        faderAlpha.PlayReverse(ignoreTimeScale: true);
+        faderAlpha.PlayReverse(reset: true);
         faderImage.raycastTarget = false;
         Singleton<CurrencyBar>.Instance.SetVisibility(true, false);
         Singleton<CurrencyBar>.Instance.SetBackButtonVisibility(true);
         upgradeScreenStepGO.SetActive(false);
-        upgradeScreenScale.PlayReverse(ignoreTimeScale: true);
+        upgradeScreenScale.PlayReverse(reset: true);
         RestoreParent(canvasMenu);
         SetRenderQueueState(upgradeScreenMaterial, false);
         Singleton<UIScreenController>.Instance.GetScreen<UpgradeScreen>(UIScreenType.UpgradeScreen).UpgradeWithCoins();
@@ -1597,7 +1597,7 @@ public class TutorialManager : MonoBehaviour
     public void ComboClicked()
     {
         comboStepGO.SetActive(false);
-        comboScale.PlayReverse(ignoreTimeScale: true);
+        comboScale.PlayReverse(reset: true);
         Singleton<GameController>.Instance.redTapController.SetJumpButtonState(true);
         //Attack
         Singleton<GameController>.Instance.redTapController.SetAttackButtonState(true);
@@ -1605,25 +1605,25 @@ public class TutorialManager : MonoBehaviour
 
     public void ChallengeClicked()
     {
-        faderAlpha.PlayReverse(ignoreTimeScale: true);
+        faderAlpha.PlayReverse(reset: true);
         faderImage.raycastTarget = false;
         Singleton<UIMenuBar>.Instance.SetButtonsInteractable(true);
         Singleton<CurrencyBar>.Instance.SetVisibility(true, false);
         isActive = false;
         challengeStepGO.SetActive(false);
-        challengeScale.PlayReverse(ignoreTimeScale: true);
+        challengeScale.PlayReverse(reset: true);
         Singleton<UIMenuBar>.Instance.OnChallengesClicked();
     }
 
     public void MultiplayerClicked()
     {
-        faderAlpha.PlayReverse(ignoreTimeScale: true);
+        faderAlpha.PlayReverse(reset: true);
         faderImage.raycastTarget = false;
         Singleton<UIMenuBar>.Instance.SetButtonsInteractable(true);
         Singleton<CurrencyBar>.Instance.SetVisibility(true, false);
         isActive = false;
         multiplayerStepGO.SetActive(false);
-        multiplayerScale.PlayReverse(ignoreTimeScale: true);
+        multiplayerScale.PlayReverse(reset: true);
         Singleton<UIMenuBar>.Instance.OnMultiplayerClicked();
     }
 
@@ -1648,9 +1648,9 @@ public class TutorialManager : MonoBehaviour
 
     public void AreaDefeatedClicked()
     {
-        faderAlpha.PlayReverse(ignoreTimeScale: true);
+        faderAlpha.PlayReverse(reset: true);
         faderImage.raycastTarget = false;
-        areaDefeatedScale.PlayReverse(ignoreTimeScale: true);
+        areaDefeatedScale.PlayReverse(reset: true);
         Singleton<CurrencyBar>.Instance.SetVisibility(true, false);
         Singleton<CurrencyBar>.Instance.SetBackButtonVisibility(true);
         Singleton<UIMenuBar>.Instance.SetButtonsInteractable(true);
@@ -1663,7 +1663,7 @@ public class TutorialManager : MonoBehaviour
     {
         rewardAreaStepGO.SetActive(false);
         rewardAreaStepTextGO.SetActive(false);
-        faderAlpha.PlayReverse(ignoreTimeScale: true);
+        faderAlpha.PlayReverse(reset: true);
         faderImage.raycastTarget = false;
         mapScroll.enabled = true;
         Singleton<UIMenuBar>.Instance.SetButtonsInteractable(true);
@@ -1684,13 +1684,13 @@ public class TutorialManager : MonoBehaviour
         (Singleton<UIScreenController>.Instance.currentScreen as UIWorldMap).areas[1].OnAreaGenerateRewardChestClicked();
         StartCoroutine(Singleton<DatabaseHandler>.Instance.IE_RequestCompleteTutorialState(TutorialState.MenuRewardArea));
 
-        PELRIMEXEventLogManager.instance.TutorialIsland1("Island1_box", "", "");
+        IDSEventLogManager.instance.TutorialIsland1("Island1_box", "", "");
     }
 
     public void BossClicked()
     {
         bossStepGO.SetActive(false);
-        faderAlpha.PlayReverse(ignoreTimeScale: true);
+        faderAlpha.PlayReverse(reset: true);
         faderImage.raycastTarget = false;
         Singleton<UIMenuBar>.Instance.SetButtonsInteractable(true);
         Singleton<CurrencyBar>.Instance.SetVisibility(true, false);
@@ -1710,7 +1710,7 @@ public class TutorialManager : MonoBehaviour
     public void LeaderboardClicked()
     {
         leaderboardStepGO.SetActive(false);
-        faderAlpha.PlayReverse(ignoreTimeScale: true);
+        faderAlpha.PlayReverse(reset: true);
         faderImage.raycastTarget = false;
         Singleton<UIMenuBar>.Instance.SetButtonsInteractable(true);
         Singleton<CurrencyBar>.Instance.SetVisibility(true, false);

@@ -1,13 +1,11 @@
 using UnityEngine;
 using UnityEngine.UI;
 using I2.Loc;
-using Commons;
 using System.Collections;
 using System.Collections.Generic;
 using System;
 using Random = UnityEngine.Random;
 using UnityEngine.EventSystems;
-using VelleLio;
 
 /// <summary>
 /// One map area on the main screen. Init can run again and again with fresh AreaSettings and must
@@ -157,10 +155,10 @@ public class UIArea : MonoBehaviour {
         if ((int)area == 0) {
             // Until the tutorial is past the reward chest step, area 0 asks for the free chest
             // once. The gettingFreeChest flag stops repeat requests, and Init resets it.
-            if (Singleton<GameSettings>.Instance.saveData.tutorialState <= (int)TutorialManager.State.rewardChestClicked) {
+            if (Singleton<GameSettings>.Instance.saveData.tutorialState <= TutorialState.MenuChest) {
                 if (!gettingFreeChest) {
                     gettingFreeChest = true;
-                    Singleton<DatabaseHandler>.Instance.SendChestRewardRequest(0);
+                    Singleton<DatabaseHandler>.Instance.SendChestRewardRequest(0, 0);
                     Analytics.Instance.logFreeChest("Free Tutorial Reward Chest", Currency.free, 0);
                 }
             }

@@ -86,7 +86,7 @@ public class UILeaderboardScoreItem : MonoBehaviour {
 		if (data.playerID == GameSettings.Instance.playerData.id) {
 			rank.color = score.color = nickname.color = Color.yellow;
 
-			if (GameSettings.Instance.saveData.options.faceType == (int)GameSettings.FaceOption.FACEBOOK_AVATAR) {
+			if (GameSettings.Instance.saveData.options.faceType == 1) {
 				// For the local player the picture id comes from settings, not the record: the
 				// parsed id when the face option is the avatar one, otherwise 0 so the rank
 				// picture is used.

@@ -153,7 +153,7 @@ public class UILobby : UIScreen
 	{
 		// The level is picked once, by the sender, and sent to all players including itself, so
 		// both clients load the same level.
-		PhotonNetwork.RaiseEvent((byte)PhotonEvent.GoToGameScene, Singleton<GameSettings> .Instance.GetRandomLevel(), true, new RaiseEventOptions(){ Receivers = ReceiverGroup.All });
+		PhotonNetwork.RaiseEvent((byte)PhotonEvent.LoadLevel, Singleton<GameSettings> .Instance.GetRandomLevel(), true, new RaiseEventOptions(){ Receivers = ReceiverGroup.All });
 	}
 
 	void OnEventCall(byte eventCode, object content, int senderId) 
@@ -161,7 +161,7 @@ public class UILobby : UIScreen
 		PhotonEvent id = (PhotonEvent)eventCode;
 		
 		switch (id) {  
-		case PhotonEvent.GoToGameScene:
+		case PhotonEvent.LoadLevel:
 			{
 				Singleton<GameSettings>.Instance.LoadLevel ((string)content);
 				break;

@@ -132,7 +132,7 @@ public class UIMain : UIScreen
 			}
 		}
 
-		CurrencyBar.Instance.SetVisibility();
+		CurrencyBar.Instance.SetVisibility(true);
 		UIMenuBar.Instance.Hide();
 
 		// The ZhanDao mode is shown as open only once the tutorial has reached the OpenZhanDao

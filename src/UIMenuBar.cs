@@ -142,7 +142,7 @@ public class UIMenuBar : Singleton<UIMenuBar>
 
         // Players still at or before the first-chest-claim tutorial step see "Open" rather than
         // "Claim".
-        if (Singleton<GameSettings>.Instance.saveData.tutorialState <= TutorialManager.TutorialState.FIRST_CHEST_CLAIM)
+        if (Singleton<GameSettings>.Instance.saveData.tutorialState <= TutorialState.MenuChest)
         {
             freeChestClaim.text = I2.Loc.ScriptLocalization.Get("buttonOpen");
         }
@@ -231,8 +231,8 @@ public class UIMenuBar : Singleton<UIMenuBar>
         // of the shop, but only if a rewarded ad is ready.
         if (!Singleton<GameSettings>.Instance.saveData.starterADPackClaimed && Singleton<AdsController>.Instance.IsRewardedAdsReady(AdsController.VideoReward.startAd))
         {
-            Singleton<PopupManager>.Instance.ShowStartAdPopup();
-            IDSEventLog.AdEvent("Ad_firsttime");
+            Singleton<PopupManager>.Instance.ShowStartAdPopup(0, 0);
+            IDSEventLog.AdEvent("Ad_firsttime", AdStatus.start);
         }
         else
         {
@@ -250,13 +250,13 @@ public class UIMenuBar : Singleton<UIMenuBar>
         if (LuckyturntablePopup.ltData != null && LuckyturntablePopup.ltData.code == 0)
         {
             Singleton<AudioManager>.Instance.PlayEffect(Singleton<AudioMenu>.Instance.buttonTap, false);
-            Singleton<PopupManager>.Instance.ShowLuckyturntablePopup();
+            Singleton<PopupManager>.Instance.ShowLuckyturntablePopup(1, 1);
         }
         else
         {
             StartCoroutine(LuckyturntablePopup.RequestData(() =>
                 {
-                    Singleton<PopupManager>.Instance.ShowLuckyturntablePopup();
+                    Singleton<PopupManager>.Instance.ShowLuckyturntablePopup(1, 1);
                 }
             ));
         }

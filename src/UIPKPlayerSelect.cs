@@ -288,7 +288,7 @@ public class UIPKPlayerSelect : UIScreen
     {
         if (NewTutorialManager.Instance.MainTutorialState == NewTutorialState.SecondRankPK)
         {
-            PELRIMEXEventLogManager.instance.Tutorial("MugameS_replace", string.Empty, string.Empty);
+            IDSEventLogManager.instance.Tutorial("MugameS_replace", string.Empty, string.Empty);
             NewTutorialManager.Instance.SecondRankPKState = SecondRankPKState.ChooseNewRole;
         }
 
@@ -353,13 +353,13 @@ public class UIPKPlayerSelect : UIScreen
         if (NewTutorialManager.Instance.MainTutorialState == NewTutorialState.FirstRankPK)
         {
             isFirstRankPK = true;
-            PELRIMEXEventLogManager.instance.Tutorial("MugameS_match_1", string.Empty, string.Empty);
+            IDSEventLogManager.instance.Tutorial("MugameS_match_1", string.Empty, string.Empty);
             NewTutorialManager.Instance.MainGuideStateFinish(NewTutorialState.FirstRankPK);
         }
         else if (NewTutorialManager.Instance.SecondRankPKState == SecondRankPKState.ClickBattleButton)
         {
             isSecondRankPK = true;
-            PELRIMEXEventLogManager.instance.Tutorial("MugameS_match_2", string.Empty, string.Empty);
+            IDSEventLogManager.instance.Tutorial("MugameS_match_2", string.Empty, string.Empty);
             NewTutorialManager.Instance.SecondRankPKState = SecondRankPKState.Finished;
         }
 
@@ -416,7 +416,7 @@ public class UIPKPlayerSelect : UIScreen
         OtherPlayerPVPStateInfo = null;
         isRequestingPVPInfo = true;
 
-        while (isRequestingPVPInfo && OtherPlayerPVPStateInfo == null && requestPVPStateInfoTime <= PELRIMEXSettingManager.Instance.PKTimeOutNew)
+        while (isRequestingPVPInfo && OtherPlayerPVPStateInfo == null && requestPVPStateInfoTime <= IDSSettingManager.Instance.PKTimeOutNew)
         {
             if (sucess)
             {
@@ -427,7 +427,7 @@ public class UIPKPlayerSelect : UIScreen
 
         // Also reached on a normal match, but pvpinfoCallback resets the timer to 0, so only a
         // real timeout lands here.
-        if (requestPVPStateInfoTime >= PELRIMEXSettingManager.Instance.PKTimeOutNew)
+        if (requestPVPStateInfoTime >= IDSSettingManager.Instance.PKTimeOutNew)
         {
             //Server return match player state,but doesn't return OtherPlayerPVPStateInfo
             TextMessage.Instance.ShowMessage("网络连接超时！");
@@ -437,9 +437,9 @@ public class UIPKPlayerSelect : UIScreen
 
     private void pvpinfoCallback(PVPStateinfo info)
     {
-        // Only the first non-Free reply is taken. Later replies from overlapping requests are
+        // Only the first reply past Matching is taken. Later replies from overlapping requests are
         // ignored, so the room join or AI setup happens once.
-        if (OtherPlayerPVPStateInfo == null && info != null && info.Status != PVPStateMatchState.Free)
+        if (OtherPlayerPVPStateInfo == null && info != null && info.Status != PVPStateMatchState.Matching)
         {
             OtherPlayerPVPStateInfo = info;
 
@@ -450,11 +450,11 @@ public class UIPKPlayerSelect : UIScreen
             requestPVPStateInfoTime = 0f;
             if (isFirstRankPK)
             {
-                PELRIMEXEventLogManager.instance.Tutorial("MugameS_Battle_1", string.Empty, string.Empty);
+                IDSEventLogManager.instance.Tutorial("MugameS_Battle_1", string.Empty, string.Empty);
             }
             else if (isSecondRankPK)
             {
-                PELRIMEXEventLogManager.instance.Tutorial("MugameS_Battle_2", string.Empty, string.Empty);
+                IDSEventLogManager.instance.Tutorial("MugameS_Battle_2", string.Empty, string.Empty);
             }
             switch (info.Status)
             {
@@ -467,7 +467,7 @@ public class UIPKPlayerSelect : UIScreen
                     // A short interval so Update starts the room handshake soon after the join.
                     checkPropsTimeInOneCycle = 0.1f;
                     isMatchingPlayer = true;
-                    PELRIMEXEventLogManager.instance.MultiplayerTime(requestTime.ToString(), "1", GameSettings.Instance.SelectedPKUniqueID.ToString());
+                    IDSEventLogManager.instance.MultiplayerTime(requestTime.ToString(), "1", GameSettings.Instance.SelectedPKUniqueID.ToString());
                     break;
                 case PVPStateMatchState.MatchAI://机器人
                     Debug.LogError("PVPStateMatchState.MatchAI Disconnect()");
@@ -483,7 +483,7 @@ public class UIPKPlayerSelect : UIScreen
                     GameSettings.Instance.selectedTournament = 0;
                     StartCoroutine(startAIGame());
 
-                    PELRIMEXEventLogManager.instance.MultiplayerTime(requestTime.ToString(), "0", GameSettings.Instance.SelectedPKUniqueID.ToString());
+                    IDSEventLogManager.instance.MultiplayerTime(requestTime.ToString(), "0", GameSettings.Instance.SelectedPKUniqueID.ToString());
                     break;
             }
         }
@@ -698,7 +698,7 @@ public class UIPKPlayerSelect : UIScreen
     void GoToGameEvent()
     {
         // The level name is the event payload, and OnEventCall casts it back to a string.
-        PhotonNetwork.RaiseEvent((byte)PhotonEvent.GoToGame, GameSettings.Instance.GetRandomLevel(), true, new RaiseEventOptions { Receivers = ReceiverGroup.All });
+        PhotonNetwork.RaiseEvent((byte)PhotonEvent.LoadLevel, GameSettings.Instance.GetRandomLevel(), true, new RaiseEventOptions { Receivers = ReceiverGroup.All });
     }
 
     /// <summary>
@@ -716,7 +716,7 @@ public class UIPKPlayerSelect : UIScreen
         string level = GameSettings.Instance.GetRandomLevel();
         GameSettings.Instance.LoadLevel(level);
 
-        PELRIMEXEventLogManager.instance.Multiplayer("1", string.Empty, GameSettings.Instance.SelectedPKUniqueID.ToString());
+        IDSEventLogManager.instance.Multiplayer("1", string.Empty, GameSettings.Instance.SelectedPKUniqueID.ToString());
     }
 
     IEnumerator IE_ShowOpponent()
@@ -767,9 +767,9 @@ public class UIPKPlayerSelect : UIScreen
 
         switch (eventType)
         {
-            case PhotonEvent.GoToGame:
+            case PhotonEvent.LoadLevel:
                 GameSettings.Instance.LoadLevel((string)content);
-                PELRIMEXEventLogManager.instance.Multiplayer("1", string.Empty, GameSettings.Instance.SelectedPKUniqueID.ToString());
+                IDSEventLogManager.instance.Multiplayer("1", string.Empty, GameSettings.Instance.SelectedPKUniqueID.ToString());
                 break;
 
             default:
@@ -797,7 +797,7 @@ public class UIPKPlayerSelect : UIScreen
 
         cancelPKRequest();
 
-        PELRIMEXEventLogManager.instance.Multiplayer("0", string.Empty, GameSettings.Instance.SelectedPKUniqueID.ToString());
+        IDSEventLogManager.instance.Multiplayer("0", string.Empty, GameSettings.Instance.SelectedPKUniqueID.ToString());
     }
 
     public void ResetCache()

@@ -66,7 +66,7 @@ public class UIPKPlayerSelectChestCmp : MonoBehaviour
 
             Init(pkPlayerSelect, PKChestState.Opened);
 
-            PELRIMEXBonusManager.Instance.RequestChestBonus(ChestType.pvpChest, chestIndex);
+            IDSBonusManager.Instance.RequestChestBonus(ChestType.pvpChest, chestIndex);
         }
     }
 }

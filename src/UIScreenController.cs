@@ -1,5 +1,4 @@
 using System.Collections;
-using GameLogic;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityStandardAssets.ImageEffects;

@@ -111,7 +111,7 @@ public class UIShop : UIScreen
 					// they are still locked.
 					if (unitsData[i].cards > 0 || unitsData[i].Level > 1)
 						continue;
-					if (unitsData[i].unitRarity != (UnitRarity)rarityT)
+					if (unitsData[i].unitRarity != (Rarity)rarityT)
 						continue;
 
 					GameObject go = null;
@@ -170,7 +170,7 @@ public class UIShop : UIScreen
 
 		for (int rarityT = 2; rarityT >= 0; rarityT--) {
 			for (int i = 0; i < unitsData.Length; i++) {
-				if (unitsData[i].unitRarity != (UnitRarity)rarityT)
+				if (unitsData[i].unitRarity != (Rarity)rarityT)
 					continue;
 
 				// if not null and unlocked

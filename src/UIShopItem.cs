@@ -2,7 +2,6 @@ using System;
 using UnityEngine;
 using UnityEngine.UI;
  using I2.Loc;
-using DG.Tweening;
 using UnityEngine.Purchasing;
 
 /// <summary>
@@ -265,7 +264,7 @@ public class UIShopItem : MonoBehaviour
                 if (totalCooldownSeconds > 0 && remainingTime > 0) //has cd -> Start countdown timer -> Expire -> going to FreeChestTimerExpired
                 {
                     Timer _timer = description.GetComponent<Timer>() ? description.GetComponent<Timer>() : description.gameObject.AddComponent<Timer>();
-                    _timer.Init(remainingTime, description, true, FreeChestTimerExpired);
+                    _timer.Init((int)remainingTime, description, true, FreeChestTimerExpired);
                     buy.interactable = false;
                     buy.image.color = disabledButton;
                 }
@@ -459,7 +458,7 @@ public class UIShopItem : MonoBehaviour
     /// </summary>
     private void checkFreeCoinButtonState()
     {
-        int currentCount = TodayCountManager.Instance.GetCurrentDateClickCount(PELRIMEXBonusID.ADSFreeCoin.ToString());
+        int currentCount = TodayCountManager.Instance.GetCurrentDateClickCount(IDSBonusID.ADSFreeCoin.ToString());
         Debug.LogError("clickCount:" + currentCount);
 
         if (currentCount < const_MaxClickCount)
@@ -468,7 +467,7 @@ public class UIShopItem : MonoBehaviour
 
             if(Singleton<AdsController>.Instance.IsRewardedAdsReady(AdsController.VideoReward.freeCoinInShop))
             {
-                int remainSeconds = CountDownManager.Instance.GetLatestTriggerTimeTS(PELRIMEXBonusID.ADSFreeCoin.ToString());
+                int remainSeconds = CountDownManager.Instance.GetLatestTriggerTimeTS(IDSBonusID.ADSFreeCoin.ToString());
                 if (remainSeconds <= 0)
                 {
                     //Collect Coin
@@ -477,7 +476,7 @@ public class UIShopItem : MonoBehaviour
                     buy.image.color = chestBuyColor;
                     buy.interactable = true;
 
-                    PELRIMEXEventLog.AdEvent("Ad_Shop_Coin", 1, 0, 0);
+                    IDSEventLog.AdEvent("Ad_Shop_Coin", 1, 0, 0);
                 }
                 else
                 {
@@ -558,7 +557,7 @@ public class UIShopItem : MonoBehaviour
     public void OnBuyClicked()
     {
         // Chests and coin packs cost gems. Gem packs are real-money IAP, labelled as euro.
-        Currency currency = (type == ShopItemType.chest || type == ShopItemType.coin) ? Currency.gem : Currency.euro; //euro is like gems real money currency
+        Currency currency = (type == ShopItemType.chest || type == ShopItemType.coin) ? Currency.gems : Currency.euro; //euro is like gems real money currency
         // 0 means chest, 1 means coin and 2 means gem. This value goes to the confirmation popup.
         int iapType = (type == ShopItemType.chest) ? 0 : type == ShopItemType.coin ? 1 : 2;
 
@@ -581,8 +580,8 @@ public class UIShopItem : MonoBehaviour
                 if (isFree && id == 100)
                 {
                     Debug.LogError("Count + 1");
-                    TodayCountManager.Instance.NewCurrentDateClick(PELRIMEXBonusID.ADSFreeCoin.ToString());
-                    CountDownManager.Instance.DoNewTurn(PELRIMEXBonusID.ADSFreeCoin.ToString(), new TimeSpan(0, const_MaxClickCount, 0));
+                    TodayCountManager.Instance.NewCurrentDateClick(IDSBonusID.ADSFreeCoin.ToString());
+                    CountDownManager.Instance.DoNewTurn(IDSBonusID.ADSFreeCoin.ToString(), new TimeSpan(0, const_MaxClickCount, 0));
                     checkFreeCoinButtonState();//refresh inmediatly to diff with FreeCoinTimerExpired
 
                     Singleton<AdsController>.Instance.SetAfterVideoAction(OnFreeCoinVideoShowSucessCallback);
@@ -626,7 +625,7 @@ public class UIShopItem : MonoBehaviour
 												
                         DatabaseHandler.Instance.SendChestRewardRequest(-1, 1, 2, id);
 												
-												PELRIMEXEventLogManager.instance.Shop("Box_buy", "3", id.ToString());
+												IDSEventLogManager.instance.Shop("Box_buy", "3", id.ToString());
                     }
                     else if (type == ShopItemType.coin)
                     {
@@ -637,7 +636,7 @@ public class UIShopItem : MonoBehaviour
 								// This event is logged when the popup opens, whether or not the
 								// player confirms. The "3" event inside the callback marks an
 								// actual purchase.
-								PELRIMEXEventLogManager.instance.Shop("Box_buy", "2", id.ToString());
+								IDSEventLogManager.instance.Shop("Box_buy", "2", id.ToString());
             }
         }
     }
@@ -647,12 +646,12 @@ public class UIShopItem : MonoBehaviour
     private void OnFreeCoinVideoShowSucessCallback()
     {
         Debug.LogError("OnFreeCoinVideoShowSucessCallback, Request Add 300 Coin To Server");
-        PELRIMEXBonusManager.Instance.BeginGetbonusTrans(PELRIMEXBonusID.ADSFreeCoin);
+        IDSBonusManager.Instance.BeginGetbonusTrans(IDSBonusID.ADSFreeCoin);
         // The amount granted here is fixed at 300 regardless of the rewardCoins shown on the card.
-        PELRIMEXBonusManager.Instance.PrepareBonus_Coin(300);
-        PELRIMEXBonusManager.Instance.CommitGetBonusTrans(OnAdsFreeCoinCallbackFromServer);
+        IDSBonusManager.Instance.PrepareBonus_Coin(300);
+        IDSBonusManager.Instance.CommitGetBonusTrans(OnAdsFreeCoinCallbackFromServer);
 
-        PELRIMEXEventLog.AdEvent("Ad_Shop_Coin", 2, 300, 0);
+        IDSEventLog.AdEvent("Ad_Shop_Coin", 2, 300, 0);
     }
 
     private void OnAdsFreeCoinCallbackFromServer(bool result)
@@ -670,7 +669,7 @@ public class UIShopItem : MonoBehaviour
         // rebuild with the updated chest state.
         UIScreenController.Instance.SwitchToScreen(UIScreenType.Shop);
 
-        PELRIMEXEventLog.AdEvent("Ad_homepage_Box", 2, 0, 0);
+        IDSEventLog.AdEvent("Ad_homepage_Box", 2, 0, 0);
     }
     #endregion
 }

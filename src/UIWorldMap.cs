@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Holoville.HOTween;
 using I2.Loc;
 using UnityEngine;
 using UnityEngine.UI;
@@ -219,9 +218,9 @@ public class UIWorldMap : UIScreen {
 		else
 		{
 			goGuideFirstBattleTip.SetActive(false);
-			// Any tutorial state after StartBoss but not yet Finised ends the tutorial with a
+			// Any tutorial state after BattleStart but not yet Finised ends the tutorial with a
 			// one-time notice, so it is not shown again.
-			if (Singleton<NewTutorialManager>.Instance.ZhaoDaoState > NewZhanDaoState.StartBoss
+			if (Singleton<NewTutorialManager>.Instance.ZhaoDaoState > NewZhanDaoState.BattleStart
 				&& Singleton<NewTutorialManager>.Instance.ZhaoDaoState != NewZhanDaoState.Finised)
 			{
 				Singleton<PopupManager>.Instance.ShowSimplePopup("你可以继续战斗，\r\n直到占领整个岛屿！", null);
@@ -364,7 +363,7 @@ public class UIWorldMap : UIScreen {
 	}
 	
 	public void OnChestButtonTest(int index) {
-		Singleton<PopupManager>.Instance.ShowChestUnlockPopup(1, ChestType.shop, (ChestRarity)index, 0);
+		Singleton<PopupManager>.Instance.ShowChestUnlockPopup(1, ChestType.shop, (ChestRarity)index, 0, 0);
 	}
 	
 	public void OnHelpAreaClicked() {
@@ -372,8 +371,8 @@ public class UIWorldMap : UIScreen {
 	}
 	
 	public void OnBandClicked() {
-		// The band stays inactive until the tutorial reaches areaBattleHighlight1.
-		if (Singleton<GameSettings>.Instance.saveData.tutorialState < TutorialState.areaBattleHighlight1) {
+		// The band stays inactive until the tutorial reaches MenuTourney1.
+		if (Singleton<GameSettings>.Instance.saveData.tutorialState < TutorialState.MenuTourney1) {
 			return;
 		}
 		

@@ -483,8 +483,8 @@ public class UpgradeScreen : UIScreen
 
         // This price is taken before the upgrade, for the analytics events only.
         var upgradePrice = upgradeWithGems ? instantiatedUnitCard.unitData.levelData[levelIndex].gemPrice : instantiatedUnitCard.unitData.levelData[levelIndex].coinsPrice;
-        Analytics.Instance.logUpgradeEvent(instantiatedUnitCard.unitData.unitName + ": " + levelIndex.ToString(), upgradeWithGems ? Currency.Dimond : Currency.Money, upgradePrice);
-        Analytics.Instance.logPurchaseEvent("upgrade_" + instantiatedUnitCard.unitData.unitName, upgradeWithGems ? Currency.Dimond : Currency.Money, upgradePrice, "upgrade");
+        Analytics.Instance.logUpgradeEvent(instantiatedUnitCard.unitData.unitName + ": " + levelIndex.ToString(), upgradeWithGems ? Currency.gems : Currency.coins, upgradePrice);
+        Analytics.Instance.logPurchaseEvent("upgrade_" + instantiatedUnitCard.unitData.unitName, upgradeWithGems ? Currency.gems : Currency.coins, upgradePrice, "upgrade");
 
         yield return StartCoroutine(Singleton<DatabaseHandler>.Instance.IE_RequestUpgradeUnit(instantiatedUnitCard.unitData.uniqueID, upgradeWithGems));
 
