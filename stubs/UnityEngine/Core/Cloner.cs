@@ -97,6 +97,33 @@ namespace UnityEngine
             return go;
         }
 
+        /// <summary>
+        /// As Unity's serializer leaves a new script: a serialized string, array, List or [Serializable]
+        /// class field that its initializer left null is empty, not null.
+        /// </summary>
+        internal static void InitSerializedFields(object target, int depth)
+        {
+            for (Type t = target.GetType(); t != null && t.Assembly != typeof(Object).Assembly && t != typeof(object); t = t.BaseType)
+            {
+                foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if (f.IsNotSerialized || f.IsInitOnly || (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null) || f.GetValue(target) != null) continue;
+                    Type type = f.FieldType;
+                    object value = null;
+                    if (type == typeof(string)) value = string.Empty;
+                    else if (type.IsArray && type.GetArrayRank() == 1) value = Array.CreateInstance(type.GetElementType(), 0);
+                    else if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)) value = Activator.CreateInstance(type);
+                    else if (depth < 7 && type.IsClass && !type.IsAbstract && !typeof(Object).IsAssignableFrom(type) && type.IsDefined(typeof(SerializableAttribute), false)
+                        && type.Assembly != typeof(object).Assembly && type.GetConstructor(Type.EmptyTypes) != null)
+                    {
+                        value = Activator.CreateInstance(type);
+                        InitSerializedFields(value, depth + 1);
+                    }
+                    if (value != null) f.SetValue(target, value);
+                }
+            }
+        }
+
         /// <summary>Copies the fields Unity would serialize: the engine's own, and a script's public or [SerializeField] ones.</summary>
         private static void CopyFields(object from, object to, Dictionary<Object, Object> map)
         {

@@ -90,6 +90,7 @@ namespace UnityEngine
                 return transform;
             }
             Component c = (Component)Activator.CreateInstance(componentType, true);
+            Cloner.InitSerializedFields(c, 0);
             AttachComponent(c);
             EngineLoop.Register(c);
             if (activeInHierarchy) EngineLoop.Awaken(c);
