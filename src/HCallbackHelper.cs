@@ -78,7 +78,7 @@ public class HCallbackHelper
         JsonData dataObj = JsonMapper.ToObject(dataJson);
         try 
         {
-            string msgID = dataObj["msgID"].GetString();
+            string msgID = dataObj["msgID"].ToString();
             // Dynamic handlers are one-shot and removed after running; static ones are kept and
             // checked second.
             if (_dynamicCallbacks.ContainsKey(msgID))
