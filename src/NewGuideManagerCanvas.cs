@@ -200,7 +200,7 @@ public class NewGuideManagerCanvas : Singleton<NewGuideManagerCanvas>
 		Camera.gameObject.SetActive(value: true);
 		GuideBackground.gameObject.SetActive(value: true);
 		GOGuide.SetActive(value: true);
-		Follow.ObjectToFollow = guideTrans[0].Self;
+		Follow.objectToFollow = guideTrans[0].Self;
 	}
 
 	/// <summary>

@@ -893,7 +893,7 @@ public class TutorialManager : MonoBehaviour
                         int index = screen.areas[1].IsBossPlayable ? 1 : 2;
                         screen.CenterOnArea(index, false);
                         bossStepGO.SetActive(true);
-                        bossStepFollow.ObjectToFollow = screen.areas[index].bossCell.GetComponentInChildren<Button>().transform;
+                        bossStepFollow.objectToFollow = screen.areas[index].bossCell.GetComponentInChildren<Button>().transform;
                         // Same snap-to-target trick as the tourney hand: parent to the boss
                         // button, zero the anchored position, then reparent keeping world
                         // position. The follow component set just before keeps it tracking
@@ -1266,7 +1266,7 @@ public class TutorialManager : MonoBehaviour
             // and has laid out.
             yield return 0;
             consumablesStepGO.SetActive(true);
-            consumablesStepGO.GetComponent<UIFollow>().ObjectToFollow = (Singleton<UIScreenController>.Instance.currentScreen as UIWorldMap).areas[1].consumablesGO.transform;
+            consumablesStepGO.GetComponent<UIFollow>().objectToFollow = (Singleton<UIScreenController>.Instance.currentScreen as UIWorldMap).areas[1].consumablesGO.transform;
             consumablesClickAnimation.Play();
 
         }
@@ -1350,7 +1350,7 @@ public class TutorialManager : MonoBehaviour
                 SetRenderQueueState(comboUpgradeParticles, pop: true);
                 this.comboUpgradeIndex = comboIndex;
                 comboUpgradeStepGO.SetActive(true);
-                comboUpgradeStepGO.GetComponent<UIFollow>().ObjectToFollow = comboIndex == 0 ? (Singleton<UIScreenController>.Instance.currentScreen as UpgradeScreen).InstantiatedUnitCard.usCombo1Image.transform : (Singleton<UIScreenController>.Instance.currentScreen as UpgradeScreen).InstantiatedUnitCard.usCombo2Image.transform;
+                comboUpgradeStepGO.GetComponent<UIFollow>().objectToFollow = comboIndex == 0 ? (Singleton<UIScreenController>.Instance.currentScreen as UpgradeScreen).InstantiatedUnitCard.usCombo1Image.transform : (Singleton<UIScreenController>.Instance.currentScreen as UpgradeScreen).InstantiatedUnitCard.usCombo2Image.transform;
                 comboUpgradeStepTextGO.SetActive(true);
                 comboUpgradeClickAnimation.Play();
             }
