@@ -43,6 +43,8 @@ namespace UnityEngine
     public class Sprite : Object
     {
         public Texture2D texture { get; internal set; } = new Texture2D(1, 1);
+
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) { return new Sprite { texture = texture }; }
     }
 
     public class AudioClip : Object
@@ -55,11 +57,49 @@ namespace UnityEngine
         public static Shader Find(string name) { return new Shader { name = name }; }
     }
 
+    /// <summary>Keeps its shader, render queue, texture and the float and color properties set.</summary>
     public class Material : Object
     {
+        private readonly Dictionary<string, float> m_Floats = new Dictionary<string, float>();
+        private readonly Dictionary<string, Color> m_Colors = new Dictionary<string, Color>();
+
         public Material(Shader shader) { this.shader = shader; }
-        public Material(Material source) { shader = source.shader; name = source.name; }
+
+        public Material(Material source)
+        {
+            shader = source.shader;
+            name = source.name;
+            renderQueue = source.renderQueue;
+            mainTexture = source.mainTexture;
+            foreach (KeyValuePair<string, float> entry in source.m_Floats) m_Floats[entry.Key] = entry.Value;
+            foreach (KeyValuePair<string, Color> entry in source.m_Colors) m_Colors[entry.Key] = entry.Value;
+        }
+
         public Shader shader { get; set; }
+
+        public int renderQueue { get; set; } = 2000;
+
+        public Texture mainTexture { get; set; }
+
+        public Color color
+        {
+            get
+            {
+                Color value;
+                return m_Colors.TryGetValue("_Color", out value) ? value : Color.white;
+            }
+            set { SetColor("_Color", value); }
+        }
+
+        public void SetColor(string name, Color value) { m_Colors[name] = value; }
+
+        public void SetFloat(string name, float value) { m_Floats[name] = value; }
+
+        public float GetFloat(string name)
+        {
+            float value;
+            return m_Floats.TryGetValue(name, out value) ? value : 0f;
+        }
     }
 
     public static class Resources

@@ -3,7 +3,6 @@
 // player loop, which waits for it at the start of the next frame, so a request finishes within one frame.
 using System;
 using System.IO;
-using System.Net;
 using System.Net.Http;
 using System.Net.Sockets;
 using System.Threading;
