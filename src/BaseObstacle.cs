@@ -120,7 +120,7 @@ public class BaseObstacle : MonoBehaviour
 	private IEnumerator IE_Destroy(float time)
 	{
 		// Uses real time, so the delay also runs while the game is paused.
-		yield return new WaitForSeconds(time, realtime: true);
+		yield return new WaitForSeconds(time, shouldPause: false);
 		obstacleActive = false;
 		Singleton<ObstacleManager>.Instance.RemoveObstacle(this);
 		preload = false;

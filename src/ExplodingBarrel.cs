@@ -112,7 +112,7 @@ public class ExplodingBarrel : BaseObstacle
 			myProps.SetFloat("_Multiplier", 80f);
 			myRenderers[i].SetPropertyBlock(myProps);
 		}
-		yield return new WaitForSeconds(0.1f, shouldPause: true);
+		yield return new WaitForSeconds(0.1f, shouldPause: false);
 		for (int j = 0; j < myRenderers.Length; j++)
 		{
 			myRenderers[j].SetPropertyBlock(null);
@@ -169,7 +169,7 @@ public class ExplodingBarrel : BaseObstacle
 
 	private IEnumerator IE_ExplodeDelayed(float delay)
 	{
-		yield return new WaitForSeconds(delay, shouldPause: true);
+		yield return new WaitForSeconds(delay, shouldPause: false);
 		Explode();
 	}
 

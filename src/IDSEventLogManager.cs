@@ -180,6 +180,15 @@ public class IDSEventLogManager
 		this._nativeLogManager.Call("LoadingComplete");
 	}
 
+	private enum ProductType
+	{
+		None,
+		Life,
+		Box,
+		Coin,
+		Gift
+	}
+
 	private static int GetProductType(string productId)
 	{
 		int productType = (int)ProductType.None;

@@ -586,10 +586,10 @@ public class UIMain : UIScreen
 	public void OnMultiplayerClicked() {
 		Guide_Text.gameObject.SetActive(false);
 		if (NewTutorialManager.Instance.MainTutorialState == NewTutorialState.FirstRankPK) {
-			IDSEventLogManager.instance.Tutorial ("MugameS_Icon_1");
+			IDSEventLogManager.instance.Tutorial ("MugameS_Icon_1", "", "");
 		}
 		if (NewTutorialManager.Instance.MainTutorialState == NewTutorialState.SecondRankPK) {
-			IDSEventLogManager.instance.Tutorial ("MugameS_Icon_2");
+			IDSEventLogManager.instance.Tutorial ("MugameS_Icon_2", "", "");
 			NewTutorialManager.Instance.SecondRankPKState = SecondRankPKState.ClickCharactor;
 		}
 

@@ -38,6 +38,9 @@ namespace UnityEngine
     public class Texture2D : Texture
     {
         public Texture2D(int width, int height) { this.width = width; this.height = height; }
+
+        /// <summary>Nothing is drawn, so there are no pixels to encode: an empty array.</summary>
+        public byte[] EncodeToPNG() { return new byte[0]; }
     }
 
     public class Sprite : Object

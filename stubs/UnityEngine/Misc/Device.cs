@@ -59,6 +59,8 @@ namespace UnityEngine
 
         public static int processorCount { get { return Environment.ProcessorCount; } }
 
+        public static string deviceModel { get { return "PC"; } }
+
         /// <summary>MB of memory available to the process.</summary>
         public static int systemMemorySize { get { return (int)(GC.GetGCMemoryInfo().TotalAvailableMemoryBytes / (1024 * 1024)); } }
     }

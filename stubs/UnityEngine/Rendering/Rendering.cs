@@ -57,6 +57,16 @@ namespace UnityEngine
         {
             return ViewportToWorldPoint(new Vector3(position.x / PixelWidth, position.y / PixelHeight, position.z));
         }
+
+        /// <summary>The inverse of ViewportToWorldPoint: x and y across the viewport, z the distance in front.</summary>
+        public Vector3 WorldToViewportPoint(Vector3 position)
+        {
+            Vector3 local = Quaternion.Inverse(transform.rotation) * (position - transform.position);
+            float halfHeight = local.z * Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
+            float halfWidth = halfHeight * PixelWidth / PixelHeight;
+            if (local.z == 0f) return new Vector3(0.5f, 0.5f, 0f);
+            return new Vector3((local.x / halfWidth + 1f) * 0.5f, (local.y / halfHeight + 1f) * 0.5f, local.z);
+        }
     }
 
     public sealed class MaterialPropertyBlock

@@ -55,7 +55,7 @@ namespace Assets.Scripts.Menu.UIScreens
                 if (Singleton<NewTutorialManager>.Instance.MainTutorialState == NewTutorialState.PlayerNameChange)
                 {
                     Singleton<NewTutorialManager>.Instance.MainGuideStateFinish(NewTutorialState.PlayerNameChange);
-                    IDSEventLogManager.instance.Tutorial("Nickname");
+                    IDSEventLogManager.instance.Tutorial("Nickname", "", "");
                     if (Singleton<UIScreenController>.Instance.currentScreen.screenType == UIScreenType.Main)
                     {
                         Singleton<CurrencyBar>.Instance.SetVisibility(true, false);
