@@ -72,7 +72,7 @@ public class DatabaseHandler : Singleton<DatabaseHandler>
             {
                 Debug.Log("Maintenance!");
 
-                StartChecks.instance.ShowMaintenanceCheck();
+                StartChecks.Instance.ShowMaintenanceCheck();
                 yield break;
             }
             else
@@ -88,7 +88,7 @@ public class DatabaseHandler : Singleton<DatabaseHandler>
         {
             //Servers failed
             Debug.Log("SERVERS FAILED");
-            StartChecks.instance.ShowMaintenanceCheck();
+            StartChecks.Instance.ShowMaintenanceCheck();
             yield break;
         }
 
@@ -109,8 +109,8 @@ public class DatabaseHandler : Singleton<DatabaseHandler>
         ParseCharSkins(receivedData);
         ParseGlobalSettings(receivedData);
         ParseAreaData(receivedData);
-        ParseDealData(receivedData, "sa", ref Purchaser.instance.starterPackIAP);
-        ParseDealData(receivedData, "ot", ref Purchaser.instance.oneTimeOfferIAP);
+        ParseDealData(receivedData, "sa", ref Purchaser.Instance.starterPackIAP);
+        ParseDealData(receivedData, "ot", ref Purchaser.Instance.oneTimeOfferIAP);
 
         if (receivedData.ContainsKey("season_status") && int.Parse(receivedData["season_status"]) == 1)
         {
@@ -1168,7 +1168,7 @@ public class DatabaseHandler : Singleton<DatabaseHandler>
 
 
 
-        Purchaser.instance.ResetPurchaseGUI();
+        Purchaser.Instance.ResetPurchaseGUI();
 
         if (UIScreenController.instance != null)
         {
@@ -1336,7 +1336,7 @@ public class DatabaseHandler : Singleton<DatabaseHandler>
     {
         if (receivedData.ContainsKey("time"))
         {
-            TimeManager.instance.SetTime(int.Parse(receivedData["time"]));
+            TimeManager.Instance.SetTime(int.Parse(receivedData["time"]));
         }
     }
 
@@ -1474,9 +1474,9 @@ public class DatabaseHandler : Singleton<DatabaseHandler>
                         (UIScreenController.instance.GetScreen(UIScreenType.Shop) as UIShop).SetItemsBuyState(true);
                     }
 
-                    for (int i = 0; i < Purchaser.instance.iapList.Count; i++)
+                    for (int i = 0; i < Purchaser.Instance.iapList.Count; i++)
                     {
-                        Purchaser.IAPProduct product = Purchaser.instance.iapList[i];
+                        Purchaser.IAPProduct product = Purchaser.Instance.iapList[i];
                         if (product.type == ShopItemType.chest && product.id == rarityIndex)
                         {
                             int gemsPrice = 0;
@@ -1631,9 +1631,9 @@ public class DatabaseHandler : Singleton<DatabaseHandler>
             {
                 if (lastCoinsID > -1)
                 {
-                    for (int i = 0; i < Purchaser.instance.iapList.Count; i++)
+                    for (int i = 0; i < Purchaser.Instance.iapList.Count; i++)
                     {
-                        Purchaser.IAPProduct product = Purchaser.instance.iapList[i];
+                        Purchaser.IAPProduct product = Purchaser.Instance.iapList[i];
                         if (product.type == ShopItemType.coin && product.id == lastCoinsID)
                         {
                             Analytics.Instance.logPurchaseEvent(product.productName.ToUpper(), Currency.gems, product.rewardGems, "shop");
@@ -1780,7 +1780,7 @@ public class DatabaseHandler : Singleton<DatabaseHandler>
         {
             if (receivedData["dailyBonusRequest"].Equals("success"))
             {
-                GameSettings.instance.saveData.dailyBonusLastDay = TimeManager.instance.ServerTime;
+                GameSettings.instance.saveData.dailyBonusLastDay = TimeManager.Instance.ServerTime;
 
                 string cardKey = string.Empty;
                 if (receivedData.ContainsKey("dailyCommon"))
@@ -2153,17 +2153,17 @@ public class DatabaseHandler : Singleton<DatabaseHandler>
                 data.exp = exp;
 
                 GameSettings.instance.SetUnitData(data);
-                if (upgradeTime > TimeManager.instance.ServerTime)
+                if (upgradeTime > TimeManager.Instance.ServerTime)
                 {
                     Debug.Log("adding event with timestamp " + upgradeTime);
-                    TimeManager.instance.AddEvent(upgradeTime, () =>
+                    TimeManager.Instance.AddEvent(upgradeTime, () =>
                     {
                         StartCoroutine(IE_RequestCompleteUpgrade(charID));
                     }, TimeManager.EventID.charUpdate, charID);
                 }
                 else
                 {
-                    TimeManager.instance.RemoveEvent(TimeManager.EventID.charUpdate, charID);
+                    TimeManager.Instance.RemoveEvent(TimeManager.EventID.charUpdate, charID);
                 }
             }
             else
@@ -2287,7 +2287,7 @@ public class DatabaseHandler : Singleton<DatabaseHandler>
 						
 						
 					      //ak area.won a uplynul cely cas na zberanie, status nadobudne "can claim"
-                        int timePassed = TimeManager.instance.ServerTime - generateStart;
+                        int timePassed = TimeManager.Instance.ServerTime - generateStart;
                         int cgs = GameSettings.instance.globals.coinsGenerateSeconds == 0 ? 120 : GameSettings.instance.globals.coinsGenerateSeconds;
                         int cMax = Mathf.RoundToInt(timePassed / cgs);
                         if (GameSettings.instance.areas[j].won && ((generateStart > 0 && cMax > 10) || (GameSettings.instance.areas[j].generatedCoins > 0)))
@@ -2322,7 +2322,7 @@ public class DatabaseHandler : Singleton<DatabaseHandler>
 
                         }
 
-                        GameSettings.instance.areas[j].updatedAtTime = TimeManager.instance.ServerTime;
+                        GameSettings.instance.areas[j].updatedAtTime = TimeManager.Instance.ServerTime;
 
                         int tournamentIndex = 0;
                         int parsedAttackers = 0;
@@ -2691,7 +2691,7 @@ public class DatabaseHandler : Singleton<DatabaseHandler>
 
     void ParsePurchases( Dictionary<string, string> receivedData )
     {
-        Purchaser.instance.iapList.Clear();
+        Purchaser.Instance.iapList.Clear();
 
         for ( int i = 0; ; ++i )
         {
@@ -2719,7 +2719,7 @@ public class DatabaseHandler : Singleton<DatabaseHandler>
                     temp.isValid = true;
                 }
 
-                Purchaser.instance.iapList.Add( temp );
+                Purchaser.Instance.iapList.Add( temp );
             }
             else
             {
@@ -2727,9 +2727,9 @@ public class DatabaseHandler : Singleton<DatabaseHandler>
             }
         }
         
-        if ( Purchaser.instance.iapList.Count > 0 )
+        if ( Purchaser.Instance.iapList.Count > 0 )
         {
-            Purchaser.instance.ReloadInApps();
+            Purchaser.Instance.ReloadInApps();
         }
     }
 
