@@ -766,6 +766,8 @@ public class PopupManager : Singleton<PopupManager>
 
 	public void ShowRateUsPopup()
 	{
+		PopupData item = new PopupData(PopupType.Rate, canHideOnShow: false, null, null, null);
+		popupPool.Add(item);
 	}
 
 	public void ShowNotificationsPopup()

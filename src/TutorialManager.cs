@@ -219,6 +219,7 @@ public class TutorialManager : MonoBehaviour
 
     void Start()
     {
+        this.sd = Singleton<GameSettings>.Instance.saveData;
     }
 
     #region GAME TUTORIAL
