@@ -73,9 +73,13 @@ public class AfterScreenDuanShow : MonoBehaviour {
     {
         if (loseStarEffect)
         {
-            // The star index is capped at 2, the last of three star images.
+            // The star count is turned into an index from 0 and clamped to 0..2, the three star
+            // images.
+            starPostion--;
             if (starPostion > 2)
                 starPostion = 2;
+            if (starPostion < 0)
+                starPostion = 0;
             loseStarEffect.transform.SetParent(SummaryCmp.duanWeiStarImages[starPostion].gameObject.transform);
             loseStarEffect.transform.localPosition = new Vector3(0,0,0);
             // Stop before Play restarts the particles if they are still playing from an earlier
@@ -88,8 +92,11 @@ public class AfterScreenDuanShow : MonoBehaviour {
     {
         if (addStarEffect)
         {
+            starPostion--;
             if (starPostion > 2)
                 starPostion = 2;
+            if (starPostion < 0)
+                starPostion = 0;
             addStarEffect.transform.SetParent(SummaryCmp.duanWeiStarImages[starPostion].gameObject.transform);
             addStarEffect.transform.localPosition = new Vector3(0, 0, 0);
             addStarEffect.GetComponent<ParticleSystem>().Stop();

@@ -1222,7 +1222,7 @@ public class GameSettings : Singleton<GameSettings>
             bossfight = true;
         }
 
-        if (bossfight == false && Singleton<GameSettings>.Instance.isChallengeGame == false && isOnlineMultiplayerGame == false && isOnlineMultiplayerGame == false)
+        if (bossfight == false && Singleton<GameSettings>.Instance.isChallengeGame == false && isOnlineMultiplayerGame == false && isOnlineMultiplayerGameSimulate == false)
         {
             if (Tournament.currentOpponentIndex == 0)
             {

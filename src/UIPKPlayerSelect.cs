@@ -782,6 +782,9 @@ public class UIPKPlayerSelect : UIScreen
         Debug.LogError("OnCloseClick Disconnect()");
         PhotonController.Instance.Disconnect();
         PhotonNetwork.OnEventCall -= OnEventCall;
+        // Before the switch hides this screen, which could then start no coroutine for the cancel
+        // request.
+        cancelPKRequest();
 
         if (GameSettings.Instance.isInZhanDao)
         {
@@ -794,8 +797,6 @@ public class UIPKPlayerSelect : UIScreen
 
         GameSettings.Instance.isOnlineMultiplayerGame = false;
         GameSettings.Instance.isOnlineMultiplayerGameSimulate = false;
-
-        cancelPKRequest();
 
         IDSEventLogManager.instance.Multiplayer("0", string.Empty, GameSettings.Instance.SelectedPKUniqueID.ToString());
     }

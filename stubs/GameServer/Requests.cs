@@ -952,11 +952,11 @@ namespace GameServer
 
         // ---- ranked matches (205-212) ----
 
-        /// <summary>Ranked stars as "tier-division-stars": tiers 1 to 6 have divisions 3 to 1 of 3 stars; tier 7 counts stars.</summary>
+        /// <summary>Ranked stars as "tier-division-stars": tiers 1 to 6 have divisions 1 to 3 (a higher one ranks higher, as the result screens read it) of 3 stars; tier 7 counts stars.</summary>
         static string Division(int stars)
         {
             int tier = Math.Min(6, stars / 9), rest = stars - tier * 9;
-            return tier == 6 ? "7-1-" + rest : $"{tier + 1}-{3 - rest / 3}-{rest % 3}";
+            return tier == 6 ? "7-1-" + rest : $"{tier + 1}-{1 + rest / 3}-{rest % 3}";
         }
 
         string WinRate(int wins, int matches) => (matches == 0 ? 0 : 100 * wins / matches) + "%";
