@@ -97,7 +97,8 @@ public class ConnectivityCheck : Singleton<ConnectivityCheck>
 
 	public void StopChecking()
 	{
-		// Ends every coroutine on this component, the one-second poll included.
+		// Ends the running checks; the one-second poll goes on.
 		StopAllCoroutines();
+		StartCoroutine(IE_Update());
 	}
 }

@@ -165,6 +165,13 @@ public class UIMenuBar : Singleton<UIMenuBar>
 
     public void Show()
     {
+        isShown = true;
+
+        barTween.duration = 0.2f;
+        barTween.Stop();
+        barTween.PlayForward();
+
+        arrowGroup.alpha = 1;
     }
 
     /// <summary>
@@ -531,6 +538,7 @@ public class UIMenuBar : Singleton<UIMenuBar>
 
     public void UnlockChallenges()
     {
+        StartCoroutine(IE_UnlockChallenges());
     }
 
     /// <summary>

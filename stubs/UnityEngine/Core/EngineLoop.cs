@@ -87,9 +87,13 @@ namespace UnityEngine
             return condition();
         }
 
+        /// <summary>Presses the key for the next frame: Input.GetKeyDown reports it during that frame.</summary>
+        public static void PressKey(KeyCode key) { Input.Press(key, Time.frameCount + 1); }
+
         /// <summary>Forgets every object, coroutine and timer and starts time again (between tests).</summary>
         public static void Reset()
         {
+            Input.Press(KeyCode.None, -1);
             foreach (Component c in components) c.m_Destroyed = true;
             foreach (GameObject go in gameObjects) { go.m_Destroyed = true; go.transform.m_Destroyed = true; }
             gameObjects.Clear();

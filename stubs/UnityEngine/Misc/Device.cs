@@ -1,5 +1,6 @@
-// Stand-in for Unity's device classes: Input (no keys, no tilt, orientation unknown), KeyCode,
-// DeviceOrientation, Screen (a 1920x1080 screen), SleepTimeout and SystemInfo (read from the machine).
+// Stand-in for Unity's device classes: Input (no tilt, orientation unknown; no key is down but one the
+// player loop presses for a frame, EngineLoop.PressKey), KeyCode, DeviceOrientation, Screen (a
+// 1920x1080 screen), SleepTimeout and SystemInfo (read from the machine).
 using System;
 using System.Runtime.InteropServices;
 
@@ -30,7 +31,12 @@ namespace UnityEngine
 
         public static DeviceOrientation deviceOrientation { get { return DeviceOrientation.Unknown; } }
 
-        public static bool GetKeyDown(KeyCode key) { return false; }
+        private static KeyCode pressedKey;
+        private static int pressedFrame = -1;
+
+        internal static void Press(KeyCode key, int frame) { pressedKey = key; pressedFrame = frame; }
+
+        public static bool GetKeyDown(KeyCode key) { return key == pressedKey && Time.frameCount == pressedFrame; }
     }
 
     public static class SleepTimeout

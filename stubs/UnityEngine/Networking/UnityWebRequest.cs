@@ -1,7 +1,7 @@
 // Stand-in for Unity's UnityWebRequest, UnityWebRequestAsyncOperation and DownloadHandler: a real HTTP
-// request through the shared HttpClient (WebTransport). It finishes within one frame of the player
-// loop; a refused connection or an HTTP error status is reported through isNetworkError / isHttpError
-// and error, never as an exception.
+// request through the shared HttpClient (WebTransport). It finishes in the frame after the one it was
+// sent in (never sooner, as in Unity); a refused connection or an HTTP error status is reported through
+// isNetworkError / isHttpError and error, never as an exception.
 using System;
 using System.Text;
 using System.Threading.Tasks;
@@ -32,6 +32,7 @@ namespace UnityEngine.Networking
         private readonly byte[] m_Body;
         private readonly string m_ContentType;
         private Task<WebResult> m_Task;
+        private int m_SentFrame;
         private UnityWebRequestAsyncOperation m_Operation;
 
         private UnityWebRequest(string url, string method, byte[] body, string contentType)
@@ -60,7 +61,7 @@ namespace UnityEngine.Networking
 
         public DownloadHandler downloadHandler { get; set; }
 
-        private WebResult Result { get { return m_Task != null && m_Task.IsCompleted ? m_Task.Result : null; } }
+        private WebResult Result { get { return m_Task != null && m_Task.IsCompleted && Time.frameCount != m_SentFrame ? m_Task.Result : null; } }
 
         public bool isDone { get { return Result != null; } }
 
@@ -84,6 +85,7 @@ namespace UnityEngine.Networking
         {
             if (m_Operation != null) return m_Operation;
             m_Operation = new UnityWebRequestAsyncOperation(this);
+            m_SentFrame = Time.frameCount;
             m_Task = WebTransport.Start(m_Method, url, m_Body, m_ContentType, timeout);
             return m_Operation;
         }
