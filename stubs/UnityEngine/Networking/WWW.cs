@@ -41,6 +41,7 @@ namespace UnityEngine
     public class WWW : CustomYieldInstruction, IDisposable
     {
         private readonly Task<WebResult> m_Task;
+        private readonly int m_SentFrame = Time.frameCount;
 
         public WWW(string url)
         {
@@ -52,9 +53,10 @@ namespace UnityEngine
 
         public override bool keepWaiting { get { return !isDone; } }
 
-        public bool isDone { get { return m_Task.IsCompleted; } }
+        /// <summary>As in Unity, the download finishes in a later frame than the one it was started in.</summary>
+        public bool isDone { get { return m_Task.IsCompleted && Time.frameCount != m_SentFrame; } }
 
-        private WebResult Result { get { return m_Task.IsCompleted ? m_Task.Result : null; } }
+        private WebResult Result { get { return isDone ? m_Task.Result : null; } }
 
         /// <summary>Null on success; the connection failure, or the HTTP status line ("404 Not Found").</summary>
         public string error

@@ -37,7 +37,9 @@ namespace UnityEngine.Networking
         {
             WebResult result = new WebResult();
             Uri uri;
-            if (!Uri.TryCreate(url, UriKind.Absolute, out uri))
+            // Names under the reserved .example domain (the scripts' placeholder hosts) never resolve:
+            // they are answered without a lookup, so no run calls them.
+            if (!Uri.TryCreate(url, UriKind.Absolute, out uri) || uri.Host.EndsWith(".example", StringComparison.OrdinalIgnoreCase))
             {
                 result.networkError = "Cannot resolve destination host";
                 return result;
