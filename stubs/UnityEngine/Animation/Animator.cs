@@ -1,7 +1,8 @@
 // Stand-in for Unity's animation classes: Animator, AnimatorStateInfo, RuntimeAnimatorController,
 // AnimatorOverrideController, Avatar, AnimationClip, AnimationEvent and the legacy Animation component.
 // Nothing is played: the Animator keeps its parameters and triggers (keyed by Animator.StringToHash), an
-// override controller keeps its clips, and the state info is the default (no state).
+// override controller keeps its clips, and the current state is the one the controller starts in (no
+// state without a controller).
 using System.Collections.Generic;
 using System.Text;
 
@@ -9,6 +10,8 @@ namespace UnityEngine
 {
     public class RuntimeAnimatorController : Object
     {
+        /// <summary>Not a Unity API: the state the controller's asset starts in (controllers are not shipped).</summary>
+        public string defaultState;
     }
 
     public class AnimatorOverrideController : RuntimeAnimatorController
@@ -45,8 +48,9 @@ namespace UnityEngine
 
     public struct AnimatorStateInfo
     {
-        /// <summary>The stand-in's state info is the default one, which names no state.</summary>
-        public bool IsName(string name) { return false; }
+        internal string m_Name;
+
+        public bool IsName(string name) { return m_Name != null && m_Name == name; }
     }
 
     public class Animator : Behaviour
@@ -97,7 +101,13 @@ namespace UnityEngine
 
         public void SetLayerWeight(int layerIndex, float weight) { m_LayerWeights[layerIndex] = weight; }
 
-        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) { return default(AnimatorStateInfo); }
+        /// <summary>Nothing plays, so the animator stays in the state its controller starts in.</summary>
+        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
+        {
+            RuntimeAnimatorController controller = runtimeAnimatorController;
+            while (controller is AnimatorOverrideController over) controller = over.runtimeAnimatorController;
+            return new AnimatorStateInfo { m_Name = controller == null ? null : controller.defaultState };
+        }
 
         public AnimatorStateInfo GetNextAnimatorStateInfo(int layerIndex) { return default(AnimatorStateInfo); }
 

@@ -1,7 +1,7 @@
 // Stand-in for Unity's asset classes and Resources. Resources.Load reads the game's src/Resources/
 // (copied beside the program): text files become TextAssets, a ScriptableObject is read from its JSON
 // fields; a Sprite, Texture, AudioClip, Material or Shader that isn't there is a blank placeholder
-// (art is not shipped); a prefab that isn't there is null, as in Unity.
+// (art is not shipped); a prefab is the one given by EngineLoop.Prefab, else null, as in Unity.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -108,6 +108,7 @@ namespace UnityEngine
     public static class Resources
     {
         private static readonly Dictionary<string, Object> cache = new Dictionary<string, Object>();
+        internal static readonly Dictionary<string, GameObject> prefabs = new Dictionary<string, GameObject>();
 
         private static string Folder { get { return Path.Combine(AppContext.BaseDirectory, "Resources"); } }
 
@@ -129,6 +130,8 @@ namespace UnityEngine
 
         public static Object Load(string path, Type systemTypeInstance)
         {
+            GameObject prefab;
+            if (prefabs.TryGetValue(path, out prefab)) return systemTypeInstance.IsInstanceOfType(prefab) ? prefab : prefab.GetComponent(systemTypeInstance);
             string key = systemTypeInstance.FullName + ":" + path;
             Object found;
             if (cache.TryGetValue(key, out found) && found != null) return found;

@@ -1,7 +1,7 @@
 // Stand-in for Unity's player loop. Not a Unity API: the start (host/) and the tests drive frames with it.
 // Each frame: pending scene load, web requests of the last frame finish, Time advances by a fixed step,
 // Start, FixedUpdate, Update, Invoke, coroutines, LateUpdate, end-of-frame coroutines, then the
-// destroys of the frame happen, as in Unity.
+// destroys of the frame happen, as in Unity. Prefab makes a built object a prefab asset.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -101,6 +101,30 @@ namespace UnityEngine
             WaitForPendingTasks();
             Time.Reset();
             SceneManager.Reset();
+            Resources.prefabs.Clear();
+        }
+
+        /// <summary>
+        /// Makes a built object a prefab asset, as the project's prefab file is (prefabs are not shipped): it
+        /// leaves the scene (not found, updated or unloaded; built inactive, it was never woken), its root
+        /// counts as active so that Instantiate gives active copies, and with a path Resources.Load returns it.
+        /// </summary>
+        public static T Prefab<T>(T prefab, string resourcesPath = null) where T : Component
+        {
+            List<GameObject> subtree = new List<GameObject>();
+            Subtree(prefab.gameObject, subtree);
+            foreach (GameObject go in subtree)
+            {
+                gameObjects.Remove(go);
+                foreach (Component c in go.m_Components)
+                {
+                    components.Remove(c);
+                    if (c is MonoBehaviour mb) pendingStart.Remove(mb);
+                }
+            }
+            prefab.gameObject.m_ActiveSelf = true;
+            if (resourcesPath != null) Resources.prefabs[resourcesPath] = prefab.gameObject;
+            return prefab;
         }
 
         internal static void Register(GameObject go) { gameObjects.Add(go); }
