@@ -6,7 +6,7 @@ using UnityEngine;
 
 public static class BootScene
 {
-    /// <summary>Islands as the scene sets them: the home island without tournaments, then five of three tournaments.</summary>
+    /// <summary>Islands as the scene sets them: six of three tournaments (the home island's are the ones local and online games select).</summary>
     public const int Areas = 6;
     public const int TournamentsPerArea = 3;
 
@@ -35,7 +35,12 @@ public static class BootScene
         for (int i = 0; i < Areas; i++)
         {
             settings.areas[i].type = (Area)i;
-            settings.areas[i].tournaments = new TournamentSettings[i == 0 ? 0 : TournamentsPerArea];
+            settings.areas[i].tournaments = new TournamentSettings[TournamentsPerArea];
+            for (int t = 0; t < TournamentsPerArea; t++)
+            {
+                settings.areas[i].tournaments[t].opponents = new System.Collections.Generic.List<OpponentSettings>();
+                settings.areas[i].tournaments[t].attackers = new System.Collections.Generic.List<OpponentSettings>();
+            }
         }
 
         boot.SetActive(true);

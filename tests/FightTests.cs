@@ -332,7 +332,6 @@ public class FightTests : EngineTest
         UIScreenController.Instance.SwitchToScreen(UIScreenType.LocalMultiplayerAbout);
         int coins = Server.Player.Coins;
 
-        OpenTournament(gs); // the player has been on the first island
         about.OnPlayButton();
         Assert.True(gs.isLocalMultiplayerGame);
         gs.selectedUnitUniqueID = gs.unitsData[0].uniqueID; // the unit selection screen's two picks
