@@ -61,6 +61,8 @@ public class AppLoader : MonoBehaviour
 		yield return StartCoroutine(db.IE_RequestChestData());
 		yield return StartCoroutine(db.IE_RequestSkinOffers());
 		yield return StartCoroutine(db.IE_RequestIDSSetting());
+		yield return StartCoroutine(db.IE_RequestBattleResults());
+		yield return StartCoroutine(db.IE_RequestMailRewards());
 
 		yield return SceneManager.LoadSceneAsync("Menu");
 		loadingGO.SetActive(false);

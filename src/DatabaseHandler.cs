@@ -1521,7 +1521,7 @@ public class DatabaseHandler : Singleton<DatabaseHandler>
                 {
                     if (PopupManager.instance.GetActualPopup is ChallengePopup)
                     {
-                        ((PopupManager.instance.GetActualPopup as ChallengePopup).tabs[1] as LeaderboardTab).leaderboard.ResetRequestTimer();
+                        ((PopupManager.instance.GetActualPopup as ChallengePopup).tabs[2] as LeaderboardTab).leaderboard.ResetRequestTimer();
                         PopupManager.instance.CanHide = true;
                         PopupManager.instance.HideActualPopupByTappingElsewhere();
                     }

@@ -58,8 +58,28 @@ namespace GameServer
     public class ChallengeRecord
     {
         public int Id, Type, Area, Created, Start, End, Polls;
+        /// <summary>The results' chest (request 9, chest type 4) was taken.</summary>
+        public bool ChestClaimed;
         public List<Challenger> Players = new List<Challenger>();
         public bool Started => Start > 0;
+    }
+
+    /// <summary>An attack on one of the player's tournaments while away (request 3, reported once); scores are the player's and the attacker's.</summary>
+    public class AttackRecord
+    {
+        public int Area, Tournament, MyScore, OpponentScore, OpponentID, CharID, Level = 1, Time, Consumables;
+        public string Name = "";
+    }
+
+    /// <summary>A ranked season (or week) that ended, sent once with the next login; the season's gems and cards are given then.</summary>
+    public class SeasonRecord
+    {
+        public bool Week;
+        public int Matches, Rank = 1, Gems, Chest;
+        /// <summary>Divisions as "tier-division-stars": the one reached, and where the new season starts.</summary>
+        public string WinRate = "0%", Level = "1-3-0", NewLevel = "1-3-0", EndDay = "";
+        /// <summary>Cards as "unitId-count", the skin as "skin-unitId"; empty for none.</summary>
+        public string Common = "", Rare = "", Epic = "", Skin = "";
     }
 
     public class RankedRecord
@@ -91,6 +111,8 @@ namespace GameServer
         public HashSet<int> RankRewards = new HashSet<int>();
         public ChallengeRecord[] Challenges = new ChallengeRecord[2];
         public RankedRecord Ranked = new RankedRecord();
+        public List<AttackRecord> Attacks = new List<AttackRecord>();
+        public SeasonRecord Season;
         /// <summary>The reply of the last chest opened and not yet collected (requests 40 and 41).</summary>
         public string PendingChest;
 

@@ -62,7 +62,14 @@ namespace GameServer
             {
                 case 1: Rename(f["playerName"], r); break;
                 case 2: Tournament(a, f.Int("tournamentID", -1), r); break;
-                case 3: break; // nobody else plays here, so nobody attacked the player's islands
+                case 3:
+                    for (int i = 0; i < P.Attacks.Count; i++)
+                    {
+                        AttackRecord k = P.Attacks[i];
+                        r.Add("result" + i, $"{k.Area},{k.Tournament},{k.MyScore}|{k.OpponentScore},{k.OpponentID},0,{k.CharID},{k.Level},{k.Name},{k.Time},{k.Consumables}");
+                    }
+                    P.Attacks.Clear();
+                    break;
                 case 4: BattleResult(f, r); break;
                 case 5: Upgrade(f.Int("unitID"), f.Int("upgradeWithGems") == 1, r); break;
                 case 6:
@@ -247,6 +254,7 @@ namespace GameServer
                 Player = NewPlayer();
             }
             NewDay();
+            Season(r);
             r.Add("pid", P.Pid).Add("secret", P.Secret).Add("time", Now);
             PlayerData(r);
             Characters(r);
@@ -262,8 +270,37 @@ namespace GameServer
                 r.Add(d.Prefix + "Rarity", d.Rarity).Add(d.Prefix + "Coins", d.Coins).Add(d.Prefix + "Gems", d.Gems)
                     .Add(d.Prefix + "Dis", d.Discount).Add(d.Prefix + "Dur", d.Seconds).Add(d.Prefix + "Key", d.Key);
             }
-            return r.Add("season_status", 0).Add("week_status", 0).Add("onlinePlayers", 100 + Random.Next(50))
+            return r.Add("onlinePlayers", 100 + Random.Next(50))
                 .Add("guidance", P.Guidance).Add("firstAd", P.FirstAdGift ? 1 : 0).ToString();
+        }
+
+        /// <summary>The ended season or week (season_* / week_*), once; a season's gems, cards and skin are given with it (before PD and CD).</summary>
+        void Season(Reply r)
+        {
+            SeasonRecord s = P.Season;
+            P.Season = null;
+            r.Add("season_status", s != null && !s.Week ? 1 : 0).Add("week_status", s != null && s.Week ? 1 : 0);
+            if (s == null)
+            {
+                return;
+            }
+            string k = s.Week ? "week_" : "season_";
+            r.Add(k + "cnt", s.Matches).Add(k + "win", s.WinRate).Add(k + "level", s.Level).Add(k + "myRank", s.Rank).Add(k + "endDay", s.EndDay);
+            if (s.Week)
+            {
+                r.Add("week_award_chest", s.Chest);
+                return;
+            }
+            P.Gems += s.Gems;
+            r.Add("season_cur_level", s.NewLevel).Add("season_award_gems", s.Gems);
+            foreach ((string key, string cards) in new[] { ("common", s.Common), ("rare", s.Rare), ("epic", s.Epic), ("skin", s.Skin) })
+            {
+                string[] c = cards.Split('-');
+                if (c.Length != 2) continue;
+                if (key == "skin") P.Character(int.Parse(c[1])).Skins.Add(int.Parse(c[0]));
+                else P.Character(int.Parse(c[0])).Cards += int.Parse(c[1]);
+                r.Add("season_award_" + key, cards);
+            }
         }
 
         // ---- blocks that many replies carry ----
@@ -373,11 +410,14 @@ namespace GameServer
 
         static int GenerateMax(int a) => 50 * (a + 1);
 
+        /// <summary>Bots' pids on the boards: positive, as a '-' in a board's pid marks "pid-fbID".</summary>
+        const int BotPid = 1000000;
+
         /// <summary>A bot-filled board with the player: (pid, name, score), best first.</summary>
         List<(int Pid, string Name, int Score)> Board(int seed, int step, int mine, bool withPlayer = true)
         {
             List<(int Pid, string Name, int Score)> list = Enumerable.Range(0, 6)
-                .Select(i => (-(seed * 10 + i + 1), Data.Names[(seed + i) % Data.Names.Length], step * (6 - i))).ToList();
+                .Select(i => (BotPid + seed * 10 + i, Data.Names[(seed + i) % Data.Names.Length], step * (6 - i))).ToList();
             if (withPlayer)
             {
                 list.Add((P.Pid, Nick, mine));
@@ -607,7 +647,13 @@ namespace GameServer
                     rarity = slot + 1;
                     if (ok) P.Ranked.ChestOpened[slot] = true;
                     break;
-                default: // pack, challenge, mail and season chests come already paid
+                case 4: // the chest of the last ended challenge's results, once, by the player's place
+                    ChallengeRecord ch = P.Challenges[0];
+                    ok = ch != null && ch.Started && !Active(ch) && !ch.ChestClaimed;
+                    rarity = ok ? Math.Max(0, 4 - Place(ch)) : 0;
+                    if (ok) ch.ChestClaimed = true;
+                    break;
+                default: // pack, mail and season chests come already paid
                     ok = true;
                     break;
             }
@@ -1095,7 +1141,9 @@ namespace GameServer
                 for (int j = 0; j < c.Players.Count; j++)
                 {
                     Challenger p = c.Players[j];
-                    r.Add(prefix + "challenger" + j, $"{p.Pid},,{p.Name},{string.Join("-", p.CharIDs)},{string.Join("-", p.Levels)},{string.Join("-", p.Scores)},{p.Consumables},{p.Claimed},{p.Exp},0");
+                    // A player who has not played yet shows the unknown character (-1), as the client's leaderboard reads one.
+                    string chars = p.CharIDs.Count == 0 ? "-1" : string.Join("-", p.CharIDs);
+                    r.Add(prefix + "challenger" + j, $"{p.Pid},,{p.Name},{chars},{string.Join("-", p.Levels)},{string.Join("-", p.Scores)},{p.Consumables},{p.Claimed},{p.Exp},0");
                 }
                 for (int j = 0; j < 3; j++)
                 {
@@ -1142,10 +1190,13 @@ namespace GameServer
             }
         }
 
+        /// <summary>The player's place in a challenge by total score (ties share the better place).</summary>
+        static int Place(ChallengeRecord c) => 1 + c.Players.Count(x => x.Total > Me(c).Total);
+
         void ChallengeReward(int type, Reply r)
         {
             ChallengeRecord c = type == 0 || type == 1 ? P.Challenges[type] : null;
-            int rank = c == null ? 0 : 1 + c.Players.Count(x => x.Total > Me(c).Total);
+            int rank = c == null ? 0 : Place(c);
             bool ok = c != null && c.Started && !Active(c) && Me(c).Claimed == 0;
             int coins = 0, gems = 0, keys = 0, exp = 0;
             if (ok)
@@ -1211,7 +1262,8 @@ namespace GameServer
             List<Challenger> order = c.Players.OrderByDescending(x => x.Total).ToList();
             for (int i = 0; i < order.Count; i++)
             {
-                r.Add("clr" + i, $"{order[i].Pid},,{order[i].Name},{i + 1},{order[i].Total},0,{c.Id}");
+                // The sixth field is 0 while the player's chest is still to be taken.
+                r.Add("clr" + i, $"{order[i].Pid},,{order[i].Name},{i + 1},{order[i].Total},{(order[i] == Me(c) && c.ChestClaimed ? 1 : 0)},{c.Id}");
             }
         }
     }
