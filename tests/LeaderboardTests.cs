@@ -39,7 +39,8 @@ public class LeaderboardTests : EngineTest
         screens.defaultScreen = Build<UIScreen>();
         screens.defaultScreen.screenType = screen;
         screens.screens = new[] { screens.defaultScreen };
-        Build<UIMenuBar>();
+        UIMenuBar menuBar = Build<UIMenuBar>();
+        menuBar.barTween = Build<TweenPosition>(menuBar.transform);
         new GameObject("Camera") { tag = "MainCamera" }.AddComponent<Camera>();
     }
 
