@@ -59,6 +59,7 @@ public class AppLoader : MonoBehaviour
 		yield return StartCoroutine(db.IE_RequestGlobalSettings());
 		yield return StartCoroutine(db.IE_RequestPurchasesData());
 		yield return StartCoroutine(db.IE_RequestChestData());
+		yield return StartCoroutine(db.IE_RequestBossRewardData());
 		yield return StartCoroutine(db.IE_RequestSkinOffers());
 		yield return StartCoroutine(db.IE_RequestIDSSetting());
 

@@ -92,15 +92,15 @@ public class ChestUnlockPopup : PopupTemplate {
 	public void ExecuteAD() {
 		if(Singleton<AdsController>.Instance.IsRewardedAdsReady(AdsController.VideoReward.freeChest)) {
 			// The callback is registered before the ad starts, so ExecuteYes runs only after the
-			// video completes.
+			// video completes; currency -1 asks for the chest as the ad's reward.
+			currencyType = -1;
 			Singleton<AdsController>.Instance.SetAfterVideoAction(ExecuteYes);
 			Singleton<AdsController>.Instance.ShowRewardedAd(AdsController.VideoReward.freeChest);
 		}
 	}
 
 	public void ExecuteYes() {
-		// currencyType is reset to 0 in Initialize and never changed here, so every request sends
-		// 0.
+		// currencyType is 0 (keys, or gems when keys are short) unless ExecuteAD set it to -1.
 		Singleton<DatabaseHandler>.Instance.SendChestRewardRequest(popupData.areaIndex, currencyType, (int)popupData.chestCategory, (int)popupData.chestType);
 		Analytics.Instance.logPurchaseEvent("chest unlock", Currency.keys, popupData.keys, "chest_unlock");
 		if(isTutorialActive) {

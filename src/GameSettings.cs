@@ -1482,14 +1482,40 @@ public class GameSettings : Singleton<GameSettings>
 		return false;
 	}
 
+	/// <summary>
+	/// A deal the server offers runs for its duration from the first check in the menu; the menu
+	/// bar shows it meanwhile. Once the starter pack is claimed or over, the one-time offer follows.
+	/// </summary>
 	public void CheckStarterPackOffer()
 	{
-
+		if (!CheckDeal(Singleton<Purchaser>.Instance.starterPackIAP, saveData.starterPackClaimed, ref saveData.starterPackOfferTime, starterPackSaleData.duration, DealController.DealType.StarterPack))
+		{
+			CheckOneTimeOffer();
+		}
 	}
 
 	public void CheckOneTimeOffer()
 	{
+		CheckDeal(Singleton<Purchaser>.Instance.oneTimeOfferIAP, saveData.oneTimeOfferClaimed, ref saveData.oneTimeOfferTime, oneTimeOfferData.duration, DealController.DealType.OneTimeOffer);
+	}
 
+	bool CheckDeal(Purchaser.IAPProduct deal, bool claimed, ref int offerTime, int duration, DealController.DealType type)
+	{
+		if (claimed || !deal.isValid || Singleton<UIMenuBar>.Instance == null)
+		{
+			return false;
+		}
+		if (offerTime == 0)
+		{
+			offerTime = Singleton<TimeManager>.Instance.ServerTime;
+			SaveAll();
+		}
+		if (offerTime + duration <= Singleton<TimeManager>.Instance.ServerTime)
+		{
+			return false;
+		}
+		Singleton<UIMenuBar>.Instance.dealController.Show(type);
+		return true;
 	}
 
 	public void CheckDailyBonus()

@@ -467,8 +467,8 @@ public class UIShop : UIScreen
 	public void SetItemsBuyState(bool state)
 	{
 		for (int i = 0; i < instantiatedItems.Count; i++) {
-			// Items whose price text is exactly "FREE" are never locked by this method.
-			if (!instantiatedItems[i].price.text.Equals("FREE"))
+			// Free items (price text freeTitle) are never locked or unlocked by this method.
+			if (!instantiatedItems[i].price.text.Equals(ScriptLocalization.Get("freeTitle")))
 				instantiatedItems[i].buy.interactable = state;
 		}
 	}
