@@ -11,7 +11,7 @@ using GameServer;
 /// <summary>
 /// The menu scene's objects that the map, chest and shop jobs pass through, built as the scene would hold them.
 /// </summary>
-public abstract class MenuTest : EngineTest
+public abstract class MapShopTest : EngineTest
 {
     protected UIScreenController screens;
     protected UIWorldMap map;
@@ -19,7 +19,7 @@ public abstract class MenuTest : EngineTest
     protected PopupManager popups;
     protected readonly List<string> errors = new List<string>();
 
-    protected MenuTest()
+    protected MapShopTest()
     {
         Application.logMessageReceived += Log;
     }
@@ -311,7 +311,7 @@ public abstract class MenuTest : EngineTest
     }
 }
 
-public class CampaignMapTests : MenuTest
+public class CampaignMapTests : MapShopTest
 {
     /// <summary>Island 1's first tournament: the first match won, the second lost.</summary>
     TournamentRecord LoseATournament()

@@ -4,7 +4,7 @@ using GameServer;
 using UnityEngine;
 using Xunit;
 
-public class ChestTests : MenuTest
+public class ChestTests : MapShopTest
 {
     /// <summary>Island 1 won, with a medium chest on it for 2 keys or 20 gems.</summary>
     AreaRecord ChestOnIsland()

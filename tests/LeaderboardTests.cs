@@ -22,6 +22,8 @@ public class LeaderboardTests : EngineTest
         Assert.True(EngineLoop.RunUntil(() => AppLoader.isLoginOk, 3000));
         loggedIn?.Invoke();
         Assert.True(EngineLoop.RunUntil(() => SceneManager.GetActiveScene().name == "Menu", 3000));
+        // A player past the deals (the saved states); the shop tests show them.
+        GameSettings.Instance.saveData.starterPackClaimed = GameSettings.Instance.saveData.oneTimeOfferClaimed = true;
         PopupManager.Instance.faderAlpha = Build<TweenAlpha>();
         PopupManager.Instance.faderState = Build<TweenState>();
         Build<AudioManager>();

@@ -2,7 +2,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-public class ShopTests : MenuTest
+public class ShopTests : MapShopTest
 {
     void OpenShop()
     {
