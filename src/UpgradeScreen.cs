@@ -514,7 +514,7 @@ public class UpgradeScreen : UIScreen
             wasNewComboUnlocked = true;
         }
         // The "old" values read the pre-upgrade row and the "new" values read the row after it.
-        // The costs are indexed by the unit's Level, which by now has been read after the request.
+        // The costs are those of the row reached, the same row as the "new" values.
         var dict = new Dictionary<string, object>
         {
             {"name", instantiatedUnitCard.unitData.unitName},
@@ -524,8 +524,8 @@ public class UpgradeScreen : UIScreen
             {"char_health_old", instantiatedUnitCard.unitData.levelData[levelIndex].health * 10},
             {"char_health_new", instantiatedUnitCard.unitData.levelData[levelIndex + 1].health * 10},
             {"new_combo_unlock", wasNewComboUnlocked},
-            {"cost_card", instantiatedUnitCard.unitData.levelData[instantiatedUnitCard.unitData.Level].requiredCards},
-            {"cost_xp", instantiatedUnitCard.unitData.levelData[instantiatedUnitCard.unitData.Level].requiredExp},
+            {"cost_card", instantiatedUnitCard.unitData.levelData[levelIndex + 1].requiredCards},
+            {"cost_xp", instantiatedUnitCard.unitData.levelData[levelIndex + 1].requiredExp},
             {"cost_money", upgradeWithGems ? 0 : upgradePrice},
             {"cost_diamonds", upgradeWithGems ? upgradePrice : 0},
             {"upgrade_type", upgradeWithGems ? "gems" : "coins"}
