@@ -12,7 +12,7 @@ using Xunit;
 /// screen controller and one model per unit in Resources, as the scene and the asset folder hold them.
 /// Exceptions logged on the way are collected in errors.
 /// </summary>
-public abstract class MenuTest : EngineTest
+public abstract class UnitMenuTest : EngineTest
 {
     /// <summary>Units of the server stand-in's data: Thor is the first one the player owns.</summary>
     protected const int Thor = 200, Ninja = 201, Golem = 300;
@@ -21,7 +21,7 @@ public abstract class MenuTest : EngineTest
     /// <summary>The unit card prefab of the menu's screens.</summary>
     protected UnitMenuSettings cardPrefab;
 
-    protected MenuTest()
+    protected UnitMenuTest()
     {
         Application.logMessageReceived += OnLog;
     }
@@ -42,6 +42,8 @@ public abstract class MenuTest : EngineTest
     protected void Menu()
     {
         Boot();
+        // A player past the deals (the saved states); the shop tests show them.
+        GameSettings.Instance.saveData.starterPackClaimed = GameSettings.Instance.saveData.oneTimeOfferClaimed = true;
         prefabs = new GameObject("Prefabs");
         prefabs.SetActive(false);
         menu = new GameObject("Canvas");
@@ -273,7 +275,7 @@ public abstract class MenuTest : EngineTest
     protected static string Message => TextMessage.Instance.container.activeSelf ? TextMessage.Instance.message.text : null;
 }
 
-public class CharactersTests : MenuTest
+public class CharactersTests : UnitMenuTest
 {
     [Fact]
     public void CharactersScreenListsTheUnitsAndBuysALockedOneAtItsCharsCfgPrice()

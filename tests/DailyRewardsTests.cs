@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-public class DailyRewardsTests : MenuTest
+public class DailyRewardsTests : UnitMenuTest
 {
     DailyBonusPopup DailyBonus()
     {

@@ -5,7 +5,7 @@ using UnityEngine.SceneManagement;
 using Xunit;
 using static AdsController;
 
-public class RewardedAdsTests : MenuTest
+public class RewardedAdsTests : UnitMenuTest
 {
     /// <summary>The first tournament of island 1 chosen, with its data, as the tournament list leaves it.</summary>
     static void Tournament()
