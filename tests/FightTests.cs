@@ -14,7 +14,7 @@ using Xunit;
 /// </summary>
 public class FightTests : EngineTest
 {
-    GameController game;
+    static GameController game;
 
     public override void Dispose()
     {
@@ -24,11 +24,11 @@ public class FightTests : EngineTest
         base.Dispose();
     }
 
-    /// <summary>Boots a player past the tutorial with the menu's AudioManager, gives the unit prefabs and builds the fight scenes as they load.</summary>
-    GameSettings Prepare()
+    /// <summary>Boots a player (past the tutorial unless told) with the menu's AudioManager, gives the unit prefabs and builds the fight scenes as they load.</summary>
+    internal static GameSettings Prepare(string guide = "100_1_1")
     {
         Boot();
-        NewTutorialManager.Instance.Init("100_1_1");
+        NewTutorialManager.Instance.Init(guide);
         Make<AudioManager>();
         foreach (UnitData u in GameSettings.Instance.unitsData) EngineLoop.Prefab(Unit(typeof(Archer)), "Units/" + u.prefab);
         foreach (BossData b in GameSettings.Instance.bossesData)
@@ -42,7 +42,7 @@ public class FightTests : EngineTest
         return GameSettings.Instance;
     }
 
-    void OnSceneLoaded(Scene scene, LoadSceneMode mode)
+    internal static void OnSceneLoaded(Scene scene, LoadSceneMode mode)
     {
         if (scene.name == "GameGUI") BuildGui();
         else if (scene.name != "Menu") BuildLevel();
@@ -72,16 +72,8 @@ public class FightTests : EngineTest
         Make<DropManager>(null, d => d.drops = new[] { drop(), drop(), drop() });
     }
 
-    void BuildGui()
+    static void BuildGui()
     {
-        Make<MiniGamesManager>(null, m =>
-        {
-            m.cage = Make<TweenScale>(null, null, 0, false, typeof(TweenAlpha), typeof(TweenState)).gameObject;
-            foreach (Tween t in m.cage.GetComponents<Tween>()) t.currentObject = m.cage;
-            m.cage.GetComponent<TweenScale>().currentTransform = m.cage.transform;
-            m.cage.GetComponent<TweenState>().curve = new AnimationCurve(new Keyframe(0, 1), new Keyframe(1, 0)); // closing hides it
-            new GameObject("Follow", typeof(UIFollow)).transform.SetParent(m.cage.transform);
-        });
         Make<HealthBarController>();
         Make<AdsController>();
         TapController red = Controller(null), p1 = Controller("Player1"), p2 = Controller("Player2");
@@ -119,6 +111,17 @@ public class FightTests : EngineTest
                 foreach (string name in new[] { "Won", "Victory" }) new GameObject(name).transform.SetParent(p.transform);
             Set(g, "endOutro", outro);
         });
+        Make<MiniGamesManager>(null, m =>
+        {
+            m.cage = Make<TweenScale>(null, null, 0, false, typeof(TweenAlpha), typeof(TweenState)).gameObject;
+            foreach (Tween t in m.cage.GetComponents<Tween>()) t.currentObject = m.cage;
+            m.cage.GetComponent<TweenScale>().currentTransform = m.cage.transform;
+            m.cage.GetComponent<TweenState>().curve = new AnimationCurve(new Keyframe(0, 1), new Keyframe(1, 0)); // closing hides it
+            new GameObject("Follow", typeof(UIFollow)).transform.SetParent(m.cage.transform);
+            // The tutorial starts after GameController (it spawns at GameController's spawn points), its hints hidden.
+            m.tutorialManager = Make<GameTutorialManager>();
+            foreach (FieldInfo f in typeof(GameTutorialManager).GetFields()) if (f.Name.EndsWith("GO")) ((GameObject)f.GetValue(m.tutorialManager)).SetActive(false);
+        });
     }
 
     static GameScreen Screen(GameScreenController.ScreenType type, GameObject on = null)
@@ -129,7 +132,7 @@ public class FightTests : EngineTest
     }
 
     /// <summary>A touch controller with the children its OnEnable looks up.</summary>
-    static TapController Controller(string name)
+    internal static TapController Controller(string name = null)
     {
         GameObject go = new GameObject(name ?? "TapController");
         go.SetActive(false);
@@ -144,6 +147,7 @@ public class FightTests : EngineTest
         TapController c = go.AddComponent<TapController>();
         c.buttonsContainer = new GameObject("Buttons");
         c.buttonsContainer.transform.SetParent(go.transform);
+        Make<CnControls.SensitiveJoystick>(go.transform);
         go.SetActive(true);
         return c;
     }
@@ -251,7 +255,7 @@ public class FightTests : EngineTest
     }
 
     /// <summary>Opens the first island's first tournament as the menu does, with its data.</summary>
-    static void OpenTournament(GameSettings gs)
+    internal static void OpenTournament(GameSettings gs)
     {
         gs.SelectArea(1);
         gs.SelectTournament(0);

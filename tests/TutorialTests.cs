@@ -1,33 +1,31 @@
 using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
 /// Job 20: the guide's progress (NewTutorialManager, saved with request 213), the guide overlay
-/// (NewGuideManagerCanvas), a trap's first-meeting tutorial in a fight (GameTutorialManager) and the old
-/// TutorialManager's call from the upgrade screen.
+/// (NewGuideManagerCanvas), the first fight's and a trap's first-meeting tutorials (GameTutorialManager, in
+/// the fight scenes that FightTests builds) and the old TutorialManager's call from the upgrade screen.
 /// </summary>
 public class TutorialTests : EngineTest
 {
     public override void Dispose()
     {
+        SceneManager.sceneLoaded -= FightTests.OnSceneLoaded;
         GameStateManager.GamePaused.Value = false;
+        GameStateManager.GameStarted = true;
         base.Dispose();
     }
 
     [Fact]
-    public void ANewPlayersGuideIsSavedStepByStepAndReadBackAtLogin()
+    public void ANewPlayersGuideStartsAtTheFirstFightAndIsReadBackAtLogin()
     {
         Boot();
         NewTutorialManager guide = Singleton<NewTutorialManager>.Instance;
         Assert.Equal(NewTutorialState.FirstGame, guide.MainTutorialState);
         Assert.Equal("0_1_0", Server.Player.Guidance);
-
-        // The first fight's end finishes its step.
-        guide.MainGuideStateFinish(NewTutorialState.FirstGame);
-        EngineLoop.Run(2);
-        Assert.Equal("1_1_0", Server.Player.Guidance);
 
         Server.Player.Guidance = "3_1_1";
         guide.StartCoroutine(Singleton<DatabaseHandler>.Instance.IE_RequestStartingData());
@@ -104,22 +102,53 @@ public class TutorialTests : EngineTest
         Assert.Same(bar, chest.transform.parent);
     }
 
-    /// <summary>A touch controller with the children its OnEnable looks up.</summary>
-    static TapController Controller()
+    [Fact]
+    public void ANewPlayersFirstFightLeadsThroughWalkJumpAttackAndComboThenSavesTheStep()
     {
-        GameObject go = new GameObject("TapController");
-        go.SetActive(false);
-        foreach (string button in new[] { "JumpButton", "AttackButton", "ComboButton", "ComboGlow" })
-        {
-            GameObject b = new GameObject(button, typeof(Image), typeof(Button));
-            b.transform.SetParent(go.transform);
-            if (button == "AttackButton" || button == "ComboButton") new GameObject("FilledButton", typeof(Image)).transform.SetParent(b.transform);
-            if (button == "ComboButton")
-                foreach (string p in new[] { "SparkParticle", "GlowParticle", "BangParticle" }) new GameObject(p, typeof(ParticleSystem)).transform.SetParent(b.transform);
-        }
-        TapController c = go.AddComponent<TapController>();
-        go.SetActive(true);
-        return c;
+        GameSettings gs = FightTests.Prepare("0_1_0");
+        FightTests.OpenTournament(gs);
+        gs.selectedUnitUniqueID = gs.unitsData[0].uniqueID;
+        gs.LoadLevel();
+        GameTutorialManager tutorial = null;
+        Assert.True(EngineLoop.RunUntil(() => (tutorial = Object.FindObjectOfType<GameTutorialManager>()) != null && tutorial.walkStepGO.activeSelf, 500), "no walk step");
+        GameController game = GameController.Instance;
+        TapController taps = game.redTapController;
+        Assert.False(taps.jumpButton.gameObject.activeSelf);
+
+        // Walk right until the jump step shows its button; a jump ends it, then the attack step spawns the target.
+        taps.ButtonRight();
+        Assert.True(EngineLoop.RunUntil(() => tutorial.jumpStepGO.activeSelf, 500), "no jump step");
+        taps.ButtonRightUp();
+        Assert.True(taps.jumpButton.gameObject.activeSelf);
+        taps.AllOnJumpPress();
+        taps.jump.onClick.Invoke();
+        Assert.False(tutorial.jumpStepGO.activeSelf);
+        Assert.True(EngineLoop.RunUntil(() => tutorial.attackStepGO.activeSelf, 500), "no attack step");
+        Assert.True(taps.attackButton.buttonTransform.gameObject.activeSelf);
+
+        // A hit on the target (as the arrow's collision gives it) leads to the fight.
+        taps.AllOnAttackPress();
+        taps.AllOnAttackRelease();
+        game.Enemy.AddDamage(1f);
+        Assert.True(EngineLoop.RunUntil(() => game.IsActive, 1000), "the fight did not start");
+        Assert.True(tutorial.playerInfoPanelGUI.activeSelf);
+
+        // With the enemy low (below 25) the combo is the only button left; using it gives the others back.
+        Assert.True(EngineLoop.RunUntil(() => tutorial.comboStepGO.activeSelf, 10), "no combo step");
+        Assert.False(taps.jumpButton.gameObject.activeSelf);
+        Assert.True(EngineLoop.RunUntil(() => game.Player.CanCombo(), 1000));
+        taps.OnComboPress();
+        taps.comboButton.button.onClick.Invoke();
+        Assert.True(game.Player.UsedCombo);
+        Assert.False(tutorial.comboStepGO.activeSelf);
+        Assert.True(taps.jumpButton.gameObject.activeSelf);
+
+        // The one-round fight's win ends the step (request 213) and goes back to the menu without the results.
+        game.Enemy.AddDamage(1000f);
+        Assert.True(EngineLoop.RunUntil(() => SceneManager.GetActiveScene().name == "Menu", 1000), "no return to the menu");
+        Assert.Equal("1_1_0", Server.Player.Guidance);
+        Assert.Equal(NewTutorialState.PlayerNameChange, NewTutorialManager.Instance.MainTutorialState);
+        Assert.False(gs.showLastBattleResults);
     }
 
     [Fact]
@@ -133,7 +162,7 @@ public class TutorialTests : EngineTest
         Build<CameraControl>(camera.transform);
         GameController game = Build<GameController>();
         game.enabled = false;
-        TapController taps = game.redTapController = Controller();
+        TapController taps = game.redTapController = FightTests.Controller();
         game.pauseManager = Build<PauseManager>();
         GameTutorialManager tutorial = Build<GameTutorialManager>();
         tutorial.cageScale = tutorial.cageStepGO.AddComponent<TweenScale>();
