@@ -215,8 +215,8 @@ public abstract class MapShopTest : EngineTest
         Archer archer = unit.AddComponent<Archer>();
         archer.combos = unit.AddComponent<GenericCombos>();
         archer.skinParents = new[] { Node("Skin", unit.transform), Node("Skin1", unit.transform) };
-        var cache = (Dictionary<string, UnityEngine.Object>)typeof(Resources).GetField("cache", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-        foreach (UnitData u in Singleton<GameSettings>.Instance.unitsData) cache[typeof(Transform).FullName + ":Units/" + u.prefab] = unit.transform;
+        foreach (UnitData u in Singleton<GameSettings>.Instance.unitsData) EngineLoop.Prefab(unit.transform, "Units/" + u.prefab);
+        unit.SetActive(false); // its copies stay inactive: the cards only show the model
     }
 
     static DealController.DealRefs Deal(DealController deals)

@@ -217,9 +217,7 @@ public abstract class UnitMenuTest : EngineTest
             unit.skinParents[i] = new GameObject("Skin" + i);
             unit.skinParents[i].transform.SetParent(unit.transform, false);
         }
-        var assets = (Dictionary<string, UnityEngine.Object>)typeof(Resources).GetField("cache", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-        assets[typeof(Transform).FullName + ":Units/" + path] = unit.transform;
-        assets[typeof(BaseUnit).FullName + ":Units/" + path] = unit;
+        EngineLoop.Prefab(unit, "Units/" + path);
     }
 
     protected CharactersScreen Characters()
