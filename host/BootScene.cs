@@ -1,14 +1,21 @@
 // The boot scene as the game's scene file would hold it (scenes are not shipped): one object with the
 // loader and the managers the boot reaches through Singleton<T>, their fields set before Awake, as a
-// scene load does. The tests build their boot from here too.
+// scene load does, at the start and at each reload of scene 0. The tests build their boot from here too.
 using System.Reflection;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 
 public static class BootScene
 {
     /// <summary>Islands as the scene sets them: six of three tournaments (the home island's are the ones local and online games select).</summary>
     public const int Areas = 6;
     public const int TournamentsPerArea = 3;
+
+    static BootScene()
+    {
+        // Each load of scene 0 (a reload of the whole game) builds its object again, as the scene file would.
+        SceneManager.sceneLoaded += (scene, mode) => { if (scene.buildIndex == 0) Create(); };
+    }
 
     public static GameObject Create()
     {

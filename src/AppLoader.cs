@@ -14,6 +14,19 @@ public class AppLoader : MonoBehaviour
 
 	public GameObject loadingGO;
 
+	void Awake()
+	{
+		// A reload of the boot scene builds this object again: the managers kept by the earlier boot
+		// go at once, before the new ones wake, so that one of each stays.
+		foreach (AppLoader kept in FindObjectsOfType<AppLoader>())
+		{
+			if (kept != this)
+			{
+				DestroyImmediate(kept.gameObject);
+			}
+		}
+	}
+
 	IEnumerator Start()
 	{
 		isLoginOk = false;

@@ -20,7 +20,7 @@ public class BootTests : EngineTest
     }
 
     [Fact]
-    public void MaintenanceStopsTheBootAtTheCheck()
+    public void MaintenanceStopsTheBootAtTheCheckAndTheRetryReachesTheMenu()
     {
         Server.Maintenance = true;
         GameObject boot = BootScene.Create();
@@ -29,5 +29,13 @@ public class BootTests : EngineTest
         EngineLoop.Run(5);
         Assert.False(AppLoader.isLoginOk);
         Assert.Equal(SceneManager.BootSceneName, SceneManager.GetActiveScene().name);
+
+        // The retry once maintenance is over reloads the boot scene and boots again, with one set of managers.
+        Server.Maintenance = false;
+        Singleton<StartChecks>.Instance.ReloadWholeGameNonStatic();
+        Assert.True(EngineLoop.RunUntil(() => SceneManager.GetActiveScene().name == "Menu", 3000));
+        Assert.True(AppLoader.isLoginOk);
+        Assert.Single(Object.FindObjectsOfType<GameSettings>());
+        Assert.Single(Object.FindObjectsOfType<DatabaseHandler>());
     }
 }

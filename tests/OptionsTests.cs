@@ -48,9 +48,8 @@ public class OptionsTests : MenuTest
         Assert.Equal(SceneManager.BootSceneName, SceneManager.GetActiveScene().name);
         Assert.True(PlayerPrefs.HasKey(new AESKrypto().Encrypt("savedata")) && !PlayerPrefs.HasKey("savedata"));
 
-        // The reloaded game reads the saved options back.
-        EngineLoop.Reset();
-        Boot();
+        // The reloaded game boots again and reads the saved options back.
+        Assert.True(EngineLoop.RunUntil(() => SceneManager.GetActiveScene().name == "Menu", 3000));
         SL_Options saved = Singleton<GameSettings>.Instance.saveData.options;
         Assert.False(saved.sound || saved.music || saved.aimingLine);
         Assert.True(saved.batterySaver);
