@@ -32,7 +32,7 @@ public static class Program
             Debug.Log("Menu loaded after " + Time.frameCount + " frames.");
             return 0;
         }
-        Debug.Log(BootScene.Stopped(boot) ? "The boot stopped at the maintenance check." : "The boot did not reach the menu.");
+        Debug.Log(BootScene.Stopped(boot) ? "The boot stopped at the maintenance or version check." : "The boot did not reach the menu.");
         return 1;
     }
 }

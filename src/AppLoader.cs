@@ -36,11 +36,14 @@ public class AppLoader : MonoBehaviour
 		yield return StartCoroutine(WebDataDownloader.DownloadCDNFile());
 		Debug.Log("Server address: " + WebSettings.serverAddress);
 		yield return StartCoroutine(WebDataDownloader.DownloadData());
-		// A missing gameVersion already showed the maintenance check inside DownloadData.
+		// A missing or newer gameVersion already showed the maintenance or version check inside DownloadData.
 		if (!WebDataDownloader.downloadFinished || WebDataDownloader.downloadWithErrors)
 		{
 			Debug.LogError("Data download failed");
-			Singleton<StartChecks>.Instance.ShowMaintenanceCheck();
+			if (WebDataDownloader.downloadFinished)
+			{
+				Singleton<StartChecks>.Instance.ShowMaintenanceCheck();
+			}
 			yield break;
 		}
 

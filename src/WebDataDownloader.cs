@@ -14,8 +14,8 @@ using UnityEngine.UI;
 public static class WebDataDownloader
 {
     /// <summary>
-    /// downloadFinished is set only when DownloadData reaches its end. The maintenance path exits
-    /// early and leaves it false. downloadWithErrors collects any failed request along the way.
+    /// downloadFinished is set only when DownloadData reaches its end. The maintenance and version
+    /// checks exit early and leave it false. downloadWithErrors collects any failed request along the way.
     /// </summary>
     public static bool downloadFinished, downloadWithErrors;
     public static bool downloadCDNFinished;
@@ -101,6 +101,15 @@ public static class WebDataDownloader
         if (!hashes.ContainsKey("gameVersion"))
         {
             Singleton<StartChecks>.Instance.ShowMaintenanceCheck();
+            yield break;
+        }
+
+        //-------------------------------------
+        // Check Version
+        //-------------------------------------
+        if (int.Parse(hashes["gameVersion"]) > GameSettings.gameVersion)
+        {
+            Singleton<StartChecks>.Instance.ShowVersionCheck();
             yield break;
         }
 

@@ -38,4 +38,18 @@ public class BootTests : EngineTest
         Assert.Single(Object.FindObjectsOfType<GameSettings>());
         Assert.Single(Object.FindObjectsOfType<DatabaseHandler>());
     }
+
+    [Fact]
+    public void ANewerServedVersionStopsTheBootAtTheVersionCheck()
+    {
+        Server.GameVersion = GameSettings.gameVersion + 1;
+        GameObject boot = BootScene.Create();
+
+        Assert.True(EngineLoop.RunUntil(() => BootScene.Stopped(boot), 3000));
+        EngineLoop.Run(5);
+        Assert.True(boot.transform.Find("VersionCheck").gameObject.activeSelf);
+        Assert.False(boot.transform.Find("MaintenanceCheck").gameObject.activeSelf);
+        Assert.False(AppLoader.isLoginOk);
+        Assert.Equal(SceneManager.BootSceneName, SceneManager.GetActiveScene().name);
+    }
 }

@@ -37,6 +37,7 @@ public abstract class EngineTest : IDisposable
     protected EngineTest()
     {
         Server.Maintenance = false;
+        Server.GameVersion = GameSettings.gameVersion;
         EngineLoop.Reset();
         PlayerPrefs.DeleteAll();
     }

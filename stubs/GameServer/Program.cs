@@ -1,5 +1,5 @@
 // Stand-in for the game's HTTP server: the console entry. Starts the server with the settings
-// GAME_SERVER_PORT and GAME_SERVER_MAINTENANCE, prints its address and runs until killed.
+// GAME_SERVER_PORT, GAME_SERVER_MAINTENANCE, GAME_SERVER_VERSION and GAME_SERVER_WARN_MAINTENANCE, prints its address and runs until killed.
 using System;
 using System.Threading;
 

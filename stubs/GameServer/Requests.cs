@@ -83,7 +83,7 @@ namespace GameServer
                     Characters(r);
                     r.Add("updateChar", c.UpgradeTime == 0 ? "ok" : "wait");
                     break;
-                case 8: r.Add("maintenance", Maintenance ? 1 : 0).Add("warnMaintenance", 0); break;
+                case 8: r.Add("maintenance", Maintenance ? 1 : 0).Add("warnMaintenance", WarnMaintenance); break;
                 case 9: Chest(f, a, r); break;
                 case 10: Claim(new[] { a }, f.Has("dc"), r); break;
                 case 11: Areas(r); break;

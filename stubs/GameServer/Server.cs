@@ -16,8 +16,6 @@ namespace GameServer
 {
     public partial class Server : IDisposable
     {
-        /// <summary>The client only checks that hashes.dat holds this key; the value is its GameSettings.gameVersion.</summary>
-        public const int GameVersion = 20;
         public static readonly string[] DataFiles = { "units", "bosses", "consumables", "challengeConsumables", "saves", "botSettings", "ranks" };
 
         readonly HttpListener listener = new HttpListener();
@@ -27,6 +25,10 @@ namespace GameServer
         public string Address => "http://127.0.0.1:" + Port;
         /// <summary>When set, the login (0) and the keep-alive (8) answer maintenance:1.</summary>
         public bool Maintenance { get; set; }
+        /// <summary>The gameVersion hashes.dat serves; a client with an older GameSettings.gameVersion shows the version check.</summary>
+        public int GameVersion { get; set; } = 20;
+        /// <summary>Hours until maintenance that the keep-alive (8) warns of; 0: no warning.</summary>
+        public int WarnMaintenance { get; set; }
         public string DataFolder { get; }
         public GameData Data { get; }
         /// <summary>The player record; null until the first request. A login with pid -1 (or an unknown pid/secret) replaces it.</summary>
@@ -44,11 +46,17 @@ namespace GameServer
             listener.Prefixes.Add(Address + "/");
         }
 
-        /// <summary>A server set by GAME_SERVER_PORT (unset or 0: a free port) and GAME_SERVER_MAINTENANCE (1: maintenance).</summary>
+        /// <summary>
+        /// A server set by GAME_SERVER_PORT (unset or 0: a free port), GAME_SERVER_MAINTENANCE (1: maintenance),
+        /// GAME_SERVER_VERSION (unset: 20) and GAME_SERVER_WARN_MAINTENANCE (hours; unset: 0).
+        /// </summary>
         public static Server FromEnvironment()
         {
             int.TryParse(Environment.GetEnvironmentVariable("GAME_SERVER_PORT"), out int port);
-            return new Server(port) { Maintenance = Environment.GetEnvironmentVariable("GAME_SERVER_MAINTENANCE") == "1" };
+            int.TryParse(Environment.GetEnvironmentVariable("GAME_SERVER_WARN_MAINTENANCE"), out int warn);
+            Server server = new Server(port) { Maintenance = Environment.GetEnvironmentVariable("GAME_SERVER_MAINTENANCE") == "1", WarnMaintenance = warn };
+            if (int.TryParse(Environment.GetEnvironmentVariable("GAME_SERVER_VERSION"), out int version)) server.GameVersion = version;
+            return server;
         }
 
         static int FreePort()
