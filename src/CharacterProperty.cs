@@ -579,7 +579,7 @@ public class CharacterProperty : MonoBehaviour {
         }
         
         // The old and new stats come from levelIndex and levelIndex + 1. The card and XP costs are
-        // read at index Level, which is the next entry after the current level.
+        // those of the row reached, the same row as the new stats.
         Dictionary<string, object> dict =
                 new Dictionary<string, object>()
             {
@@ -590,8 +590,8 @@ public class CharacterProperty : MonoBehaviour {
                 { "char_health_old", unitData.levelData[levelIndex].health * 10 },
                 { "char_health_new", unitData.levelData[levelIndex + 1].health * 10 },
                 { "new_combo_unlock", wasNewComboUnlocked },
-                { "cost_card", unitData.levelData[unitData.Level].requiredCards },
-                { "cost_xp", unitData.levelData[unitData.Level].requiredExp },
+                { "cost_card", unitData.levelData[levelIndex + 1].requiredCards },
+                { "cost_xp", unitData.levelData[levelIndex + 1].requiredExp },
                 { "cost_money", upgradeWithGems ? 0 : upgradePrice },
                 { "cost_diamonds", upgradeWithGems ? upgradePrice : 0 },
                 { "upgrade_type", upgradeWithGems ? "gems" : "coins" }

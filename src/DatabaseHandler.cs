@@ -4666,6 +4666,8 @@ public class DatabaseHandler : Singleton<DatabaseHandler>
         var ConfigData = IDS.JSON.Parse(requestText);
         var weekData = ConfigData["week"];
         var seasonData = ConfigData["season"];
+        GameSettings.instance.PVPRewardInfoWeek.Clear();
+        GameSettings.instance.PVPRewardInfoSeason.Clear();
 
         foreach (IDS.JSONNode data in weekData.AsArray)
         {

@@ -67,6 +67,7 @@ public abstract class UnitMenuTest : EngineTest
         Build<TextMessage>(menu.transform);
         Build<AdsController>(menu.transform);
         Build<BlurController>(menu.transform);
+        Build<SocialManager>(menu.transform);
         UIScreenController screens = Build<UIScreenController>(menu.transform);
         screens.blur = Build<UnityStandardAssets.ImageEffects.BlurOptimized>(menu.transform);
         screens.blur.gameObject.AddComponent<Camera>();
@@ -406,6 +407,20 @@ public class CharactersTests : UnitMenuTest
         Tap(() => upgrade.ButtonBack());
         Tap(() => selection.instantiatedUnits.Single().unitButton.onClick.Invoke());
         Assert.Equal("5", upgrade.InstantiatedUnitCard.levelText.text);
+        Assert.Empty(errors);
+    }
+
+    [Fact]
+    public void UpgradeToTheTopLevelFromTheCharactersScreenEndsWithoutAnError()
+    {
+        Menu();
+        Server.Player.Character(Thor).Level = 4;
+        Server.Player.Character(Thor).Cards = 16;
+        Server.Player.Gems = 100;
+        Refresh();
+        CharactersScreen screen = Characters();
+        Tap(() => screen.characterProperty.Upgrade(true));
+        Assert.Equal(5, Server.Player.Character(Thor).Level);
         Assert.Empty(errors);
     }
 

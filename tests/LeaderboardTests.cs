@@ -268,13 +268,21 @@ public class LeaderboardTests : EngineTest
         row.duanWeiIconGOs = new[] { new GameObject("Bronze"), new GameObject("Silver") };
         popup.leaderboardItemPrefab = row.transform;
 
-        PopupManager.Instance.ShowPVPRewardsInfoPopup();
-        EngineLoop.Run(5);
-        PVPRewardInfoItem[] season = popup.seasonContent.GetComponentsInChildren<PVPRewardInfoItem>();
-        Assert.Equal(new[] { "x50", "x100", "x150" }, season.Select(r => r.gemText.text));
-        Assert.All(season, r => Assert.True(r.seasonRewardGo.activeSelf));
-        Assert.Equal(3, popup.weekContent.GetComponentsInChildren<PVPRewardInfoItem>(true).Count(r => r.weekRewardGo.activeSelf));
-        Assert.True(popup.seasonScroll.gameObject.activeSelf);
+        // Opened twice, ten minutes apart: the second opening fetches again and shows that fetch's tiers alone.
+        for (int i = 0; i < 2; i++)
+        {
+            Set(popup, "lastRequestStamp", System.DateTime.Now.AddMinutes(-11));
+            PopupManager.Instance.ShowPVPRewardsInfoPopup();
+            EngineLoop.Run(5);
+            PVPRewardInfoItem[] season = popup.seasonContent.GetComponentsInChildren<PVPRewardInfoItem>();
+            Assert.Equal(new[] { "x50", "x100", "x150" }, season.Select(r => r.gemText.text));
+            Assert.All(season, r => Assert.True(r.seasonRewardGo.activeSelf));
+            Assert.Equal(3, popup.weekContent.GetComponentsInChildren<PVPRewardInfoItem>(true).Count(r => r.weekRewardGo.activeSelf));
+            Assert.True(popup.seasonScroll.gameObject.activeSelf);
+            popup.Hide();
+            popup.DeactivateGameObject(); // the fade-out animation's event
+            EngineLoop.Run(2);
+        }
     }
 
     [Fact]

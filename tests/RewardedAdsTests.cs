@@ -88,16 +88,20 @@ public class RewardedAdsTests : UnitMenuTest
         UIArea home = Build<UIArea>(menu.transform);
         Parts(home);
         Images(home);
-        for (int i = 0; i < 2; i++)
+        // Island 1 (won) doubled, then the home island plain and five times over.
+        int[] islands = { 1, 0, 0 };
+        for (int i = 0; i < islands.Length; i++)
         {
-            // Ten minutes of coins on the home island, as the island shows them.
-            Server.Player.Areas[0].GenerateStart = Server.Now - 600;
+            // Ten minutes of coins on the island, as the island shows them.
+            home.area = (Area)islands[i];
+            Server.Player.Areas[islands[i]].Won = true;
+            Server.Player.Areas[islands[i]].GenerateStart = Server.Now - 600;
             Set(home, "currentGeneratedCoins", 10);
             Set(home, "gettingCoins", false);
             Tap(() => home.OnAreaGenerateClaimClicked());
             Assert.Same(popup, PopupManager.Instance.GetActualPopup);
-            int coins = Server.Player.Coins, paid = int.Parse(i == 0 ? popup.valueNormal.text : popup.valueDouble.text);
-            Tap(() => { if (i == 0) popup.ExecuteContinueNormal(); else popup.ExecuteContinueDouble(); });
+            int coins = Server.Player.Coins, paid = int.Parse(i == 1 ? popup.valueNormal.text : popup.valueDouble.text);
+            Tap(() => { if (i == 1) popup.ExecuteContinueNormal(); else popup.ExecuteContinueDouble(); });
             FadedOut(popup);
             Assert.Equal(coins + paid, Server.Player.Coins);
         }
@@ -107,7 +111,7 @@ public class RewardedAdsTests : UnitMenuTest
     }
 
     [Fact]
-    public void StarterAdGiftPaysCoinsAndGemsOnce()
+    public void StarterAdGiftPaysCoinsGemsAndItsRareCardOnce()
     {
         Menu();
         StarterADPopup popup = PopupManager.Instance.starterADPopup = Popup<StarterADPopup>();
@@ -121,6 +125,8 @@ public class RewardedAdsTests : UnitMenuTest
         Assert.Equal(500 + 500, Server.Player.Coins);
         Assert.Equal(50 + 20, Server.Player.Gems);
         Assert.Equal(Server.Player.Gems, GameSettings.Instance.playerData.gems);
+        Assert.Equal(1, Server.Player.Character(103).Cards);
+        Assert.Equal(1, GameSettings.Instance.GetUnitData(103).cards);
         Assert.False(main.goFirstAd.activeSelf);
         Assert.True(main.goDailyRewardsAd.activeSelf);
         Assert.Empty(errors);

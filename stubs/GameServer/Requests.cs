@@ -405,7 +405,7 @@ namespace GameServer
         int Generated(int a)
         {
             AreaRecord ar = P.Areas[a];
-            return !ar.Won || ar.GenerateStart == 0 ? 0 : Math.Min(GenerateMax(a), (Now - ar.GenerateStart) / CoinsGenerateSeconds * (a + 1));
+            return !ar.Won || ar.GenerateStart == 0 ? 0 : Math.Min(GenerateMax(a), (Now - ar.GenerateStart) / CoinsGenerateSeconds);
         }
 
         static int GenerateMax(int a) => 50 * (a + 1);
