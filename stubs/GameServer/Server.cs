@@ -19,6 +19,7 @@ namespace GameServer
         public static readonly string[] DataFiles = { "units", "bosses", "consumables", "challengeConsumables", "saves", "botSettings", "ranks" };
 
         readonly HttpListener listener = new HttpListener();
+        volatile bool stopping;
         readonly object gate = new object();
 
         public int Port { get; }
@@ -76,6 +77,7 @@ namespace GameServer
 
         public void Stop()
         {
+            stopping = true;
             if (listener.IsListening)
             {
                 listener.Stop();
@@ -97,7 +99,7 @@ namespace GameServer
                 {
                     context = listener.GetContext();
                 }
-                catch (Exception) when (!listener.IsListening)
+                catch (Exception) when (stopping || !listener.IsListening)
                 {
                     return;
                 }
