@@ -99,7 +99,7 @@ namespace GameServer
                 {
                     context = listener.GetContext();
                 }
-                catch (Exception) when (stopping || !listener.IsListening)
+                catch (Exception) when (stopping)
                 {
                     return;
                 }
