@@ -30,12 +30,22 @@ public class AfterScreenDuanShow : MonoBehaviour {
             dan_new = GameSettings.Instance.PVPGameDuanInfo["dan_new"];
 
         }
+        else
+        {
+            dan_upgrade = -2;
+            SummaryCmp.gameObject.SetActive(false);
+            winText.SetActive(isWin);
+            loseText.SetActive(!isWin);
+            Invoke("btnOKClick", 5);
+            return;
+        }
         PVPSummaryInfo newDuanWei = new PVPSummaryInfo();
         string[] new_ss = dan_new.Split('-');
         newDuanWei.DuanWeiID = int.Parse(new_ss[0]);
         newDuanWei.DuanWeiNum = int.Parse(new_ss[1]);
         newDuanWei.DuanWeiStarCount = int.Parse(new_ss[2]);
 
+        SummaryCmp.gameObject.SetActive(true);
         SummaryCmp.Init(newDuanWei);
         PVPSummaryInfo oldDuanWei = new PVPSummaryInfo();
         string[] old_ss = dan_old.Split('-');
