@@ -506,9 +506,9 @@ public class Afterscreen : MonoBehaviour
             string[] split = startValue.Split('/');
             oldValue = int.Parse(split[0]);
             rightSide = Functions.FormatToCurrency(int.Parse(split[1]));
-            // Parses the formatted right side back to a number; requiredValue is not read
+            // Parses the unformatted right side to a number; requiredValue is not read
             // afterwards.
-            requiredValue = int.Parse(rightSide);
+            requiredValue = int.Parse(split[1]);
         }
         else
         {
