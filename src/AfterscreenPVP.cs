@@ -112,12 +112,10 @@ public class AfterscreenPVP : MonoBehaviour {
             }
             PVPSummaryInfo infoNew = new PVPSummaryInfo();
 
-            // Without a new rank the method returns here, so the rewards are never filled in and
-            // the tutorial flags are never set.
-            if (string.IsNullOrEmpty(dan_new))
+            // Without a new rank the rank display is skipped; the panel, rewards and tutorial
+            // flags are still set below.
+            if (!string.IsNullOrEmpty(dan_new))
             {
-            	return;
-            }
 
             // A rank string has the form "id-num-stars", for example "3-2-1" means DuanWeiID 3,
             // DuanWeiNum 2 and 1 star. int.Parse throws if the string has a different form.
@@ -199,6 +197,8 @@ public class AfterscreenPVP : MonoBehaviour {
                 loseText.GetComponent<Text>().text = "不要灰心 再接再厉"  ;
             }
 
+
+            }
 
             // Both coroutines are timed from this point: the buttons appear after 2.5 s and the
             // end-game video check runs after 2 s.
