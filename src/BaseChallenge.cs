@@ -354,6 +354,7 @@ public abstract class BaseChallenge : MonoBehaviour
 
             // With no owned units one unit is still shown; the flag below adds only the first unit
             // of the area.
+            bool addDefault = charCount == 0;
             if(charCount == 0)
             {
                 charCount = 1; //AT_LEAST_ONE_PLAYABLE_DEFAULT
@@ -370,11 +371,11 @@ public abstract class BaseChallenge : MonoBehaviour
             {
                 if(units[i].area == (int)data.area + 1)
                 {
-                    if(units[i].cards > 0 || charCount == 1)
+                    if(units[i].cards > 0 || addDefault)
                     {
-                        if (charCount == 1) //AT_LEAST_ONE_PLAYABLE_DEFAULT
+                        if (addDefault) //AT_LEAST_ONE_PLAYABLE_DEFAULT
                         {
-                            charCount = 0;
+                            addDefault = false;
                         }
 
                         Transform toAdd = Instantiate<Transform>(playableCharPrefab);
