@@ -654,6 +654,7 @@ public abstract class BaseUnit : MonoBehaviour, IPunObservable
 		this.attackTimeout = 0;
 		this.myWeapon.damage = data.damage;
 		this.myWeapon.projectileForce = data.fling;
+		this.preSetForce = data.fling;
 
 		if (this.myWeapon.meelee)
 		{
@@ -1428,9 +1429,9 @@ public abstract class BaseUnit : MonoBehaviour, IPunObservable
 		{
 			if (myAnimatorManager.CanJump () && x != 0) 
 			{
-				// Walk speed per call is x * 5 * moveSpeed units per second scaled by the fixed
-				// timestep: x 1 and moveSpeed 1 give 0.1 units at a 0.02 step.
-				myRigidbody.MovePosition (myTransform.position + (Vector3.right * x) * Time.fixedDeltaTime * 5f * moveSpeed); // walk controll
+				// Walk speed per call is x * 5 * moveSpeed units per second scaled by the frame
+				// time: x 1 and moveSpeed 1 give 0.1 units at a 0.02 s frame.
+				myRigidbody.MovePosition (myTransform.position + (Vector3.right * x) * Time.deltaTime * 5f * moveSpeed); // walk controll
 			}
 		}
 		else if (controllerType == ControllerType.ArrLean || controllerType == ControllerType.JoyLean)
@@ -1441,7 +1442,7 @@ public abstract class BaseUnit : MonoBehaviour, IPunObservable
 		{
 			if (myAnimatorManager.CanJump())
 			{
-				myRigidbody.MovePosition(myTransform.position + (Vector3.right * x) * Time.fixedDeltaTime * 5f * moveSpeed);
+				myRigidbody.MovePosition(myTransform.position + (Vector3.right * x) * Time.deltaTime * 5f * moveSpeed);
 			}
 
 			Lean(x);
