@@ -26,7 +26,7 @@ public class BattleResultsPopup : PopupTemplate
 
     /// <summary>
     /// Rebuilds the result list from GameSettings battleResults on every show; xpGain is a field
-    /// and is never reset here, so a second Show on the same instance adds to the earlier total.
+    /// and is reset here, so a second Show on the same instance recounts from zero.
     /// </summary>
     public override void Show()
     {
@@ -42,6 +42,7 @@ public class BattleResultsPopup : PopupTemplate
             Destroy(scrollViewContent.GetChild(i).gameObject);
 
         bool secondary = false;
+        xpGain = 0;
         List<AttackResult> results = GameSettings.Instance.battleResults;
         for (int i = 0; i < results.Count; i++)
         {
@@ -75,6 +76,7 @@ public class BattleResultsPopup : PopupTemplate
 
             RankData actualRank = GameSettings.Instance.GetRankDataFromExp(GameSettings.Instance.playerData.exp);
             RankData calcRank = GameSettings.Instance.GetRankDataFromExp(rankBar.actualExp);
+            rankBar.actualRank = calcRank.rank;
 
             // A rank change between the rewound and current XP means the rank-up gems are already
             // in playerData, so the shown gem count is held back by actualRank.gems until the
