@@ -107,7 +107,7 @@ public class BossPopup : PopupTemplate
             rewardContent.SetActive(true);
 
 
-            // The reward tweens play only once per instance; when there is no reward they are
+            // The reward tweens play only once per reward; when there is no reward they are
             // reset so the next reward starts from the beginning.
             if (!rewardTweensPlayed)
             {
@@ -119,6 +119,7 @@ public class BossPopup : PopupTemplate
         }
         else
         {
+            rewardTweensPlayed = false;
             containerTween.ResetToStart();
             rewardTween.ResetToStart();
             rewardScaleTween.ResetToStart();
