@@ -345,13 +345,15 @@ public class Bot : MonoBehaviour
 
 
     /// <summary>
-    /// pitTrigger is set while the bot stands inside a pit trigger. Any current move is stopped
-    /// first, then the bot jumps or walks away.
+    /// pitTrigger is set while the bot stands inside a pit trigger. A walk-away move already under
+    /// way is kept; any other current move is stopped first, then the bot jumps or walks away.
     /// </summary>
     private void CheckAvoidPit()
     {
         if (pitTrigger != null)
         {
+            if (movementData.moveCoroutine != null && movementData.priority == 2)
+                return;
             StopMove();
             bool teleportBot = false;
             float dirX = (pitTrigger.MyTransform.position - myTransform.position).x;
@@ -578,6 +580,7 @@ public class Bot : MonoBehaviour
         if (movementData.moveCoroutine != null)
             StopMove();
         movementData.moveCoroutine = StartCoroutine(IE_Move(UnityEngine.Random.Range(botSettings.movementDistance.from, botSettings.movementDistance.to), actualMoveRight));
+        movementData.priority = 2;
 
         return movementData.moveCoroutine;
     }
