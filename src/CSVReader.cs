@@ -32,7 +32,7 @@ public static class CSVReader
 	public static List<UnitData> ReadUnitsData(string data)
 	{
 		string[] array = data.Split('\n');
-		string[] array2 = array[1].Split(',');
+		string[] array2 = array[1].TrimEnd('\r').Split(',');
 		List<UnitData> list = new List<UnitData>();
 		UnitLevelData unitLevelData = new UnitLevelData();
 		int num = 0;
@@ -269,7 +269,7 @@ public static class CSVReader
 				{
 					flag2 = true;
 				}
-				if (array3[j] != string.Empty)
+				if (array3[j] != string.Empty && array3[j] != "\r")
 				{
 					flag = false;
 					break;
