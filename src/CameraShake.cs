@@ -47,7 +47,7 @@ public class CameraShake : Singleton<CameraShake>
             if (t > shakeDuration)
                 break;
 
-            t += Time.deltaTime;
+            t += timeBetween;
 
             Vector2 rand = Random.insideUnitCircle * shakeStrength;
 
