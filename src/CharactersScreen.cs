@@ -198,6 +198,8 @@ public class CharactersScreen : UIScreen
 		// Gives the rebuilt layout time to place the card before the hint is anchored to it.
 		yield return new WaitForSeconds(0.3f);
 		var selectChar = ScrollToCard;
+		if (selectChar == null)
+			yield break;
 
 		Singleton<NewGuideManagerCanvas>.Instance.BeginGuide();
 		Singleton<NewGuideManagerCanvas>.Instance.SetGuideOffset(new Vector3(3f, -0.5f, 0));
