@@ -129,6 +129,7 @@ public class ChestOpenPopup :  PopupTemplate
 		}
 
 		effectCheckCloseIsFromExtraBonus = false;
+		extraCardDatas = null;
 		cachedCardList.Clear();
 
 		goChaoLiuMeiNanTip.SetActive(false);
@@ -312,7 +313,7 @@ public class ChestOpenPopup :  PopupTemplate
 				chestObjects[i].SetActive(false);
 			}
 		}
-		chestShadow.parent = chestObjects [chestIndex].transform;
+		chestShadow.parent = chestObjects [hasChest ? chestIndex : 0].transform;
 		chestShadow.localScale = Vector3.zero;
 		chestShadow.localPosition = Vector3.zero;
 		if (popupData.chestType == ChestRarity.none && !hasChest) {
