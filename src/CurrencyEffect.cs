@@ -83,8 +83,8 @@ public class CurrencyEffect : MonoBehaviour
 		{
 			t += Time.deltaTime;
 			s += Time.deltaTime / duration;
-			m_particleSystem.GetParticles(particles);
-			for (int i = 0; i < particles.Length; i++)
+			int count = m_particleSystem.GetParticles(particles);
+			for (int i = 0; i < count; i++)
             {
 				particles[i].velocity = Vector3.zero;
 
@@ -120,7 +120,7 @@ public class CurrencyEffect : MonoBehaviour
 			}
 
 
-			m_particleSystem.SetParticles(particles, particles.Length);
+			m_particleSystem.SetParticles(particles, count);
 			yield return wf;
 		}
 
