@@ -2351,7 +2351,7 @@ public class DatabaseHandler : Singleton<DatabaseHandler>
                                 OpponentSettings attacker = new OpponentSettings();
                                 attacker.charID = int.Parse(attSeparator[1]);
                                 attacker.name = attSeparator[2];
-                                attacker.fbID = int.Parse(attSeparator[3]);
+                                attacker.fbID = long.Parse(attSeparator[3]);
                                 attacker.score = "0:2";
 
                                 List<OpponentSettings> att = new List<OpponentSettings>();
@@ -2493,7 +2493,7 @@ public class DatabaseHandler : Singleton<DatabaseHandler>
                 cd.epicMin = int.Parse(split[12]);
                 cd.epicMax = int.Parse(split[13]);
                 cd.mpMin = int.Parse(split[14]);
-                cd.mpMin = int.Parse(split[15]);
+                cd.mpMax = int.Parse(split[15]);
                 cd.areaRates = new List<float>();
                 cd.areaRates.Add(float.Parse(split[16]));
                 cd.areaRates.Add(float.Parse(split[17]));
@@ -2823,7 +2823,10 @@ public class DatabaseHandler : Singleton<DatabaseHandler>
 
                     if ( Singleton<GameSettings>.Instance.saveData.analyticsData.challengeStartList.Count - 1 < type )
                     {
-                        Singleton<GameSettings>.Instance.saveData.analyticsData.challengeStartList.Add( cs );
+                        while ( Singleton<GameSettings>.Instance.saveData.analyticsData.challengeStartList.Count - 1 < type )
+                        {
+                            Singleton<GameSettings>.Instance.saveData.analyticsData.challengeStartList.Add( cs );
+                        }
                     }
                     else
                     {
@@ -2971,7 +2974,10 @@ public class DatabaseHandler : Singleton<DatabaseHandler>
 
                                     if ( Singleton<GameSettings>.Instance.saveData.analyticsData.challengeEndList.Count - 1 < (int)data.type )
                                     {
-                                        Singleton<GameSettings>.Instance.saveData.analyticsData.challengeEndList.Add( ces );
+                                        while ( Singleton<GameSettings>.Instance.saveData.analyticsData.challengeEndList.Count - 1 < (int)data.type )
+                                        {
+                                            Singleton<GameSettings>.Instance.saveData.analyticsData.challengeEndList.Add( ces );
+                                        }
                                     }
                                     else
                                     {
@@ -4444,7 +4450,7 @@ public class DatabaseHandler : Singleton<DatabaseHandler>
 
         PVPStateinfo info = null;
 
-        var status = int.Parse(receivedData["status"]);
+        var status = receivedData.ContainsKey("status") ? int.Parse(receivedData["status"]) : 0;
 
         if (status != 0)
         {
