@@ -51,6 +51,11 @@ public class DealController : MonoBehaviour
 				break;
 		}
 
+		if (activeDeal != DealType.None)
+		{
+			deals[(int)activeDeal].SetContentActive(false);
+		}
+
 		// The enum value is used as the array index, so deals must follow the DealType order.
 		DealRefs dealRefs = deals[(int)dealType];
 		
