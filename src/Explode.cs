@@ -22,7 +22,7 @@ public class Explode : MonoBehaviour {
         if (delay > 0)
             StartCoroutine(IE_DelayExecute(delay));
         else
-            Execute(damage, damageArea, hitOnlyPlayer, false);
+            Execute(damage, damageArea, false, hitOnlyPlayer);
     }
 
     IEnumerator IE_DelayExecute(float delay) {
@@ -36,7 +36,7 @@ public class Explode : MonoBehaviour {
             t += Time.deltaTime;
             yield return wf;
         }
-        Execute(damage, damageArea, hitOnlyPlayer, false);
+        Execute(damage, damageArea, false, hitOnlyPlayer);
     }
 
     public void Execute(float damage, float damageArea, bool ignoreHeight, bool hitOnlyPlayer) {
