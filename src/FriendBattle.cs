@@ -330,6 +330,7 @@ public class FriendBattle : PopupTemplate {
                 Singleton<PopupManager>.Instance.ClearPools();
             }
             //3   连接房间
+            PhotonNetwork.OnEventCall -= this.OnEventCall;
             PhotonNetwork.OnEventCall += this.OnEventCall;
             PhotonNetwork.player.NickName = Singleton<GameSettings>.Instance.playerData.nickname;
 
@@ -423,6 +424,7 @@ public class FriendBattle : PopupTemplate {
                         {
                             Debug.LogError("Login Photon...");
                             _goToGameEventSent = true;
+                            isMatchingPlayer = false;
                             StartCoroutine(IE_ShowOpponent());
                             if (waitForPlayCoroutine != null)
                             {
@@ -458,8 +460,7 @@ public class FriendBattle : PopupTemplate {
             }
         }
 
-        // Runs even after the match is found, because nothing shown stops isMatchingPlayer when
-        // the game starts. A game-start event later than 10 s after Ready would be cut off here.
+        // Stops once both players are prepared, so the start countdown is not cut off here.
         if(isMatchingPlayer == true)
         {
             waitingTimeInRoomWhenMatchPlayer += Time.deltaTime;
@@ -474,7 +475,7 @@ public class FriendBattle : PopupTemplate {
     private Coroutine waitForPlayCoroutine = null;
     /// <summary>
     /// Waits about 3 s so the opponent reveal can play. Then the master closes the room to new
-    /// joins, and this client raises the start event.
+    /// joins and raises the start event.
     /// </summary>
     private IEnumerator IE_WaitForPlay()
     {
@@ -487,16 +488,15 @@ public class FriendBattle : PopupTemplate {
         if (PhotonNetwork.isMasterClient)
         {
             PhotonNetwork.room.IsOpen = false;
+            GoToGameEvent();
         }
-        GoToGameEvent();
         waitForPlayCoroutine = null;
     }
 
     private void GoToGameEvent()
     {
-        // Every client that reaches this point raises the event to all receivers, so each client
-        // may get LoginPhoton more than once. The master's level choice is not forced on the other
-        // client.
+        // Only the master reaches this point, so every client gets one LoginPhoton with the
+        // master's level choice.
         PhotonNetwork.RaiseEvent((byte)PhotonEvent.LoadLevel, Singleton<GameSettings>.Instance.GetRandomLevel(), true, new RaiseEventOptions
         {
             Receivers = ReceiverGroup.All
