@@ -705,9 +705,9 @@ public class GameController : Singleton<GameController>
 				int enemyCharId = UIPKPlayerSelect.OtherPlayerPVPStateInfo.charId;
 				int enemyLevel = UIPKPlayerSelect.OtherPlayerPVPStateInfo.charLevel;
 				UnitData enemyPlayerSelectData = GameSettings.Instance.GetUnitData(enemyCharId);
-				// The stored level is one higher than the received charLevel, and the level data
-				// is read at index charLevel - 1.
-				enemyPlayerSelectData.Level = enemyLevel + 1;
+				// The stored level is the received charLevel, and the level data is read at
+				// index charLevel - 1.
+				enemyPlayerSelectData.Level = enemyLevel;
 				enemyPlayerSelectData.skinIndex = UIPKPlayerSelect.OtherPlayerPVPStateInfo.skinId;
 				enemyPlayerSelectData.SelectedCombo = UIPKPlayerSelect.OtherPlayerPVPStateInfo.comboId;
 				UnitLevelData enemylLevelData = enemyPlayerSelectData.GetLevelData(enemyLevel - 1);
