@@ -277,6 +277,11 @@ public class GameSettings : Singleton<GameSettings>
 			}
 		}
 
+		if (ranksData.Count > 0)
+		{
+			return ranksData[ranksData.Count - 1];
+		}
+
 		Debug.Log("<color=red>not found, returning null rankData!!!</color>");
 		return new RankData();
 	}
