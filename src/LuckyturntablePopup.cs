@@ -42,6 +42,7 @@ public class LuckyturntablePopup : PopupTemplate
 	public static LtData ltData;
 	private LtGetData ltGetData ;
 	private bool isTabRun = false;
+	private bool isRequesting = false;
 
 	
 	public static IEnumerator RequestData(Action callback)
@@ -175,6 +176,14 @@ public class LuckyturntablePopup : PopupTemplate
 	{
 		Hide();
 	}
+
+	/// <summary>
+	/// A hidden popup ends its draw request unanswered, so the next showing may draw again.
+	/// </summary>
+	private void OnDisable()
+	{
+		isRequesting = false;
+	}
 	
 	private void AddNewClickRecord()
 	{
@@ -196,12 +205,17 @@ public class LuckyturntablePopup : PopupTemplate
 	/// </summary>
 	public void OnClickOk()
 	{
+		if (isTabRun || isRequesting)
+		{
+			return;
+		}
 		Singleton<AudioManager>.Instance.PlayEffect(Singleton<AudioMenu>.Instance.buttonTap, false, 1f);
 		Int32 ad = 0;
 		
 		if (ltData.cnt > 0)
 		{
 			ad = 0;
+			isRequesting = true;
 			selectObj.SetActive(false);
 			StartCoroutine(Singleton<DatabaseHandler>.Instance.IE_RequestLuckyturntableGet(ltData.zpid,ad, callBackGetLottery));
 		}else
@@ -235,6 +249,7 @@ public class LuckyturntablePopup : PopupTemplate
 	/// </summary>
 	public void callBackGetLottery(string retString)
 	{
+		isRequesting = false;
 		if (String.IsNullOrEmpty(retString))
 		{
 			return;
