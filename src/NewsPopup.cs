@@ -27,18 +27,20 @@ public class NewsPopup : PopupTemplate
 	private IEnumerator RequestData()
 	{
 		// Mails newer than each news entry are placed before it, so the combined list runs newest
-		// first if both lists are sorted that way. Placed mails are removed from
-		// GameSettings.mails, so a second opening shows only leftover mails.
+		// first if both lists are sorted that way. Placed mails are removed from a local
+		// copy of GameSettings.mails, so each mail is shown once.
 		instantiatedNews.Clear();
+
+		List<NewsData> mails = new List<NewsData>(Singleton<GameSettings>.Instance.mails);
 
 		for(int i = 0; i < Singleton<GameSettings>.Instance.newsData.Count; i++)
 		{
-			for(int j = 0; j < Singleton<GameSettings>.Instance.mails.Count; j++)
+			for(int j = 0; j < mails.Count; j++)
 			{
-				if(Singleton<GameSettings>.Instance.mails[j].timestamp > Singleton<GameSettings>.Instance.newsData[i].timestamp)
+				if(mails[j].timestamp > Singleton<GameSettings>.Instance.newsData[i].timestamp)
 				{
-					InitNewsItem(Singleton<GameSettings>.Instance.mails[j]);
-					Singleton<GameSettings>.Instance.mails.RemoveAt(j);
+					InitNewsItem(mails[j]);
+					mails.RemoveAt(j);
 					// Step back after RemoveAt so the next mail is not skipped.
 					j--;
 				}
@@ -47,9 +49,9 @@ public class NewsPopup : PopupTemplate
 			InitNewsItem(Singleton<GameSettings>.Instance.newsData[i]);
 		}
 
-		for(int i = 0; i < Singleton<GameSettings>.Instance.mails.Count; i++)
+		for(int i = 0; i < mails.Count; i++)
 		{
-			InitNewsItem(Singleton<GameSettings>.Instance.mails[i]);
+			InitNewsItem(mails[i]);
 		}
 
 		if(!Singleton<GameSettings>.Instance.saveData.newNewsViewed)
@@ -96,6 +98,7 @@ public class NewsPopup : PopupTemplate
 
 			if(data.rewards.id == mailID)
 			{
+				Singleton<GameSettings>.Instance.mails.Remove(data);
 				instantiatedNews[i].CollectRewardSuccess();
 				break;
 			}
