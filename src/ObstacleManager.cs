@@ -223,6 +223,7 @@ public class ObstacleManager : Singleton<ObstacleManager> {
 			if(Singleton<GameSettings>.Instance.isChallengeGame){
 				if(availableConsumables > 0){
 					yield return wfeof;
+					continue;
 				}
 			}
 
