@@ -450,7 +450,7 @@ public class OptionsPopup : PopupTemplate {
 
 		if (Singleton<SocialManager>.Instance != null) {
 			// Refreshes the button only when the sign-in state changes, not every frame.
-			if (lastGPGSState != Singleton<SocialManager>.Instance.isSignedIn) {
+			if (lastGPGSState != Singleton<SocialManager>.Instance.isSignedIn || !gpgsButtonGo.activeSelf) {
 				UpdateGPGSButton();
 				lastGPGSState = Singleton<SocialManager>.Instance.isSignedIn;
 			}
@@ -462,7 +462,7 @@ public class OptionsPopup : PopupTemplate {
 	void UpdateGPGSButton(){
 
 		if (Singleton<SocialManager>.Instance != null &&!gpgsButtonGo.activeSelf) {
-			gpgsButtonGo.SetActive(false);
+			gpgsButtonGo.SetActive(true);
 		}
 
 		// Text and sprite are only updated while the button object is active.
