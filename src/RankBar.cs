@@ -159,7 +159,7 @@ public class RankBar : MonoBehaviour
         {
             if (progressEffect != null)
             {
-                StopCoroutine(progressEffect);
+                StopAllCoroutines();
                 progressEffect = null;
                 ResetRankScalePos();
             }
@@ -175,6 +175,7 @@ public class RankBar : MonoBehaviour
             if((actualExp == 0 && GameSettings.Instance.GetRankDataFromExp(finalExp).rank >  2) || (Mathf.Abs(GameSettings.Instance.GetRankDataFromExp(finalExp).rank - GameSettings.Instance.GetRankDataFromExp(actualExp).rank) > 2))
             {
                 actualExp = finalExp;
+                actualRank = GetRankFromExp().rank;
                 GameSettings.Instance.saveData.lastActualExp = Mathf.FloorToInt(actualExp);
                 UpdatePercent();
                 ActualizeBadge();
