@@ -60,7 +60,7 @@ public class ShopBuyScreen : UIScreen {
         // When the origin point exists it is moved under this screen with its world position kept,
         // so the tween starts where the unit was picked. When it is missing, from equals to and
         // the card appears in place.
-        GameObject originPoint = GameObject.Find("SelectedUnitOriginPoint");
+        originPoint = GameObject.Find("SelectedUnitOriginPoint");
         if (originPoint) {
             originPoint.transform.SetParent(transform, true);
             ttComp.from = originPoint.transform;
