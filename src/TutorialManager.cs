@@ -1789,7 +1789,7 @@ public class TutorialManager : MonoBehaviour
         {
             for (int i = 0; i < images.Length; i++)
             {
-                if(images[i].material != null)
+                if(images[i].material != null && images[i].material != images[i].defaultMaterial)
                     images[i].material.renderQueue = queue;
             }
         }

@@ -25,15 +25,20 @@ namespace UnityEngine.UI
 
         public virtual bool raycastTarget { get { return m_RaycastTarget; } set { m_RaycastTarget = value; } }
 
-        /// <summary>The material set, or Unity's default UI material when none is.</summary>
-        public virtual Material material
+        /// <summary>Unity's default UI material, shared by every graphic that has none set.</summary>
+        public virtual Material defaultMaterial
         {
             get
             {
-                if (m_Material != null) return m_Material;
                 if (s_DefaultMaterial == null) s_DefaultMaterial = new Material(Shader.Find("UI/Default")) { name = "Default UI Material" };
                 return s_DefaultMaterial;
             }
+        }
+
+        /// <summary>The material set, or the default UI material when none is.</summary>
+        public virtual Material material
+        {
+            get { return m_Material != null ? m_Material : defaultMaterial; }
             set { m_Material = value; }
         }
 
