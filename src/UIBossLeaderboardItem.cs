@@ -25,7 +25,7 @@ public class UIBossLeaderboardItem : MonoBehaviour {
 				this.score.color = Color.black;
 			}
 		} else {
-			background.enabled = true;
+			background.enabled = false;
 		}
 	}
 }
