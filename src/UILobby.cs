@@ -35,6 +35,7 @@ public class UILobby : UIScreen
 	{
 		base.Show ();
 		currentAITimeOutCount = 0;
+		_goToGameEventSent = false;
 		PhotonNetwork.OnEventCall += OnEventCall;
 		PhotonNetwork.player.NickName = Singleton<GameSettings>.Instance.playerData.nickname;
 		PhotonController.Instance.Connect ();
@@ -127,7 +128,7 @@ public class UILobby : UIScreen
 
 		while(timer > 0)
 		{
-			if(PhotonNetwork.room.PlayerCount != 2)
+			if(PhotonNetwork.room == null || PhotonNetwork.room.PlayerCount != 2)
 			{
 				_goToGameEventSent = false;
 				waitForPlayCoroutine = null;
