@@ -460,6 +460,7 @@ public class UIPKPlayerSelect : UIScreen
             {
                 case PVPStateMatchState.MatchPlayer://玩家，而非AI
                     waitingTimeInRoomWhenMatchPlayer = 0f;
+                    PhotonNetwork.OnEventCall -= OnEventCall;
                     PhotonNetwork.OnEventCall += OnEventCall;
                     PhotonNetwork.player.NickName = GameSettings.Instance.playerData.nickname;
                     Debug.LogError("room name: " + OtherPlayerPVPStateInfo.roomName);
@@ -537,6 +538,7 @@ public class UIPKPlayerSelect : UIScreen
                         {
                             Debug.LogError("Login Photon...");
                             _goToGameEventSent = true;
+                            isMatchingPlayer = false;
                             StartCoroutine(IE_ShowOpponent());
                             if (waitForPlayCoroutine != null)
                             {
@@ -673,8 +675,8 @@ public class UIPKPlayerSelect : UIScreen
     }
 
     /// <summary>
-    /// A 2 s pause lets the opponent reveal play. Both clients raise GoToGame, and since Receivers
-    /// is All, each also receives the other's event.
+    /// A 2 s pause lets the opponent reveal play. Only the master client raises GoToGame, and since
+    /// Receivers is All, both clients receive that one event.
     /// </summary>
     IEnumerator IE_WaitForPlay()
     {
@@ -690,8 +692,8 @@ public class UIPKPlayerSelect : UIScreen
             // Only the master client may close the room. Closing it stops a third player from
             // joining before the level loads.
             PhotonNetwork.room.IsOpen = false;//Prevent other player trying to enter PK battle
+            GoToGameEvent();
         }
-        GoToGameEvent();
         waitForPlayCoroutine = null;
     }
 
@@ -809,11 +811,14 @@ public class UIPKPlayerSelect : UIScreen
 
     /// <summary>
     /// Runs on any focus change, whether focus is gained or lost. It has an effect only while a
-    /// match request is pending.
+    /// match request is pending and no opponent is assigned yet.
     /// </summary>
     void OnApplicationFocus(bool focus)
     {
-        cancelPKRequest();
+        if (OtherPlayerPVPStateInfo == null)
+        {
+            cancelPKRequest();
+        }
     }
 
     /// <summary>
