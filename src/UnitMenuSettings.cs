@@ -284,6 +284,7 @@ public class UnitMenuSettings : MonoBehaviour
                     // Each listener list is cleared before adding, because Init runs again on the
                     // same card (for example after a level-up animation) and would otherwise stack
                     // duplicate handlers.
+                    unitButton.enabled = true;
                     unitButton.onClick.RemoveAllListeners();
                     unitButton.onClick.AddListener(() => 
                     {
