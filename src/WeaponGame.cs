@@ -145,7 +145,7 @@ public class WeaponGame : MonoBehaviour
 		currentProjectile.localRotation = Quaternion.identity;
 		// The prefab scale is reapplied because parenting under spawnPivot would otherwise scale
 		// it by the pivot.
-		currentProjectile.localScale = projectilePrefab != null ? projectilePrefab.localScale : prefabOverride.localScale;
+		currentProjectile.localScale = prefabOverride != null ? prefabOverride.localScale : projectilePrefab.localScale;
 
 		currentProjectile.GetComponent<Projectile>().damage = GetDamage();
 
@@ -340,14 +340,19 @@ public class WeaponGame : MonoBehaviour
 		Projectile proj = currentProjectile.GetComponent<Projectile>();
 		Rigidbody rb = proj.MyRigidbody;
 
-		rb.isKinematic = false;
-		// Tosses the dropped projectile backward, opposite the facing, with a small random upward
-		// part.
-		rb.AddForce(new Vector3(isLookingLeft ? Random.Range(2.5f, 4) : Random.Range(-4f, -2.5f), Random.Range(0.2f, 0.7f), 0), ForceMode.Impulse);
+		if (rb != null)
+		{
+			rb.isKinematic = false;
+			// Tosses the dropped projectile backward, opposite the facing, with a small random upward
+			// part.
+			rb.AddForce(new Vector3(isLookingLeft ? Random.Range(2.5f, 4) : Random.Range(-4f, -2.5f), Random.Range(0.2f, 0.7f), 0), ForceMode.Impulse);
+		}
 
 		SelfDestruct sd = currentProjectile.gameObject.AddComponent<SelfDestruct>();
 		// Shortens the added SelfDestruct's lifetime by 3 from its default.
 		sd.timeToLive -= 3;
+
+		currentProjectile = null;
 	}
 
 	public void HitCallback(HitType type)
@@ -424,6 +429,7 @@ public class WeaponGame : MonoBehaviour
 	float impactCheckSpeedUp = 3;
 
 	LineRenderer lr;
+	bool lrColorsSet;
 
 	Color playerColor = Color.red;
 	Color enemyColor = new Color(0, 0.54509807f, 1, 1);
@@ -526,13 +532,16 @@ public class WeaponGame : MonoBehaviour
                     }
                 }
 
-                if (currentProjectile != null)
+                if (lr == null)
+                    lr = gameObject.GetComponent<LineRenderer>();
+
+                if (currentProjectile != null && lr != null)
                 {
-                    // Colors are set once, on first lookup, because material access creates a
+                    // Colors are set once, on first use, because material access creates a
                     // per-renderer copy.
-                    if (lr == null)
+                    if (!lrColorsSet)
                     {
-                        lr = gameObject.GetComponent<LineRenderer>();
+                        lrColorsSet = true;
 
                         if (Singleton<GameSettings>.Instance.isLocalMultiplayerGame)
                         {
@@ -633,13 +642,13 @@ public class WeaponGame : MonoBehaviour
 
 	public void DestroySpawnedProjectiles()
 	{
-		for (int i = 0; i < spawnedProjectiles.Count; i++)
+		for (int i = spawnedProjectiles.Count - 1; i >= 0; i--)
 		{
 			if (spawnedProjectiles[i] != null)
 			{
 				// Immediate destroy fires each destroyAction at once, which removes the entry from
-				// this list during the loop. The index still advances, so the next entry can be
-				// skipped, and the Clear below empties what is left.
+				// this list during the loop. Walking backward keeps the remaining entries in place,
+				// and the Clear below empties what is left.
 				DestroyImmediate(spawnedProjectiles[i].gameObject);
 			}
 		}
