@@ -27,7 +27,7 @@ public class MineTrap : BaseObstacle {
 				Instantiate(explodeParticles, myTransform.position + Vector3.one*.2f, Quaternion.identity);
 			}
 
-			Singleton<GameController>.Instance.ExplodeInArea(myTransform.position, damage, damageArea, false);
+			Singleton<GameController>.Instance.ExplodeInArea(myTransform.position, damage, damageArea, false, hitOnlyPlayer);
 
 			if (!preload)
 				Singleton<AudioManager>.Instance.PlayEffect(Singleton<AudioGame>.Instance.explosion);
