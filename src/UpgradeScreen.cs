@@ -55,11 +55,11 @@ public class UpgradeScreen : UIScreen
 
         // If a scene object with this name exists, it is re-parented under this screen so the card
         // tweens in from it. Otherwise the card animates from its own target, in place.
-        GameObject go = GameObject.Find("SelectedUnitOriginPoint");
-        if (go)
+        originPoint = GameObject.Find("SelectedUnitOriginPoint");
+        if (originPoint)
         {
-            go.transform.SetParent(transform, true);
-            tt.from = go.transform;
+            originPoint.transform.SetParent(transform, true);
+            tt.from = originPoint.transform;
         }
         else
         {
@@ -368,8 +368,7 @@ public class UpgradeScreen : UIScreen
         if (shouldCleanGO)
         {
             shouldCleanGO = false;
-            // originPoint is only checked here. It is never assigned in this file, so this branch
-            // acts only if it is set elsewhere.
+            // originPoint is the origin point moved under this screen when the card was shown.
             if (originPoint)
             {
                 Destroy(originPoint.gameObject);
