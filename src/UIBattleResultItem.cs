@@ -66,7 +66,7 @@ public class UIBattleResultItem : MonoBehaviour {
 		if (bg) {
 			background.enabled = true;
 		} else {
-			background.enabled = true;
+			background.enabled = false;
 		}
 		// Consumables arrive as a string; text that does not parse leaves the reward at zero and
 		// no item is created.
