@@ -1,7 +1,7 @@
 // Stand-in for PUN classic's (Photon Unity Networking 1.x) data types: ExitGames.Client.Photon.Hashtable,
 // Photon.MonoBehaviour / Photon.PunBehaviour (the callbacks the scripts override), the PunRPC attribute,
 // PhotonPlayer, Room, RoomOptions, RaiseEventOptions, TypedLobby, PhotonTargets, DisconnectCause,
-// PhotonMessageInfo, PhotonStream and SupportLogging. PUN's other enums are in src/ (Enums.2.cs,
+// PhotonMessageInfo, PhotonStream and SupportLogging. PUN's other enums are in src/ (Enums.cs,
 // JoinTypes.cs, LobbyType.cs) with IPunObservable and IPunPrefabPool.
 using System;
 using System.Collections.Generic;
