@@ -9,7 +9,7 @@ using Xunit;
 using GameServer;
 
 /// <summary>
-/// The menu scene's objects that the map, chest and shop jobs pass through, built as the scene would hold them.
+/// The menu scene's objects that the map, chest and shop tests pass through, built as the scene would hold them.
 /// </summary>
 public abstract class MapShopTest : EngineTest
 {

@@ -5,7 +5,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>Job 14: the five-player and friends challenges.</summary>
+/// <summary>The five-player and friends challenges.</summary>
 public class ChallengeTests : EngineTest
 {
     static T State<T>(BaseChallenge challenge, ChallengeStateEnum state, List<AbstractChallengeState> states) where T : AbstractChallengeState

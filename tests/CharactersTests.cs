@@ -8,7 +8,7 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
-/// The menu scene of the character, daily reward and ad jobs: the boot, then the menu's managers, its
+/// The menu scene of the character, daily reward and ad tests: the boot, then the menu's managers, its
 /// screen controller and one model per unit in Resources, as the scene and the asset folder hold them.
 /// Exceptions logged on the way are collected in errors.
 /// </summary>

@@ -7,7 +7,7 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
-/// Jobs 15, 16, 17 and 21: a tournament match against a bot, a boss fight, a local two-player fight, pause
+/// A tournament match against a bot, a boss fight, a local two-player fight, pause
 /// and the fight HUD. The level and GameGUI scenes are built as their files hold them when the game loads
 /// them; the unit prefabs are given to Resources. Physics is not simulated: hits reach the units through
 /// the code's own damage path (AddDamage, as a projectile's collision calls it).

@@ -3,7 +3,7 @@ using UnityEngine.SceneManagement;
 using Xunit;
 
 /// <summary>
-/// Job 19: a friend battle. The popup (kept by the boot scene with the PopupManager) creates or joins a numbered
+/// A friend battle. The popup (kept by the boot scene with the PopupManager) creates or joins a numbered
 /// room on the server stand-in and polls it. The test plays the friend: its join request and its start event in
 /// the Photon room, which holds one player here.
 /// </summary>

@@ -6,12 +6,12 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>Job 12: leaderboards, ranks and seasons. Holds the menu-scene builders the news and challenge tests share.</summary>
+/// <summary>Leaderboards, ranks and seasons. Holds the menu-scene builders the news and challenge tests share.</summary>
 public class LeaderboardTests : EngineTest
 {
     /// <summary>
     /// Boots to the menu (running loggedIn once the login is done, before the start-up requests) and
-    /// builds the menu scene's managers the jobs reach: the popup fader, sound, the currency bar with
+    /// builds the menu scene's managers the tests reach: the popup fader, sound, the currency bar with
     /// its fly-in effect, the screen controller with its blur and a plain screen of the given type, the
     /// menu bar, the camera.
     /// </summary>

@@ -3,7 +3,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Job 13: news and mail.</summary>
+/// <summary>News and mail.</summary>
 public class NewsTests : EngineTest
 {
     static NewsPopup NewsPopup()

@@ -8,7 +8,7 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
-/// Job 18: a ranked online fight. The menu's ranked screen asks the server stand-in for a match (it names an AI
+/// A ranked online fight. The menu's ranked screen asks the server stand-in for a match (it names an AI
 /// opponent on the second poll) and the level loads; the result screens are shown with what a fight leaves (its
 /// result, the drops and request 19). The Photon stand-in's rooms hold one player, so the lobby takes its AI path.
 /// </summary>

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Job 22: the rate, notifications, quit and help popups, shown one at a time by the menu's PopupManager.</summary>
+/// <summary>The rate, notifications, quit and help popups, shown one at a time by the menu's PopupManager.</summary>
 public class RateNotificationsQuitHelpTests : EngineTest
 {
     readonly List<string> log = new List<string>();

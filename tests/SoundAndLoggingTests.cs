@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Job 23: sound (AudioManager with the menu's and the fight's clips) and event logging (Analytics, IDSEventLog, the Android bridge).</summary>
+/// <summary>Sound (AudioManager with the menu's and the fight's clips) and event logging (Analytics, IDSEventLog, the Android bridge).</summary>
 public class SoundAndLoggingTests : EngineTest
 {
     [Fact]

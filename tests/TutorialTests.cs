@@ -5,7 +5,7 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
-/// Job 20: the guide's progress (NewTutorialManager, saved with request 213), the guide overlay
+/// The guide's progress (NewTutorialManager, saved with request 213), the guide overlay
 /// (NewGuideManagerCanvas), the first fight's and a trap's first-meeting tutorials (GameTutorialManager, in
 /// the fight scenes that FightTests builds) and the old TutorialManager's call from the upgrade screen.
 /// </summary>
