@@ -89,11 +89,11 @@ public class AdsController : Singleton<AdsController>
 
     void OnAdFinished(JsonData result)
     {
-        Debug.Log("rewarded video closed with result: " + result["STATUS"] + "and message: " + currentVideoReward.ToString());
+        Debug.Log("rewarded video closed with result: " + result[HSDKFlag.MSG_STATUS_KEY] + "and message: " + currentVideoReward.ToString());
 
         GameStateManager.GamePaused.Value = false;
 
-        if (result["STATUS"].ToString() == "OK")
+        if (result[HSDKFlag.MSG_STATUS_KEY].ToString() == HSDKFlag.MSG_STATUS_OK)
         {
             if (currentVideoReward == VideoReward.key)
             {

@@ -192,14 +192,14 @@ public class CurrencyBar : Singleton<CurrencyBar>
 			return;
 		
 		// At 10 or more keys the refill bar is hidden once and the count shows without a maximum.
-		if (Singleton<GameSettings>.Instance.playerData.keys >= 10f)
+		if (Singleton<GameSettings>.Instance.playerData.keys >= maxKeys)
 		{
 			if (!isProgressBarSet)
 			{
 				isProgressBarSet = true;
 				keysRefill.parent.gameObject.SetActive(false);
 			}
-			actualKeys = Mathf.Lerp(actualKeys, 10f, Time.deltaTime * 5.0f);
+			actualKeys = Mathf.Lerp(actualKeys, maxKeys, Time.deltaTime * 5.0f);
 			UpdateKeysText(true);
 
 

@@ -1564,9 +1564,9 @@ public class DatabaseHandler : Singleton<DatabaseHandler>
             {
                 Debug.Log("Unlock ok");
                 int unlockArea = int.Parse(receivedData["unlockArea"]);
-                if (unlockArea > 5)
+                if (unlockArea > GameSettings.MAX_AREA)
                 {
-                    unlockArea = 5;
+                    unlockArea = GameSettings.MAX_AREA;
                 }
 
                 GameSettings.instance.UnlockArea(unlockArea);

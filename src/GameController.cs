@@ -921,7 +921,7 @@ public class GameController : Singleton<GameController>
 				// This bonus is not given in challenges or in the first tutorial fight.
 				if (!CameraControl.Instance.Player.IsDamaged && !GameSettings.Instance.isChallengeGame && NewTutorialManager.Instance.MainTutorialState != NewTutorialState.FirstGame)
 				{
-					GameSettings.Instance.dropCollectedData.expBonus += 5;
+					GameSettings.Instance.dropCollectedData.expBonus += GameSettings.flawlessExpBonus;
 					yield return endOutro.PlayFlawless();
 				} else
 				{
@@ -1372,7 +1372,7 @@ public class GameController : Singleton<GameController>
 				{
 					if (myWins > enemyWins && !CameraControl.Instance.Player.IsDamaged)
 					{
-						GameSettings.Instance.dropCollectedData.expBonus += 5;
+						GameSettings.Instance.dropCollectedData.expBonus += GameSettings.flawlessExpBonus;
 					}
 
 					StartCoroutine(DatabaseHandler.Instance.IE_RequestAddDropData());
@@ -1408,7 +1408,7 @@ public class GameController : Singleton<GameController>
 
 				if (myWins > enemyWins && !CameraControl.Instance.Player.IsDamaged && !GameSettings.Instance.isChallengeGame && NewTutorialManager.Instance.MainTutorialState != NewTutorialState.FirstGame)
 				{
-					GameSettings.Instance.dropCollectedData.expBonus += 5;
+					GameSettings.Instance.dropCollectedData.expBonus += GameSettings.flawlessExpBonus;
 				}
 
 				int usedConsumables = ObstacleManager.Instance.GetUsedConsumables();

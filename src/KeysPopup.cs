@@ -56,7 +56,7 @@ public class KeysPopup : PopupTemplate
             watchAdButton.image.color = disabledButton;
         }
 
-        if (gs.playerData.keys < 10f)
+        if (gs.playerData.keys < CurrencyBar.maxKeys)
         {
             nextTitle.enabled = true;
             timeValue.enabled = true;
@@ -65,7 +65,7 @@ public class KeysPopup : PopupTemplate
 
             // After a refill that reaches 10 keys, the countdown is hidden because no further key
             // is due.
-            if (reset && Singleton<GameSettings>.Instance.playerData.keys + 1f >= 10f)
+            if (reset && Singleton<GameSettings>.Instance.playerData.keys + 1f >= CurrencyBar.maxKeys)
             {
                 nextTitle.enabled = false;
                 timeValue.enabled = false;
@@ -86,7 +86,7 @@ public class KeysPopup : PopupTemplate
         }
 
         // At the cap the ad button is swapped for OK and the text reads "10/10".
-        if (Singleton<GameSettings>.Instance.playerData.keys >= 10f)
+        if (Singleton<GameSettings>.Instance.playerData.keys >= CurrencyBar.maxKeys)
         {
             watchAdButton.gameObject.SetActive(false);
             okButton.gameObject.SetActive(true);
@@ -94,7 +94,7 @@ public class KeysPopup : PopupTemplate
             descriptionAvailable.gameObject.SetActive(false);
             descriptionLater.gameObject.SetActive(false);
 
-            maxTitle.text = ScriptLocalization.Get("maxKeys") + "\n" + 10.ToString() + "/" + 10.ToString();
+            maxTitle.text = ScriptLocalization.Get("maxKeys") + "\n" + CurrencyBar.maxKeys.ToString() + "/" + CurrencyBar.maxKeys.ToString();
         }
     }
 

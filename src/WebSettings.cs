@@ -15,7 +15,7 @@ public class WebSettings
     /// <summary>
     /// CDN file that holds the current server address. See WebDataDownloader.DownloadCDNFile.
     /// </summary>
-    public static string CDNAddress = "https://cdn.example/tzys/config/" + 20 + "_domain.ini";
+    public static string CDNAddress = "https://cdn.example/tzys/config/" + GameSettings.gameVersion + "_domain.ini";
     public static string serverAddress = "https://game-server.example/";
 
     /// <summary>
