@@ -196,7 +196,7 @@ public class ChestOpenPopup :  PopupTemplate
 			extraCollectBtnUIScale.enabled                  = true;
 			extrabuttonCmp.interactable = true;
 			extrabuttonImage.color      = extrabuttonImageColor;
-			IDSEventLog.AdEvent("Ad_Additionalrewards", 1, 0, 0);
+			IDSEventLog.AdEvent("Ad_Additionalrewards", AdStatus.start, 0, 0);
 		}
 		else
 		{
@@ -689,7 +689,7 @@ public class ChestOpenPopup :  PopupTemplate
 		else
 		{
 			tipDialog.SetActive(true);
-			IDSEventLog.AdEvent("Ad_Additionalrewards_second", 1, 0, 0);
+			IDSEventLog.AdEvent("Ad_Additionalrewards_second", AdStatus.start, 0, 0);
 		}
 	}
 
@@ -717,7 +717,7 @@ public class ChestOpenPopup :  PopupTemplate
 
         hideTipdialog();
 
-        IDSEventLog.AdEvent("Ad_Additionalrewards_click", 1, 0, 0);
+        IDSEventLog.AdEvent("Ad_Additionalrewards_click", AdStatus.start, 0, 0);
 
     }
 
@@ -754,7 +754,7 @@ public class ChestOpenPopup :  PopupTemplate
 
             if (type == 1)
             {
-                IDSEventLog.AdEvent("Ad_Additionalrewards_click", 2, 0, 0);
+                IDSEventLog.AdEvent("Ad_Additionalrewards_click", AdStatus.finish, 0, 0);
             }
         }
         else
@@ -796,7 +796,7 @@ public class ChestOpenPopup :  PopupTemplate
 			}
 		}
         
-        IDSEventLog.AdEvent("Ad_Additionalrewards", 2, coinScore, gemScore);
+        IDSEventLog.AdEvent("Ad_Additionalrewards", AdStatus.finish, coinScore, gemScore);
     }
 
     private void extraBonusCollectCallBack(bool sucess)

@@ -72,7 +72,7 @@ public class ChestUnlockPopup : PopupTemplate {
 		// and the player short of keys.
 		if (Singleton<GameSettings>.Instance.freeKeyAds > 0 && Singleton<AdsController>.Instance.IsRewardedAdsReady(AdsController.VideoReward.key) && Singleton<GameSettings>.Instance.saveData.chestUnlockPopupShowed && Singleton<GameSettings>.Instance.playerData.keys < popupData.keys) {
 			bgFreeKeys.SetActive(true);
-			IDSEventLog.AdEvent("Ad_Key", 1, 0, 0);
+			IDSEventLog.AdEvent("Ad_Key", AdStatus.start, 0, 0);
 		}
 		else {
 			bgFreeKeys.SetActive(false);
@@ -82,7 +82,7 @@ public class ChestUnlockPopup : PopupTemplate {
 		if(Singleton<AdsController>.Instance.IsRewardedAdsReady(AdsController.VideoReward.freeChest)) {
 			unLock.interactable = true;
 			unLockImage.color = new Color32(91, 202, 244, 255);
-			IDSEventLog.AdEvent("Ad_Additionalrewards", 1, 0, 0);
+			IDSEventLog.AdEvent("Ad_Additionalrewards", AdStatus.start, 0, 0);
 		} else {
 			unLock.interactable = false;
 			unLockImage.color = Color.gray;

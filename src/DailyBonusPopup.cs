@@ -109,7 +109,7 @@ public class DailyBonusPopup : PopupTemplate
         if (Singleton<AdsController>.Instance.IsRewardedAdsReady(AdsController.VideoReward.daily))
         {
             this.doubleCollect.gameObject.SetActive(true);
-            IDSEventLog.AdEvent("Ad_Signin_Double", 1, 0, 0);
+            IDSEventLog.AdEvent("Ad_Signin_Double", AdStatus.start, 0, 0);
         }
 
         IDSEventLog.OutGame("Ad_Signin_Page");
@@ -233,15 +233,15 @@ public class DailyBonusPopup : PopupTemplate
                 // and double the day 3 gems (50 becomes 100).
                 if (GameSettings.Instance.saveData.dailyBonusCurrentIndex == 1)
                 {
-                    IDSEventLog.AdEvent("Ad_Signin_Double", 2, 3000, 0);
+                    IDSEventLog.AdEvent("Ad_Signin_Double", AdStatus.finish, 3000, 0);
                 }
                 else if (GameSettings.Instance.saveData.dailyBonusCurrentIndex == 3)
                 {
-                    IDSEventLog.AdEvent("Ad_Signin_Double", 2, 0, 100);
+                    IDSEventLog.AdEvent("Ad_Signin_Double", AdStatus.finish, 0, 100);
                 }
                 else
                 {
-                    IDSEventLog.AdEvent("Ad_Signin_Double", 2, 0, 0);
+                    IDSEventLog.AdEvent("Ad_Signin_Double", AdStatus.finish, 0, 0);
                 }
             });
 

@@ -164,7 +164,7 @@ public class DailyRewardsPopup : PopupTemplate
         gemsScroll.vertical = true;
         Canvas.ForceUpdateCanvases();
 
-        IDSEventLog.AdEvent("Ad_daily_gem", 1, 0, 0);
+        IDSEventLog.AdEvent("Ad_daily_gem", AdStatus.start, 0, 0);
     }
 
     private void showCoinsRewards()
@@ -184,7 +184,7 @@ public class DailyRewardsPopup : PopupTemplate
         coinsScroll.vertical = true;
         Canvas.ForceUpdateCanvases();
 
-        IDSEventLog.AdEvent("Ad_daily_gold", 1, 0, 0);
+        IDSEventLog.AdEvent("Ad_daily_gold", AdStatus.start, 0, 0);
     }
 
     public void OnNavBarClicked(int index)
@@ -256,7 +256,7 @@ public class DailyRewardsPopup : PopupTemplate
             }));
 
 
-            IDSEventLog.AdEvent("Ad_daily_gem", 2, 0, GemsConfig[currentDiamondCount]);
+            IDSEventLog.AdEvent("Ad_daily_gem", AdStatus.finish, 0, GemsConfig[currentDiamondCount]);
             currentDiamondCount++;
 
         }
@@ -279,7 +279,7 @@ public class DailyRewardsPopup : PopupTemplate
                     StartCoroutine(RequestData(1));
                 }
             }));
-            IDSEventLog.AdEvent("Ad_daily_gold", 2, CoinsConfig[currentCoinCount], 0);
+            IDSEventLog.AdEvent("Ad_daily_gold", AdStatus.finish, CoinsConfig[currentCoinCount], 0);
 
             currentCoinCount++;
         }

@@ -13,7 +13,7 @@ public class FailBonusPopup : PopupTemplate
         base.Show();
         // The popup stays locked until it is closed with the button or the ad reward is granted.
         Singleton<PopupManager>.Instance.CanHide = false;
-        IDSEventLog.AdEvent("Ad_GameOver", 1, 0, 0);
+        IDSEventLog.AdEvent("Ad_GameOver", AdStatus.start, 0, 0);
     }
 
     public void BtnCloseClick()
@@ -49,7 +49,7 @@ public class FailBonusPopup : PopupTemplate
     {
         Singleton<DatabaseHandler>.Instance.SendChestRewardRequest(-1, 1, 2, 5);
         ExcuseClose();
-        IDSEventLog.AdEvent("Ad_GameOver", 2, 0, 0);
+        IDSEventLog.AdEvent("Ad_GameOver", AdStatus.finish, 0, 0);
     }
 
 }

@@ -29,7 +29,7 @@ public class FreeGemsPopup : PopupTemplate
             descriptionSingle.enabled = true;
             descriptionMulti.enabled = false;
 
-            IDSEventLog.AdEvent("Ad_homepage_Gold", 1, 0, 0);
+            IDSEventLog.AdEvent("Ad_homepage_Gold", AdStatus.start, 0, 0);
         }
         else if(popupData.areaIndex == 2)
         {
@@ -38,7 +38,7 @@ public class FreeGemsPopup : PopupTemplate
             descriptionSingle.enabled = false;
             descriptionMulti.enabled = true;
 
-            IDSEventLog.AdEvent("Ad_homepage_Diamonds", 1, 0, 0);
+            IDSEventLog.AdEvent("Ad_homepage_Diamonds", AdStatus.start, 0, 0);
         }
 
         else if (popupData.areaIndex == 3)
@@ -48,7 +48,7 @@ public class FreeGemsPopup : PopupTemplate
             descriptionSingle.enabled = false;
             descriptionMulti.enabled = true;
 
-            IDSEventLog.AdEvent("Ad_Notenough_diamonds", 1, 0, 0);
+            IDSEventLog.AdEvent("Ad_Notenough_diamonds", AdStatus.start, 0, 0);
         }
 
         else if (popupData.areaIndex == 4)
@@ -58,7 +58,7 @@ public class FreeGemsPopup : PopupTemplate
             descriptionSingle.enabled = true;
             descriptionMulti.enabled = false;
 
-            IDSEventLog.AdEvent("Ad_Notenough_gold", 1, 0, 0);
+            IDSEventLog.AdEvent("Ad_Notenough_gold", AdStatus.start, 0, 0);
         }
     }
 

@@ -46,7 +46,7 @@ public class KeysPopup : PopupTemplate
             descriptionLater.gameObject.SetActive(false);
             watchAdButton.interactable = true;
 
-            IDSEventLog.AdEvent("Ad_Key", 1, 0, 0);
+            IDSEventLog.AdEvent("Ad_Key", AdStatus.start, 0, 0);
         }
         else
         {

@@ -88,7 +88,7 @@ public class LuckyturntablePopup : PopupTemplate
 		InitData();
 		
 		IDSEventLog.OutGame("Ad_draw_Page");
-		IDSEventLog.AdEvent("Ad_draw", 1, 0, 0);
+		IDSEventLog.AdEvent("Ad_draw", AdStatus.start, 0, 0);
 	}
 	
 
@@ -240,7 +240,7 @@ public class LuckyturntablePopup : PopupTemplate
 		selectObj.SetActive(false);
 		StartCoroutine(Singleton<DatabaseHandler>.Instance.IE_RequestLuckyturntableGet(ltData.zpid, ad,  callBackGetLottery));
 		
-		IDSEventLog.AdEvent("Ad_draw", 2, 0, 0);
+		IDSEventLog.AdEvent("Ad_draw", AdStatus.finish, 0, 0);
 	}
 
 	
@@ -447,7 +447,7 @@ public class LuckyturntablePopup : PopupTemplate
 		}
 		else
 		{
-			IDSEventLog.AdEvent("Ad_drawreward_Double", 1 , 0, 0);
+			IDSEventLog.AdEvent("Ad_drawreward_Double", AdStatus.start , 0, 0);
 		}
 
 	}
@@ -519,14 +519,14 @@ public class LuckyturntablePopup : PopupTemplate
 
 		if (carddata.cardType == CardType.Coins)
 		{
-			IDSEventLog.AdEvent("Ad_drawreward_Double", 2 , carddata.count, 0);
+			IDSEventLog.AdEvent("Ad_drawreward_Double", AdStatus.finish , carddata.count, 0);
 		}else
 		if (carddata.cardType == CardType.Gems)
 		{
-			IDSEventLog.AdEvent("Ad_drawreward_Double", 2 , 0, carddata.count);
+			IDSEventLog.AdEvent("Ad_drawreward_Double", AdStatus.finish , 0, carddata.count);
 		}else
 		{
-			IDSEventLog.AdEvent("Ad_drawreward_Double", 2 , 0, 0);
+			IDSEventLog.AdEvent("Ad_drawreward_Double", AdStatus.finish , 0, 0);
 		}
 		
 		

@@ -105,7 +105,7 @@ public class StarterADPopup : PopupTemplate
 		Singleton<GameSettings>.Instance.saveData.starterADPackClaimed = true;
 		ExcuseClose ();
 
-        IDSEventLog.AdEvent("Ad_fisttime", 2, 300, 10);
+        IDSEventLog.AdEvent("Ad_fisttime", AdStatus.finish, 300, 10);
     }
 
 	void OnAdsFreeCoinCallbackFromServer(bool result)

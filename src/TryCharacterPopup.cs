@@ -51,7 +51,7 @@ public class TryCharacterPopup : PopupTemplate
 
         Functions.SetLayerRecursive(instantiatedModel, LayerMask.NameToLayer("PopUps")); // 设置为界面内
 
-        IDSEventLog.AdEvent("Ad_trial", 1, 0, 0);
+        IDSEventLog.AdEvent("Ad_trial", AdStatus.start, 0, 0);
     }
 
     public void ExecuteContinue()

@@ -102,12 +102,12 @@ public class UIArea : MonoBehaviour {
                 // double.
                 if ((int)area == 0) {
                     Singleton<PopupManager>.Instance.ShowDoubleCoinPopup(currentGeneratedCoins, currentGeneratedCoins * 5, ClaimDoubled, DidNotClaimed);
-                    IDSEventLog.AdEvent("Ad_Islandrevenue_five", 1);
+                    IDSEventLog.AdEvent("Ad_Islandrevenue_five", AdStatus.start);
 
                 }
                 else {
                     Singleton<PopupManager>.Instance.ShowDoubleCoinPopup(currentGeneratedCoins, currentGeneratedCoins * 2, ClaimDoubled, DidNotClaimed);
-                    IDSEventLog.AdEvent("Ad_Islandrevenue_Double", 1);
+                    IDSEventLog.AdEvent("Ad_Islandrevenue_Double", AdStatus.start);
                 }
             }
             else {
@@ -135,10 +135,10 @@ public class UIArea : MonoBehaviour {
         if (doubleCoin) {
             Singleton<DatabaseHandler>.Instance.SendClaimArea((int)area, true);
             if ((int)area == 0) {
-                IDSEventLog.AdEvent("Ad_Islandrevenue_five", 2, currentGeneratedCoins * 5);
+                IDSEventLog.AdEvent("Ad_Islandrevenue_five", AdStatus.finish, currentGeneratedCoins * 5);
             }
             else {
-                IDSEventLog.AdEvent("Ad_Islandrevenue_Double", 2, currentGeneratedCoins * 2);
+                IDSEventLog.AdEvent("Ad_Islandrevenue_Double", AdStatus.finish, currentGeneratedCoins * 2);
             }
         }
         else {

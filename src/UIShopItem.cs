@@ -476,7 +476,7 @@ public class UIShopItem : MonoBehaviour
                     buy.image.color = chestBuyColor;
                     buy.interactable = true;
 
-                    IDSEventLog.AdEvent("Ad_Shop_Coin", 1, 0, 0);
+                    IDSEventLog.AdEvent("Ad_Shop_Coin", AdStatus.start, 0, 0);
                 }
                 else
                 {
@@ -651,7 +651,7 @@ public class UIShopItem : MonoBehaviour
         IDSBonusManager.Instance.PrepareBonus_Coin(300);
         IDSBonusManager.Instance.CommitGetBonusTrans(OnAdsFreeCoinCallbackFromServer);
 
-        IDSEventLog.AdEvent("Ad_Shop_Coin", 2, 300, 0);
+        IDSEventLog.AdEvent("Ad_Shop_Coin", AdStatus.finish, 300, 0);
     }
 
     private void OnAdsFreeCoinCallbackFromServer(bool result)
@@ -669,7 +669,7 @@ public class UIShopItem : MonoBehaviour
         // rebuild with the updated chest state.
         UIScreenController.Instance.SwitchToScreen(UIScreenType.Shop);
 
-        IDSEventLog.AdEvent("Ad_homepage_Box", 2, 0, 0);
+        IDSEventLog.AdEvent("Ad_homepage_Box", AdStatus.finish, 0, 0);
     }
     #endregion
 }

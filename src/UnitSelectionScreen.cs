@@ -124,7 +124,7 @@ public class UnitSelectionScreen : UIScreen
                 {
                     shouldShowTryCharacters = true;
 
-                    IDSEventLog.AdEvent("Ad_trial", 1, 0, 0);
+                    IDSEventLog.AdEvent("Ad_trial", AdStatus.start, 0, 0);
                 }
             }
 

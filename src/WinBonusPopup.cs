@@ -16,7 +16,7 @@ public class WinBonusPopup : PopupTemplate {
             // Displays the multiplier next to winCoins, not the coins collected.
             coinText.text = "X" + GameSettings.Instance.winCoins;
         }
-        IDSEventLog.AdEvent("Ad_Settlement_10", 1, 0, 0);
+        IDSEventLog.AdEvent("Ad_Settlement_10", AdStatus.start, 0, 0);
     }
 
 
@@ -57,6 +57,6 @@ public class WinBonusPopup : PopupTemplate {
         }
         DatabaseHandler.Instance.SendAddDropData2(bonusCoin, 0);
         ExcuseClose();
-        IDSEventLog.AdEvent("Ad_Settlement_10", 2, bonusCoin, 0);
+        IDSEventLog.AdEvent("Ad_Settlement_10", AdStatus.finish, bonusCoin, 0);
     }
 }
