@@ -267,11 +267,11 @@ public class DatabaseHandler : Singleton<DatabaseHandler>
             parameters.Add("enemy_end_health", (int)(GameSettings.instance.gameAnalyticsData.enemyHealth * 10));
             parameters.Add("average_fps", GameSettings.instance.gameAnalyticsData.match_data.average_fps);
             parameters.Add("money_dropped", GameSettings.instance.gameAnalyticsData.match_data.money_dropped);
-            parameters.Add("money_collected", (int)GameSettings.instance.dropCollectedData.coinsCollected);
+            parameters.Add("money_collected", GameSettings.instance.dropCollectedData.coinsCollected);
             parameters.Add("xp_dropped", GameSettings.instance.gameAnalyticsData.match_data.xp_dropped);
-            parameters.Add("xp_collected", (int)GameSettings.instance.dropCollectedData.expCollected);
+            parameters.Add("xp_collected", GameSettings.instance.dropCollectedData.expCollected);
             parameters.Add("gems_dropped", GameSettings.instance.gameAnalyticsData.match_data.gems_dropped);
-            parameters.Add("gems_collected", (int)GameSettings.instance.dropCollectedData.diamonsCollected);
+            parameters.Add("gems_collected", GameSettings.instance.dropCollectedData.diamonsCollected);
             parameters.Add("random_drops_spawned", GameSettings.instance.gameAnalyticsData.match_data.random_drops_spawned);
             parameters.Add("random_drops_char_damage", GameSettings.instance.gameAnalyticsData.match_data.random_drops_char_damage * 10f);
             parameters.Add("random_drops_enemy_damage", GameSettings.instance.gameAnalyticsData.match_data.random_drops_enemy_damage * 10f);
@@ -803,14 +803,14 @@ public class DatabaseHandler : Singleton<DatabaseHandler>
 
 
         WWWForm requestData = new WWWForm();
-        int exp = (int)data.expCollected + (int)data.expBonus;
+        int exp = data.expCollected + data.expBonus;
         if (exp == 0)
         {
             exp = 1;
         }
         AddRequiredData(ref requestData, 19);
-        requestData.AddField("addCoins", (int)data.coinsCollected);
-        requestData.AddField("addDiamonds", (int)data.diamonsCollected);
+        requestData.AddField("addCoins", data.coinsCollected);
+        requestData.AddField("addDiamonds", data.diamonsCollected);
         requestData.AddField("addExp", exp);
 
         if(UIPKPlayerSelect.OtherPlayerPVPStateInfo != null)

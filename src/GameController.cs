@@ -1444,11 +1444,11 @@ public class GameController : Singleton<GameController>
 					{"enemy_armor_end", "" },
 					{"enemy_armor_regenerated","" },
 					{"money_dropped",GameSettings.Instance.gameAnalyticsData.round_data.money_dropped},
-					{"money_collected",(int)GameSettings.Instance.dropCollectedData.coinsCollected},
+					{"money_collected",GameSettings.Instance.dropCollectedData.coinsCollected},
 					{"xp_dropped",GameSettings.Instance.gameAnalyticsData.round_data.xp_dropped},
-					{"xp_collected",(int)GameSettings.Instance.dropCollectedData.expCollected},
+					{"xp_collected",GameSettings.Instance.dropCollectedData.expCollected},
 					{"gems_dropped",GameSettings.Instance.gameAnalyticsData.round_data.gems_dropped},
-					{"gems_collected",(int)GameSettings.Instance.dropCollectedData.diamonsCollected},
+					{"gems_collected",GameSettings.Instance.dropCollectedData.diamonsCollected},
 					{"random_drops_spawned",GameSettings.Instance.gameAnalyticsData.round_data.random_drops_spawned},
 					{"random_drops_char_damage",GameSettings.Instance.gameAnalyticsData.round_data.random_drops_char_damage*10},
 					{"random_drops_enemy_damage",GameSettings.Instance.gameAnalyticsData.round_data.random_drops_enemy_damage*10},
@@ -1573,7 +1573,7 @@ public class GameController : Singleton<GameController>
 				}
 			}
 			
-			GameSettings.Instance.winCoins = (int)GameSettings.Instance.dropCollectedData.coinsCollected;
+			GameSettings.Instance.winCoins = GameSettings.Instance.dropCollectedData.coinsCollected;
  			if (GameSettings.Instance.isOnlineMultiplayerGame && GameSettings.Instance.isFriendBattle) {	// friend battle
 				GameScreenController.Instance.SwitchToScreen(GameScreenController.ScreenType.FriendBattle);
  			} else if (GameSettings.Instance.isOnlineMultiplayerGame || GameSettings.Instance.isOnlineMultiplayerGameSimulate) { // PVP

@@ -41,7 +41,7 @@ public class RankBarAfterscreen : MonoBehaviour {
     {
         stepCalculated = true;
         RankData nextRank = GameSettings.Instance.GetNextRankDataFromExp(actualExp);
-        finalExp = actualExp + (int)GameSettings.Instance.dropCollectedData.expCollected + (int)GameSettings.Instance.dropCollectedData.expBonus;        
+        finalExp = actualExp + GameSettings.Instance.dropCollectedData.expCollected + GameSettings.Instance.dropCollectedData.expBonus;        
         // Caps the gain at the next rank so this screen never shows a rank-up beyond the bar's
         // end; the menu bar does the rank-up.
         finalExp = Mathf.Min(finalExp, nextRank.reqXP);
