@@ -227,7 +227,7 @@ public class TutorialManager : MonoBehaviour
     {
         if (this.currentGameState == TutorialManager.GameTutorialState.walkStep)
         {
-            if ((UnityEngine.Object)Singleton<GameController>.Instance == (UnityEngine.Object)null || (UnityEngine.Object)Singleton<GameController>.Instance.redTapController == (UnityEngine.Object)null)
+            if (Singleton<GameController>.Instance == null || Singleton<GameController>.Instance.redTapController == null)
                 return;
 
             // Accumulates horizontal joystick travel in either direction, scaled by frame time.
@@ -276,7 +276,7 @@ public class TutorialManager : MonoBehaviour
     {
         if (this.currentGameState == TutorialManager.GameTutorialState.attackStep)
         {
-            if ((UnityEngine.Object)Singleton<CameraControl>.Instance == (UnityEngine.Object)null)
+            if (Singleton<CameraControl>.Instance == null)
                 return;
 
             // Any damage taken by the spawned enemy counts as a successful attack.
@@ -301,7 +301,7 @@ public class TutorialManager : MonoBehaviour
     {
         if (this.currentGameState == TutorialManager.GameTutorialState.fightStep)
         {
-            if ((UnityEngine.Object)Singleton<CameraControl>.Instance == (UnityEngine.Object)null || (UnityEngine.Object)Singleton<GameController>.Instance == (UnityEngine.Object)null)
+            if (Singleton<CameraControl>.Instance == null || Singleton<GameController>.Instance == null)
                 return;
 
             // The combo prompt appears once the enemy is alive, below 25 health, and the player
@@ -338,7 +338,7 @@ public class TutorialManager : MonoBehaviour
     {
         if (this.currentMenuState == TutorialManager.MenuTutorialState.nicknameStep)
         {
-            if ((UnityEngine.Object)Singleton<PopupManager>.Instance == (UnityEngine.Object)null)
+            if (Singleton<PopupManager>.Instance == null)
                 return;
 
             // The nickname step is over as soon as no popup is showing, which is taken to mean the
@@ -355,7 +355,7 @@ public class TutorialManager : MonoBehaviour
     {
         if (this.currentMenuState == TutorialManager.MenuTutorialState.chestStep)
         {
-            if ((UnityEngine.Object)Singleton<PopupManager>.Instance == (UnityEngine.Object)null || (UnityEngine.Object)Singleton<DatabaseHandler>.Instance == (UnityEngine.Object)null)
+            if (Singleton<PopupManager>.Instance == null || Singleton<DatabaseHandler>.Instance == null)
                 return;
             // isChestOpened is set by the claim button's listener. Here the chest highlight is
             // removed once, and isActive is dropped so other checks may run.
@@ -382,12 +382,12 @@ public class TutorialManager : MonoBehaviour
     {
         if (this.currentMenuState == TutorialManager.MenuTutorialState.tourney1Step)
         {
-            if ((UnityEngine.Object)Singleton<PopupManager>.Instance == (UnityEngine.Object)null || (UnityEngine.Object)Singleton<CurrencyBar>.Instance == (UnityEngine.Object)null)
+            if (Singleton<PopupManager>.Instance == null || Singleton<CurrencyBar>.Instance == null)
                 return;
 
             // Any popup shown on the world map during this step is taken as the first tournament
             // being opened. The menu, currency bar and map scroll are then restored.
-            if (waitingForInput && Singleton<PopupManager>.Instance.IsShowingPopUp && (UnityEngine.Object)Singleton<UIScreenController>.Instance != (UnityEngine.Object)null && UIScreenController.IsCurrentScreen(UIScreenType.WorldMap))
+            if (waitingForInput && Singleton<PopupManager>.Instance.IsShowingPopUp && Singleton<UIScreenController>.Instance != null && UIScreenController.IsCurrentScreen(UIScreenType.WorldMap))
             {
                 waitingForInput = false;
                 waitTimer = 0f;
@@ -410,9 +410,9 @@ public class TutorialManager : MonoBehaviour
         // On the tourney list popup, a full guide is started if the saved state is still at the
         // first tournament. Otherwise, while the start-game guide has not been shown, only the
         // intro is played.
-        if (!sd.startGameTutorialShowed && this.CurrentTutorialState == TutorialState.MenuTourney1 && (UnityEngine.Object)TourneyListPopup.Instance != (UnityEngine.Object)null && TourneyListPopup.Instance.isActiveAndEnabled)
+        if (!sd.startGameTutorialShowed && this.CurrentTutorialState == TutorialState.MenuTourney1 && TourneyListPopup.Instance != null && TourneyListPopup.Instance.isActiveAndEnabled)
             TourneyListPopup.Instance.InitPopupGuide();
-        else if (!sd.startGameTutorialShowed && (UnityEngine.Object)TourneyListPopup.Instance != (UnityEngine.Object)null && TourneyListPopup.Instance.isActiveAndEnabled)
+        else if (!sd.startGameTutorialShowed && TourneyListPopup.Instance != null && TourneyListPopup.Instance.isActiveAndEnabled)
             TourneyListPopup.Instance.DoPopupGuideIntro();
     }
 
@@ -440,7 +440,7 @@ public class TutorialManager : MonoBehaviour
     {
         // In the tourney win state, when the more-opponents guide was already shown, the popup is
         // kept from closing so the player must go on.
-        if (!sd.startGameTutorialShowed_MoreOpponents && (UnityEngine.Object)TourneyListPopup.Instance != (UnityEngine.Object)null && TourneyListPopup.Instance.isActiveAndEnabled)
+        if (!sd.startGameTutorialShowed_MoreOpponents && TourneyListPopup.Instance != null && TourneyListPopup.Instance.isActiveAndEnabled)
             TourneyListPopup.Instance.DoPopupGuide_MoreOpponents();
         else if (CurrentTutorialState == TutorialState.MenuTourneyWon && TourneyListPopup.Instance.isActiveAndEnabled)
             Singleton<PopupManager>.Instance.CanHide = false;
@@ -451,7 +451,7 @@ public class TutorialManager : MonoBehaviour
         // The second tourney step waits until area 1 has at least two unlocked tournaments.
         if (this.currentMenuState == TutorialManager.MenuTutorialState.tourney2Step && Singleton<GameSettings>.Instance.areas[1].unlockedTournaments >= 2)
         {
-            if ((UnityEngine.Object)Singleton<PopupManager>.Instance == (UnityEngine.Object)null || (UnityEngine.Object)Singleton<CurrencyBar>.Instance == (UnityEngine.Object)null || (UnityEngine.Object)Singleton<UIScreenController>.Instance == (UnityEngine.Object)null || (UnityEngine.Object)Singleton<DatabaseHandler>.Instance == (UnityEngine.Object)null)
+            if (Singleton<PopupManager>.Instance == null || Singleton<CurrencyBar>.Instance == null || Singleton<UIScreenController>.Instance == null || Singleton<DatabaseHandler>.Instance == null)
                 return;
 
             // Set-up runs once per step on the world map with no popup: dim, place the hand on
@@ -557,10 +557,10 @@ public class TutorialManager : MonoBehaviour
     {
         if (this.currentMenuState == TutorialManager.MenuTutorialState.tourneyWinStep)
         {
-            if ((UnityEngine.Object)Singleton<PopupManager>.Instance == (UnityEngine.Object)null || (UnityEngine.Object)Singleton<GameSettings>.Instance == (UnityEngine.Object)null || (UnityEngine.Object)Singleton<CurrencyBar>.Instance == (UnityEngine.Object)null)
+            if (Singleton<PopupManager>.Instance == null || Singleton<GameSettings>.Instance == null || Singleton<CurrencyBar>.Instance == null)
                 return;
 
-            if ((UnityEngine.Object)Singleton<UIScreenController>.Instance != (UnityEngine.Object)null)
+            if (Singleton<UIScreenController>.Instance != null)
             {
                 if (UIScreenController.IsCurrentScreen(UIScreenType.WorldMap))
                 {
@@ -635,10 +635,10 @@ public class TutorialManager : MonoBehaviour
     {
         if (this.currentMenuState == TutorialManager.MenuTutorialState.consumablesStep)
         {
-            if ((UnityEngine.Object)Singleton<PopupManager>.Instance == (UnityEngine.Object)null || (UnityEngine.Object)Singleton<DatabaseHandler>.Instance == (UnityEngine.Object)null)
+            if (Singleton<PopupManager>.Instance == null || Singleton<DatabaseHandler>.Instance == null)
                 return;
 
-            if ((UnityEngine.Object)Singleton<UIScreenController>.Instance != (UnityEngine.Object)null && UIScreenController.IsCurrentScreen(UIScreenType.WorldMap))
+            if (Singleton<UIScreenController>.Instance != null && UIScreenController.IsCurrentScreen(UIScreenType.WorldMap))
             {
                 // Once the consumables popup opens, only the consumables items stay above the
                 // fader.
@@ -670,10 +670,10 @@ public class TutorialManager : MonoBehaviour
     {
         if (this.currentMenuState == TutorialManager.MenuTutorialState.rewardAreaChest)
         {
-            if ((UnityEngine.Object)Singleton<PopupManager>.Instance == (UnityEngine.Object)null)
+            if (Singleton<PopupManager>.Instance == null)
                 return;
 
-            if ((UnityEngine.Object)Singleton<UIScreenController>.Instance != (UnityEngine.Object)null && UIScreenController.IsCurrentScreen(UIScreenType.WorldMap) && waitingForPopupShow && !Singleton<PopupManager>.Instance.IsShowingPopUp)
+            if (Singleton<UIScreenController>.Instance != null && UIScreenController.IsCurrentScreen(UIScreenType.WorldMap) && waitingForPopupShow && !Singleton<PopupManager>.Instance.IsShowingPopUp)
             {
 
             }
@@ -755,17 +755,17 @@ public class TutorialManager : MonoBehaviour
     {
         if (!sd.upgradeTutorialShowed)
         {
-            if ((UnityEngine.Object)Singleton<GameSettings>.Instance == (UnityEngine.Object)null || (UnityEngine.Object)Singleton<CurrencyBar>.Instance == (UnityEngine.Object)null)
+            if (Singleton<GameSettings>.Instance == null || Singleton<CurrencyBar>.Instance == null)
                 return;
 
-            if ((UnityEngine.Object)Singleton<UIScreenController>.Instance != (UnityEngine.Object)null && UIScreenController.IsCurrentScreen(UIScreenType.UnitSelection) && !Singleton<GameSettings>.Instance.isLocalMultiplayerGame)
+            if (Singleton<UIScreenController>.Instance != null && UIScreenController.IsCurrentScreen(UIScreenType.UnitSelection) && !Singleton<GameSettings>.Instance.isLocalMultiplayerGame)
             {
                 UnitSelectionScreen unitScreen = (Singleton<UIScreenController>.Instance.currentScreen as UnitSelectionScreen);
 
                 // Shown once, only for an upgradeable unit still at level 1. The saved flag is
                 // written before any set-up, so a failure later in this block will not show it
                 // again.
-                if ((UnityEngine.Object)unitScreen.upgradeableUnit != (UnityEngine.Object)null && unitScreen.upgradeableUnit.unitData.Level == 1 && unitScreen.scrollRect.enabled)
+                if (unitScreen.upgradeableUnit != null && unitScreen.upgradeableUnit.unitData.Level == 1 && unitScreen.scrollRect.enabled)
                 {
                     unitScreen.scrollRect.enabled = false;
                     sd.upgradeTutorialShowed = true;
@@ -806,12 +806,12 @@ public class TutorialManager : MonoBehaviour
     {
         if (!sd.saveTutorialShowed)
         {
-            if ((UnityEngine.Object)Singleton<GameSettings>.Instance == (UnityEngine.Object)null || (UnityEngine.Object)Singleton<PopupManager>.Instance == (UnityEngine.Object)null)
+            if (Singleton<GameSettings>.Instance == null || Singleton<PopupManager>.Instance == null)
                 return;
 
-            if ((UnityEngine.Object)Singleton<UIScreenController>.Instance != (UnityEngine.Object)null && UIScreenController.IsCurrentScreen(UIScreenType.WorldMap) && Singleton<PopupManager>.Instance.IsShowingPopUp && Singleton<PopupManager>.Instance.GetActualPopup is TourneyListPopup && Functions.IsIndexValid((Array)Singleton<GameSettings>.Instance.areas, Singleton<GameSettings>.Instance.selectedArea))
+            if (Singleton<UIScreenController>.Instance != null && UIScreenController.IsCurrentScreen(UIScreenType.WorldMap) && Singleton<PopupManager>.Instance.IsShowingPopUp && Singleton<PopupManager>.Instance.GetActualPopup is TourneyListPopup && Functions.IsIndexValid(Singleton<GameSettings>.Instance.areas, Singleton<GameSettings>.Instance.selectedArea))
             {
-                if (Functions.IsIndexValid((Array)Singleton<GameSettings>.Instance.Area.tournaments, Singleton<GameSettings>.Instance.selectedTournament))
+                if (Functions.IsIndexValid(Singleton<GameSettings>.Instance.Area.tournaments, Singleton<GameSettings>.Instance.selectedTournament))
                 {
                     TournamentSettings tourneySettings = Singleton<GameSettings>.Instance.Tournament;
 
@@ -833,10 +833,10 @@ public class TutorialManager : MonoBehaviour
     {
         if (!sd.areaDefeatedTutorialShowed && !isActive)
         {
-            if ((UnityEngine.Object)Singleton<GameSettings>.Instance == (UnityEngine.Object)null || (UnityEngine.Object)Singleton<PopupManager>.Instance == (UnityEngine.Object)null || (UnityEngine.Object)Singleton<CurrencyBar>.Instance == (UnityEngine.Object)null)
+            if (Singleton<GameSettings>.Instance == null || Singleton<PopupManager>.Instance == null || Singleton<CurrencyBar>.Instance == null)
                 return;
 
-            if ((UnityEngine.Object)Singleton<UIScreenController>.Instance != (UnityEngine.Object)null && UIScreenController.IsCurrentScreen(UIScreenType.WorldMap) && !Singleton<PopupManager>.Instance.battleResultsPopup.isRevengeShowed && !Singleton<PopupManager>.Instance.IsShowingPopUp)
+            if (Singleton<UIScreenController>.Instance != null && UIScreenController.IsCurrentScreen(UIScreenType.WorldMap) && !Singleton<PopupManager>.Instance.battleResultsPopup.isRevengeShowed && !Singleton<PopupManager>.Instance.IsShowingPopUp)
             {
                 // Only areas 1 to 4 are checked. The first taken area among them is the one
                 // centred on. The final 0 is reached only if none is taken, which this branch
@@ -867,9 +867,9 @@ public class TutorialManager : MonoBehaviour
     {
         if (!sd.bossTutorialHandShowed && !isActive)
         {
-            if ((UnityEngine.Object)Singleton<GameSettings>.Instance == (UnityEngine.Object)null || (UnityEngine.Object)Singleton<PopupManager>.Instance == (UnityEngine.Object)null || (UnityEngine.Object)Singleton<CurrencyBar>.Instance == (UnityEngine.Object)null)
+            if (Singleton<GameSettings>.Instance == null || Singleton<PopupManager>.Instance == null || Singleton<CurrencyBar>.Instance == null)
                 return;
-            if ((UnityEngine.Object)Singleton<UIScreenController>.Instance != (UnityEngine.Object)null && UIScreenController.IsCurrentScreen(UIScreenType.WorldMap) && !Singleton<PopupManager>.Instance.IsShowingPopUp)
+            if (Singleton<UIScreenController>.Instance != null && UIScreenController.IsCurrentScreen(UIScreenType.WorldMap) && !Singleton<PopupManager>.Instance.IsShowingPopUp)
             {
                 UIWorldMap screen = (Singleton<UIScreenController>.Instance.currentScreen as UIWorldMap);
                 // If both areas 1 and 2 have a playable boss, area 1 is chosen. The boss hint
@@ -925,12 +925,12 @@ public class TutorialManager : MonoBehaviour
     {
         if (!sd.leaderboardTutorialHandShowed && !isActive)
         {
-            if ((UnityEngine.Object)Singleton<GameSettings>.Instance == (UnityEngine.Object)null || (UnityEngine.Object)Singleton<PopupManager>.Instance == (UnityEngine.Object)null || (UnityEngine.Object)Singleton<CurrencyBar>.Instance == (UnityEngine.Object)null)
+            if (Singleton<GameSettings>.Instance == null || Singleton<PopupManager>.Instance == null || Singleton<CurrencyBar>.Instance == null)
                 return;
 
             // The leaderboard hint comes after area 3 has more than two unlocked tournaments. Only
             // the leaderboard button stays clickable.
-            if ((UnityEngine.Object)Singleton<UIScreenController>.Instance != (UnityEngine.Object)null && UIScreenController.IsCurrentScreen(UIScreenType.WorldMap) && !Singleton<PopupManager>.Instance.IsShowingPopUp && Singleton<GameSettings>.Instance.areas[3].unlockedTournaments > 2)
+            if (Singleton<UIScreenController>.Instance != null && UIScreenController.IsCurrentScreen(UIScreenType.WorldMap) && !Singleton<PopupManager>.Instance.IsShowingPopUp && Singleton<GameSettings>.Instance.areas[3].unlockedTournaments > 2)
             {
                 sd.leaderboardTutorialHandShowed = true;
                 Singleton<GameSettings>.Instance.shouldUpdateSavedStates = true;
@@ -969,12 +969,12 @@ public class TutorialManager : MonoBehaviour
     {
         if (!sd.multiplayerTutorialShowed && !isActive)
         {
-            if ((UnityEngine.Object)Singleton<GameSettings>.Instance == (UnityEngine.Object)null || (UnityEngine.Object)Singleton<PopupManager>.Instance == (UnityEngine.Object)null || (UnityEngine.Object)Singleton<CurrencyBar>.Instance == (UnityEngine.Object)null)
+            if (Singleton<GameSettings>.Instance == null || Singleton<PopupManager>.Instance == null || Singleton<CurrencyBar>.Instance == null)
                 return;
 
             // The multiplayer hint comes after area 2 has more than three unlocked tournaments.
             // Multiplayer is unlocked just for this, and only its button stays clickable.
-            if ((UnityEngine.Object)Singleton<UIScreenController>.Instance != (UnityEngine.Object)null && UIScreenController.IsCurrentScreen(UIScreenType.WorldMap) && !Singleton<PopupManager>.Instance.IsShowingPopUp && Singleton<GameSettings>.Instance.areas[2].unlockedTournaments > 3)
+            if (Singleton<UIScreenController>.Instance != null && UIScreenController.IsCurrentScreen(UIScreenType.WorldMap) && !Singleton<PopupManager>.Instance.IsShowingPopUp && Singleton<GameSettings>.Instance.areas[2].unlockedTournaments > 3)
             {
                 sd.multiplayerTutorialShowed = true;
                 Singleton<GameSettings>.Instance.shouldUpdateSavedStates = true;
@@ -1096,7 +1096,7 @@ public class TutorialManager : MonoBehaviour
             fightStepTextGO.SetActive(true);
             // Every unit from the attack lesson is destroyed before the real fight is prepared.
             for (int i = 0; i < Singleton<GameController>.Instance.units.Length; i++)
-                UnityEngine.Object.Destroy((UnityEngine.Object)Singleton<GameController>.Instance.units[i].gameObject);
+                UnityEngine.Object.Destroy(Singleton<GameController>.Instance.units[i].gameObject);
             Singleton<GameController>.Instance.TutorialPrepareFight();
             playerInfoPanelGUI.SetActive(true);
             Singleton<GameController>.Instance.redTapController.SetComboButtonState(true);
@@ -1326,10 +1326,10 @@ public class TutorialManager : MonoBehaviour
     {
         // Shown once, on the upgrade screen, if the unit selection screen still holds an
         // upgradeable unit. The index picks combo 1 for 0 and combo 2 for anything else.
-        if (!sd.comboTutorialShowed && (UnityEngine.Object)Singleton<UIScreenController>.Instance != (UnityEngine.Object)null && UIScreenController.IsCurrentScreen(UIScreenType.UpgradeScreen))
+        if (!sd.comboTutorialShowed && Singleton<UIScreenController>.Instance != null && UIScreenController.IsCurrentScreen(UIScreenType.UpgradeScreen))
         {
             UnitSelectionScreen units = Singleton<UIScreenController>.Instance.GetScreen<UnitSelectionScreen>(UIScreenType.UnitSelection);
-            if ((UnityEngine.Object)units.upgradeableUnit != (UnityEngine.Object)null)
+            if (units.upgradeableUnit != null)
             {
                 fader.SetActive(true);
                 faderImage.raycastTarget = true;
@@ -1381,7 +1381,7 @@ public class TutorialManager : MonoBehaviour
         SetRenderQueueState(comboUpgradeParticles, false);
         comboUpgradeStepGO.SetActive(false);
         comboUpgradeScale.PlayReverse(reset: true);
-        if ((UnityEngine.Object)Singleton<UIScreenController>.Instance != (UnityEngine.Object)null && UIScreenController.IsCurrentScreen(UIScreenType.UpgradeScreen))
+        if (Singleton<UIScreenController>.Instance != null && UIScreenController.IsCurrentScreen(UIScreenType.UpgradeScreen))
         {
             (Singleton<UIScreenController>.Instance.currentScreen as UpgradeScreen).ButtonSelectUltimate(comboUpgradeIndex);
         }
