@@ -331,8 +331,8 @@ public class UIShopItem : MonoBehaviour
             priceValue = item.rewardGems;
             gemsIconGO.SetActive(true);
 
-            // Id 100 is the free ad-driven coin pack. Pelrimex 0 and up scale the sprite and pick
-            // a particle tier, with pelrimex 3 and above sharing particlesCoins4.
+            // Id 100 is the free ad-driven coin pack. Ids 0 and up scale the sprite and pick
+            // a particle tier, with ids 3 and above sharing particlesCoins4.
             if (item.id == 100)
             {
                 product.rectTransform.sizeDelta *= 0.7f;
