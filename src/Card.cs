@@ -319,8 +319,7 @@ public class Card : MonoBehaviour
         // The cap at requiredCards keeps the ratio at or below 1. Example: cards 25, nothing
         // subtracted, required 20 gives 20/20 = 1.
         var count = Mathf.Min(ud.cards - countToSubstract, nextLevelData.requiredCards);
-        var toReturn = (float) count / nextLevelData.requiredCards;
-        return toReturn;
+        return (float) count / nextLevelData.requiredCards;
     }
 
     private void SetProgressBarText(int countToSubstract)

@@ -43,17 +43,14 @@ public class CountDownManager
     {
         string insideKey = GetInsideKey(keyPlace);
         // 0 when never set, which reads as long expired.
-        int t = PlayerPrefs.GetInt(insideKey, 0);
-        return t;
+        return PlayerPrefs.GetInt(insideKey, 0);
     }
 
     public int GetLatestTriggerTimeTS(string keyPlace)
     {
-        int t = GetLatestTriggerTime(keyPlace);
         // Seconds left until the stored end time. Zero or negative means the cooldown is over; a
         // key never set gives minus the current server time.
-        int t2 = t - Singleton<TimeManager>.Instance.ServerTime;
-        return t2;
+        return GetLatestTriggerTime(keyPlace) - Singleton<TimeManager>.Instance.ServerTime;
     }
 
     /// <summary>

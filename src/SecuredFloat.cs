@@ -91,8 +91,7 @@ public struct SecuredFloat
 
     public static implicit operator SecuredFloat(float value)
     {
-        SecuredFloat obj = new SecuredFloat(value);
-        return obj;
+        return new SecuredFloat(value);
     }
 
     public static implicit operator float(SecuredFloat value)

@@ -705,7 +705,7 @@ public class UIMainModeCmp : MonoBehaviour {
 			// Colorfulness rises by deltaTime per frame, so the fade from 0 to 1 takes about one
 			// second; the value is clamped to 1 so the last frame lands exactly on full color.
 			while (colorfulnetValue < 1) {
-				colorfulnetValue += Time.deltaTime * 1;
+				colorfulnetValue += Time.deltaTime;
 				if (colorfulnetValue > 1)
 					colorfulnetValue = 1;
 				grayMater.SetFloat ("_Colorfulness", colorfulnetValue);

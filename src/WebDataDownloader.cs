@@ -356,8 +356,7 @@ public static class WebDataDownloader
 
     public static string LoadDownloadedData(string path)
     {
-        string data = File.ReadAllText(path);
-        return data;
+        return File.ReadAllText(path);
     }
 
     public static bool DownloadedDataExists(string path)
