@@ -144,6 +144,8 @@ public class RankedFightTests : EngineTest
         EngineLoop.Frame();
         Assert.True(pk.StartGameWaiting.activeSelf);
         Assert.True(Server.Player.Ranked.Searching);
+        Assert.True(EngineLoop.RunUntil(() => pk.GOMatchedInfo.activeSelf, 300));
+        pk.gameObject.SendMessage("OnApplicationFocus", false); // a focus change once the opponent is named does not stop the load
         Assert.True(EngineLoop.RunUntil(() => SceneManager.GetSceneByName("GameGUI").isLoaded, 300));
         PVPStateinfo opponent = UIPKPlayerSelect.OtherPlayerPVPStateInfo;
         Assert.Equal(PVPStateMatchState.MatchAI, opponent.Status);
@@ -223,6 +225,22 @@ public class RankedFightTests : EngineTest
         after.OnCollect10Coins();
         Assert.True(EngineLoop.RunUntil(() => after.txtCoinCount.text == "x60", 100));
         Assert.Equal(coins + 30, Server.Player.Coins);
+    }
+
+    [Fact]
+    public void ResultShownBeforeTheRankInfoArrivesStillShowsTheCollectButton()
+    {
+        Boot();
+        NewTutorialManager.Instance.Init("100_1_1");
+        GameSettings.Instance.InitAI();
+        AfterscreenPVP after = Rewards(Game());
+        EngineLoop.Frame();
+        // The player taps on before request 19 has answered: the screen has no rank to show yet.
+        GameScreenController.Instance.SwitchToScreen(GameScreenController.ScreenType.AfterscreenPVP);
+        FightEnds(2, 0);
+        EngineLoop.RunFor(3);
+        Assert.True(after.pvpCollectButtonGo.activeSelf);
+        Assert.Equal("x30", after.txtCoinCount.text);
     }
 
     [Fact]
