@@ -160,6 +160,26 @@ public class LeaderboardTests : EngineTest
         Assert.Equal("5/30", rankText.text);
         Assert.Equal(55, Server.Player.Gems);
         Assert.Equal(55, GameSettings.Instance.playerData.gems);
+        Assert.Equal(10, GameSettings.Instance.GetRankDataFromExp(5000).rank); // past the top rank's exp
+    }
+
+    [Fact]
+    public void RankBarJumpsPastFarRanksAndTheNextRankUpAsksOnlyForItsOwnReward()
+    {
+        Menu(null, UIScreenType.Main);
+        Server.Player.Exp = 200; // rank 5, never shown on the bar
+        DatabaseHandler.Instance.RequestPlayerData();
+        EngineLoop.Run(2);
+        RankBar bar = RankBar(out _);
+        EngineLoop.RunFor(5);
+        Assert.Equal(200f, bar.actualExp);
+
+        Server.Player.Exp = 400; // rank 6
+        DatabaseHandler.Instance.RequestPlayerData();
+        EngineLoop.Run(2);
+        bar.ExpChanged(); // as a claimed challenge's exp does (EndedChallengeState)
+        EngineLoop.RunFor(5);
+        Assert.Equal(new[] { 6 }, Server.Player.RankRewards);
     }
 
     [Fact]
@@ -190,6 +210,14 @@ public class LeaderboardTests : EngineTest
         Assert.Equal(new[] { "RAIDER", "LOOTER" }, rows.Select(r => r.opponentName.text));
         Assert.Equal(new[] { false, true }, rows.Select(r => r.AABtnRevenge.activeSelf));
         Assert.Equal(1, rows[0].consumablesContainer.childCount);
+        Assert.Equal(0f, bar.actualExp);
+
+        // Closed without claiming and shown again: the bar is still rewound by the one win's exp.
+        popup.ExecuteClose();
+        popup.DeactivateGameObject();
+        EngineLoop.Run(2);
+        PopupManager.Instance.ShowBattleResultsPopup();
+        EngineLoop.Run(2);
         Assert.Equal(0f, bar.actualExp);
 
         popup.ExecuteClaim();
