@@ -205,5 +205,14 @@ public class ChallengeTests : EngineTest
         Assert.False(popup.challengeRefs[0].gameObject.activeSelf);
         Assert.Equal(ChallengeStateEnum.FBConnect, friends.actualState);
         Assert.True(friends.GetChallengeState<FacebookConnectState>(ChallengeStateEnum.FBConnect).contentFirstTime.activeSelf);
+
+        // On a first run the server lists a running friends challenge and no five-player one: the request still answers.
+        Server.Player.Challenges[1] = Ended(new[] { 1 }, 1); // one round played
+        Server.Player.Challenges[1].End = Server.Now + 600;
+        Server.Player.Challenges[0] = null;
+        bool answered = false;
+        DatabaseHandler.Instance.RequestChallengesData(() => answered = true);
+        EngineLoop.Run(2);
+        Assert.True(answered);
     }
 }

@@ -306,6 +306,10 @@ public class FightTests : EngineTest
         Assert.True(gs.saveData.playedBossFight);
         Boss boss = (Boss)game.Enemy;
         Assert.Equal(gs.GetBossLevelData(1, 0).health, boss.Health);
+        // The boss throws with its level's fling, eased only by the fighters' distance (to 80-100%).
+        EngineLoop.RunFor(3);
+        float fling = gs.GetBossLevelData(1, 0).fling;
+        Assert.InRange(boss.myWeapon.projectileForce, 0.8f * fling - 0.01f, fling);
 
         // The boss's AI starts an attack; its animation's events aim and fire the special attack.
         Assert.True(EngineLoop.RunUntil(() => boss.MyAnimatorManager.MyAnimator.GetBool("AttackTrigger0"), 500), "the boss did not attack");

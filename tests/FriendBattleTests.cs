@@ -121,5 +121,15 @@ public class FriendBattleTests : EngineTest
         DatabaseHandler.Instance.StartCoroutine(DatabaseHandler.Instance.IE_RequestFriendBattleStateinfo(info => state = info, room));
         EngineLoop.Run(2);
         Assert.Equal(enumFriendBattlePVPStateinfo.Error, state.Status);
+
+        // Joining a room again subscribes the popup to the start event once: closing it leaves none.
+        DatabaseHandler.Instance.StartCoroutine(DatabaseHandler.Instance.IE_RequestFriendBattlePVP(Friend, (id, error) => room = id));
+        EngineLoop.Run(2);
+        popup.btnJoinRoomClick();
+        popup.txtRoomInput.text = room.ToString();
+        popup.btnOKInJoinRoom();
+        Assert.True(EngineLoop.RunUntil(() => PhotonNetwork.inRoom, 100));
+        popup.btnClose();
+        Assert.DoesNotContain(PhotonNetwork.OnEventCall?.GetInvocationList() ?? new System.Delegate[0], d => d.Target == popup);
     }
 }
