@@ -116,6 +116,7 @@ public class DailyRewardsTests : UnitMenuTest
 
     LuckyturntablePopup Lucky()
     {
+        LuckyturntablePopup.ltData = null; // the wheel's data is fetched again, not kept from an earlier test
         return PopupManager.Instance.luckyturntablePopup = Popup<LuckyturntablePopup>(popup =>
         {
             popup.luckyItems = new LuckyturntableItem[6];
@@ -187,6 +188,28 @@ public class DailyRewardsTests : UnitMenuTest
         Assert.Equal("今日可抽奖次数:0/6", popup.textCount.text);
         Tap(() => popup.ExcuseClose());
         FadedOut(popup);
+        Assert.Empty(errors);
+    }
+
+    [Fact]
+    public void LuckyWheelTappedTwiceDrawsOnceAndDrawsAgainWhenClosedBeforeTheAnswer()
+    {
+        Menu();
+        Server.Player.WheelFree = 3;
+        LuckyturntablePopup popup = Lucky();
+        Tap(() => UIMain.Instance.OnLuckyturntableClicked());
+        Tap(() => { popup.OnClickOk(); popup.OnClickOk(); });
+        EngineLoop.RunFor(2);
+        Assert.Equal(2, Server.Player.WheelFree);
+        Assert.True(popup.awardObj.activeSelf);
+
+        // Closed before the server answers: opened again, the wheel still spins.
+        Tap(() => popup.OnClickAwardGet());
+        Tap(() => { popup.OnClickOk(); popup.ExcuseClose(); popup.DeactivateGameObject(); });
+        Tap(() => UIMain.Instance.OnLuckyturntableClicked());
+        Tap(() => popup.OnClickOk());
+        EngineLoop.RunFor(2);
+        Assert.True(popup.awardObj.activeSelf);
         Assert.Empty(errors);
     }
 

@@ -15,6 +15,8 @@ public class NewsTests : EngineTest
         item.headerColors = new Color[2];
         item.headerTextColors = new Color[2];
         popup.newsItemPrefab = item.transform;
+        for (int i = 0; i < 2; i++) // the content's two fixed children, which Show keeps
+            new GameObject("fixed").transform.SetParent(popup.newsContent);
         return popup;
     }
 
@@ -34,14 +36,30 @@ public class NewsTests : EngineTest
         Assert.Equal("200", items[0].coins.text);
         Assert.False(CurrencyBar.Instance.newsNotification.activeSelf);
 
+        // Closed and opened again: the mail is still listed with its reward to collect.
+        items = Reopen(popup);
+        Assert.Equal(new[] { true, false, false }, items.Select(i => i.rewardsBG.activeSelf));
+        Assert.Equal("200", items[0].coins.text);
+
         PopupManager.Instance.DontShowNextPopup(PopupType.ChestOpen);
         items[0].CollectReward();
         EngineLoop.Run(2);
         Assert.Empty(Server.Player.Mails);
+        // Once collected, reopening lists the news alone.
+        Assert.Equal(new[] { false, false }, Reopen(popup).Select(i => i.rewardsBG.activeSelf));
         Assert.True(Server.Player.Coins >= coins + 200);
         Assert.Equal(Server.Player.Coins, GameSettings.Instance.playerData.coins);
         Assert.Equal(Server.Player.Gems, GameSettings.Instance.playerData.gems);
         Assert.Equal(Server.Player.Keys, GameSettings.Instance.playerData.keys);
+    }
+
+    static UINewsItem[] Reopen(NewsPopup popup)
+    {
+        popup.ExecuteClose();
+        popup.DeactivateGameObject(); // the fade-out animation's event
+        PopupManager.Instance.ShowNewsPopup();
+        EngineLoop.Run(3);
+        return popup.newsContent.GetComponentsInChildren<UINewsItem>();
     }
 
     [Fact]
