@@ -41,6 +41,19 @@ public class FriendBattleTests : EngineTest
 
     static UnitData Friend { get { return GameSettings.Instance.unitsData[1]; } }
 
+    /// <summary>The friend creates a room on the server and the popup joins it by its number.</summary>
+    static int JoinAFriendsRoom(FriendBattle popup)
+    {
+        int room = 0;
+        DatabaseHandler.Instance.StartCoroutine(DatabaseHandler.Instance.IE_RequestFriendBattlePVP(Friend, (id, error) => room = id));
+        EngineLoop.Run(2);
+        popup.btnJoinRoomClick();
+        popup.txtRoomInput.text = room.ToString();
+        popup.btnOKInJoinRoom();
+        Assert.True(EngineLoop.RunUntil(() => PhotonNetwork.inRoom, 100));
+        return room;
+    }
+
     [Fact]
     public void FriendJoinsTheCreatedRoomTheLevelLoadsAndPlayAgainRejoins()
     {
@@ -106,13 +119,7 @@ public class FriendBattleTests : EngineTest
         Assert.True(popup.GOActionButtons.activeSelf);
 
         Server.TimeShift = 0;
-        int room = 0;
-        DatabaseHandler.Instance.StartCoroutine(DatabaseHandler.Instance.IE_RequestFriendBattlePVP(Friend, (id, error) => room = id));
-        EngineLoop.Run(2);
-        popup.btnJoinRoomClick();
-        popup.txtRoomInput.text = room.ToString();
-        popup.btnOKInJoinRoom();
-        Assert.True(EngineLoop.RunUntil(() => PhotonNetwork.inRoom, 100));
+        int room = JoinAFriendsRoom(popup);
         EngineLoop.RunFor(10.5f);
         Assert.Equal("等待玩家超时……", popup.txtErrorInfo.text);
         Assert.False(PhotonNetwork.connected);
@@ -123,12 +130,7 @@ public class FriendBattleTests : EngineTest
         Assert.Equal(enumFriendBattlePVPStateinfo.Error, state.Status);
 
         // Joining a room again subscribes the popup to the start event once: closing it leaves none.
-        DatabaseHandler.Instance.StartCoroutine(DatabaseHandler.Instance.IE_RequestFriendBattlePVP(Friend, (id, error) => room = id));
-        EngineLoop.Run(2);
-        popup.btnJoinRoomClick();
-        popup.txtRoomInput.text = room.ToString();
-        popup.btnOKInJoinRoom();
-        Assert.True(EngineLoop.RunUntil(() => PhotonNetwork.inRoom, 100));
+        JoinAFriendsRoom(popup);
         popup.btnClose();
         Assert.DoesNotContain(PhotonNetwork.OnEventCall?.GetInvocationList() ?? new System.Delegate[0], d => d.Target == popup);
     }
