@@ -13,6 +13,7 @@ public class FacebookConnectState : AbstractChallengeState
 	public override void Show() 
 	{
 		base.Show();
+		login.interactable = true;
 
 		if (Singleton<GameSettings>.Instance.saveData.hasLinkedFacebook) 
 		{
@@ -41,8 +42,8 @@ public class FacebookConnectState : AbstractChallengeState
 	#region Buttons
 	public void OnLoginButton() 
 	{
-		// The popup is locked until Update sees a finished login; nothing here unlocks it if the
-		// login fails.
+		// The popup is locked until Update sees a finished login; if the login fails, closing the
+		// popup unlocks it and the next Show enables the button again.
 		Singleton<PopupManager>.Instance.CanHide = false;
 		login.interactable = false;
 		Singleton<SocialManager>.Instance.LoginFacebook(null);

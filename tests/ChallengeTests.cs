@@ -204,7 +204,18 @@ public class ChallengeTests : EngineTest
         Assert.True(friends.gameObject.activeSelf);
         Assert.False(popup.challengeRefs[0].gameObject.activeSelf);
         Assert.Equal(ChallengeStateEnum.FBConnect, friends.actualState);
-        Assert.True(friends.GetChallengeState<FacebookConnectState>(ChallengeStateEnum.FBConnect).contentFirstTime.activeSelf);
+        FacebookConnectState connect = friends.GetChallengeState<FacebookConnectState>(ChallengeStateEnum.FBConnect);
+        Assert.True(connect.contentFirstTime.activeSelf);
+
+        // A login that doesn't finish: the popup closes with its button and, opened again, offers the login again.
+        connect.OnLoginButton();
+        Assert.False(connect.login.interactable);
+        popup.Hide();
+        popup.DeactivateGameObject(); // the fade-out animation's event
+        PopupManager.Instance.ShowChallengePopup(ChallengeType.Facebook);
+        EngineLoop.Run(3);
+        Assert.True(popup.gameObject.activeSelf);
+        Assert.True(connect.login.interactable);
 
         // On a first run the server lists a running friends challenge and no five-player one: the request still answers.
         Server.Player.Challenges[1] = Ended(new[] { 1 }, 1); // one round played
