@@ -226,8 +226,8 @@ public class LeaderboardChallenge : MonoBehaviour
 		claimButton.image.color = inactiveClaimColor;
 		// The popup can't be closed while the claim is pending. OnFailedClaim re-enables it.
 		Singleton<PopupManager>.Instance.CanHide = false;
-		// Sends the same 3 - rewardIndex value used for the chest sprite.
-		Singleton<DatabaseHandler>.Instance.SendChestRewardRequest (0, -1, (int)ChestType.challenge, 3 - rewardIndex);
+		// Sends the same clamped 3 - rewardIndex value used for the chest sprite.
+		Singleton<DatabaseHandler>.Instance.SendChestRewardRequest (0, -1, (int)ChestType.challenge, Mathf.Clamp(3 - rewardIndex, 0, 3));
 	}
 
 	public void OnFailedClaim () {
